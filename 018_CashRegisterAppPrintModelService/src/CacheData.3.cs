@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace CashRegisterApp.PrintModelService.Components
+{
+    public partial class CacheData
+    {
+
+    }
+}
