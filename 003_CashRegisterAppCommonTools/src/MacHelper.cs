@@ -89,7 +89,8 @@ namespace CashRegisterApp.Common.Tools
                     Array.Copy(key, 0, triDes24, 0, 24);
                 }
 
-                return Des3EncodeECB(triDes24, buffer, new byte[0]);
+                // ECB 不使用 IV；Mono 要求其长度为 8 字节
+                return Des3EncodeECB(triDes24, buffer, new byte[8]);
             }
             catch
             {

@@ -8,7 +8,15 @@ namespace CashRegisterApp.Common.Entity
     {
         GetIp = 1,
         GetAIData = 2,
-        FindMainHost = 3
+        FindMainHost = 3,
+        AutoFindMainHost = FindMainHost,
+        //同步AI识别数据文件
+        GetSyncAiDataFile = 4,
+        aiFile = GetSyncAiDataFile,
+        //查找钱道设备
+        FindQdMachine = 5,
+        //通知其它终端更新
+        NotifyUpdate = 6
     }
 
     /// <summary>

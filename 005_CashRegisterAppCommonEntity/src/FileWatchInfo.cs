@@ -22,6 +22,14 @@ namespace CashRegisterApp.Common.Entity
         AiSuccess,
         //上传信息失败
         Upload,
+        PrintDriver,
+        UploadSuccess,
+        TakePhotoSuccess,
+        FaceUploadSuccess,
+        CameraSuccess,
+        Print,
+        Printer,
+        ModelVersion,
     }
     /// <summary>
     /// Notice payload. Data is untyped, and its shape depends on Type.

@@ -394,9 +394,9 @@ namespace CashRegisterApp.HtmlEventBound.Components
             int margin_tb,
             string dataStr)
         {
-            // When IsMiriTro is true, the plain text list layout is used and both the template
+            // When IsMxIpos is true, the plain text list layout is used and both the template
             // switch and the table layout are skipped.
-            if (RenriTecConfig.IsMiriTro())
+            if (RenriTecConfig.IsMxIpos())
                 return goodsExpireTimePrintEn(pName, netPrint, max_w, max_h, margin_lr, margin_tb, dataStr);
 
             // With goodsExpirePrintByModel set to "1", the template service builds the label from

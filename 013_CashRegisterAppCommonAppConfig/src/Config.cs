@@ -434,6 +434,7 @@ namespace CashRegisterApp.Common.AppConfig
         }
 
         public static void Initialize() => initSaasUrls(true);
+        public static string zh(string v) => RenriTecConfig.zh(v);
         public static void initConfig()
         {
             IniHelper ini = new IniHelper($@"{AppDomain.CurrentDomain.BaseDirectory}\saas_cfg.ini");

@@ -20,6 +20,13 @@ namespace CashRegisterApp.Common.AppConfig
             return f;
         }
 
+        public static bool TryGetDecimal(string str, out decimal d)
+        {
+            str = NormalizeNumberStr(str);
+            d = 0;
+            return !string.IsNullOrEmpty(str) && decimal.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d);
+        }
+
         public static decimal GetDecimal(string str)
         {
             str = NormalizeNumberStr(str);

@@ -276,7 +276,7 @@ namespace CashRegisterApp.Common.AppConfig
         /// </summary>
         /// <param name="v">简体中文</param>
         /// <returns></returns>
-        public static string zh(string v)
+        public static string zh(this string v)
         {
             // An untranslated string is returned as is, after currency replacement, and recorded
             // for zhSave.

@@ -92,6 +92,12 @@ namespace CashRegisterApp.Common.Entity.OtherPay
         /// </summary>
         [XmlElement(ElementName = "txnid")]
         public string Txnid { get; set; }
+
+        /// <summary>
+        /// 交易流水号
+        /// </summary>
+        [XmlElement(ElementName = "stan")]
+        public string Stan { get; set; }
     }
 
     /// <summary>

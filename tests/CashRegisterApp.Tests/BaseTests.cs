@@ -1,0 +1,71 @@
+using CashRegisterApp.Common.AppConfig;
+using CashRegisterApp.Common.DataAccess;
+using CashRegisterApp.Common.NetWork;
+using CashRegisterApp.Common.Tools;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace CashRegisterApp.Tests
+{
+    public class BaseTests
+    {
+        [Fact]
+        public void SaasCacheStoresAndOverwritesValues()
+        {
+            SqliteAccess.Init();
+            string sql = "INSERT OR REPLACE INTO t_saas_cache(k, v) VALUES(@k, @v)";
+            SqliteAccess.ExecuteNonQuery(sql, new List<SQLiteParameter> { new SQLiteParameter("@k", "testKey"), new SQLiteParameter("@v", "one") });
+            SqliteAccess.ExecuteNonQuery(sql, new List<SQLiteParameter> { new SQLiteParameter("@k", "testKey"), new SQLiteParameter("@v", "two") });
+            object v = SqliteAccess.ExecuteScalar("SELECT v FROM t_saas_cache WHERE k=@k", new List<SQLiteParameter> { new SQLiteParameter("@k", "testKey") });
+            Assert.Equal("two", v);
+            Assert.Null(SqliteAccess.ExecuteScalar("SELECT v FROM t_saas_cache WHERE k='missingKey'"));
+        }
+
+        [Fact]
+        public void TripleDesRoundTripsAndMacIsStable()
+        {
+            string key = "0123456789ABCDEFGHIJKLMN";
+            string enc = DecryptHelper.Encrypt("收银 cash 123", key, SymmProvEnum.TripleDES);
+            Assert.NotEqual("收银 cash 123", enc);
+            Assert.Equal("收银 cash 123", DecryptHelper.Decrypt(enc, key, SymmProvEnum.TripleDES));
+            string mac = MacHelper.Mac("0123456789ABCDEFFEDCBA9876543210", "appSn=1&shopId=2");
+            Assert.Equal(mac, MacHelper.Mac("0123456789ABCDEFFEDCBA9876543210", "appSn=1&shopId=2"));
+            Assert.NotEqual(mac, MacHelper.Mac("0123456789ABCDEFFEDCBA9876543210", "appSn=1&shopId=3"));
+            Assert.Equal(DecryptHelper.DecryptMD5("abc").ToLower(), "900150983cd24fb0d6963f7d28e17f72");
+        }
+
+        [Fact]
+        public void AmountsReadAsWords()
+        {
+            Assert.Equal("One Thousand Two Hundred and Thirty-Four Dollar and Fifty Cents", EnglishSound.ConvertNumberToWords(1234.50m, "Dollar"));
+            Assert.Equal("Zero", EnglishSound.ConvertNumberToWords(0m));
+            Assert.Equal("dua ribu lima ratus rupiah", IndonesianSound.Convert("2500"));
+            Assert.Equal(" ", IndonesianSound.Convert("20000000"));
+        }
+
+        [Fact]
+        public void NumbersParseWithThousandSeparators()
+        {
+            Assert.Equal(1234567.5m, NumberConver.GetDecimal("1,234,567.5"));
+            Assert.True(NumberConver.TryGetDecimal(" 12,000 ", out decimal d));
+            Assert.Equal(12000m, d);
+            Assert.False(NumberConver.TryGetDecimal("abc", out _));
+            Assert.Equal(0m, NumberConver.GetDecimal(""));
+        }
+
+        [Fact]
+        public void PostReturnsErrorTextWhenNothingListens()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            string r = new Request().Post("http://127.0.0.1:" + port + "/x.action", "{}", 3000);
+            Assert.Contains("System.Net.WebException:", r);
+            Assert.Contains("System.Net.WebException:", HttpClientHelper.PostMessage("http://127.0.0.1:" + port + "/Foundation/SendMessage/", "{}", 3000));
+        }
+    }
+}
