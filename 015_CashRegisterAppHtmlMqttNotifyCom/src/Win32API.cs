@@ -1,3 +1,4 @@
+using CashRegisterApp.Common.AppConfig;
 using System;
 using System.Runtime.InteropServices;
 
@@ -24,6 +25,32 @@ namespace CashRegisterApp.HtmlMqttNotify.Components
             // right to set the clock.
             bool bo = SetLocalTime(ref st);
             return bo;
+        }
+
+        // 取窗口样式
+        [DllImport("user32.dll", EntryPoint = "GetWindowLong")]
+        public static extern int GetWindowLong(HandleRef hWnd, int nIndex);
+
+        // 设置窗口样式
+        [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
+        public static extern int SetWindowLong(HandleRef hWnd, int nIndex, int dwNewLong);
+
+        // 设置鼠标位置
+        [DllImport("user32.dll", EntryPoint = "SetCursorPos")]
+        public static extern bool SetCursorPos(int x, int y);
+
+        // 模拟鼠标动作
+        [DllImport("user32.dll", EntryPoint = "mouse_event")]
+        public static extern void mouse_event(int dwFlags, int dx, int dy, int dwData, int dwExtraInfo);
+
+        private const int MOUSEEVENTF_LEFTDOWN = 0x0002;
+        private const int MOUSEEVENTF_LEFTUP = 0x0004;
+
+        /// <summary>在软件窗口标题处(顶部居中)点击一次鼠标左键</summary>
+        public static void ScreenTtile_Click()
+        {
+            SetCursorPos(Config.ScreenLeft + Config.SrceenWidth / 2, Config.ScreenTop + 10);
+            mouse_event(MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
         }
     }
 

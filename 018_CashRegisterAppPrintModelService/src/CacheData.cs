@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using LogManager.Helper;
-using LogManager;
 using Newtonsoft.Json;
 using CashRegisterApp.Common.DataAccess;
 using System.Data.SQLite;

@@ -3,10 +3,8 @@ namespace CashRegisterApp.PrintModelService.Components
     using CashRegisterApp.Common.AppConfig;
     using CashRegisterApp.Common.DataAccess;
     using CashRegisterApp.Common.Drivers;
-    using CashRegisterApp.Common.Element;
     using CashRegisterApp.Common.LogManager;
     using Newtonsoft.Json;
-    using QRCodeProvider;
     using System;
     using System.Collections;
     using System.Collections.Generic;

@@ -6,7 +6,6 @@ using CashRegisterApp.PrintModelService.Components.PrintData;
 using Newtonsoft.Json;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
-using QRCodeProvider;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.LogManager;
 using CashRegisterApp.Common.AppConfig;

@@ -1,5 +1,3 @@
-using CashRegisterApp.Common.Entity.PrintData;
-using CashRegisterApp.Common.Entity.PrintModelData;
 using CashRegisterApp.PrintModelService.Components.PrintData;
 using System;
 using System.Collections.Generic;

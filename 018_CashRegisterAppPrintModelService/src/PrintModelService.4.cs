@@ -6,10 +6,7 @@ using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.Entity;
 using CashRegisterApp.Common.LogManager;
-using CashRegisterApp.PrintModelService.Helper;
-using CashRegisterApp.PrintModelService.Model;
 using CashRegisterApp.PrintModelService.Components.PrintData;
-using QRCodeProvider;
 using ZXing;
 using ZXing.Common;
 

@@ -1,14 +1,11 @@
 using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.Entity;
-using CashRegisterApp.Common.Entity.Goods;
 using CashRegisterApp.Common.Entity.OtherPay;
 using CashRegisterApp.PrintModelService.Components.PrintData;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CashRegisterApp.Common.Entity.Incident;
-using CashRegisterApp.Common.Utils;
 
 namespace CashRegisterApp.PrintModelService.Components
 {

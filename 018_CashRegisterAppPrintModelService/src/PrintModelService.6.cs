@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Data;
-using CashRegisterApp.DataAccess;
-using CashRegisterApp.Entity;
 using System.Windows.Forms;
-using CashRegisterApp.Drivers;
-using CashRegisterApp.Drivers.OtherPeripheral;
 using CashRegisterApp.Common.AppConfig;
-using CashRegisterApp.PrintDrivers;
 using CashRegisterApp.PrintModelService.Components.PrintData;
 using ZXing;
 using CashRegisterApp.PrintModelService.Components;
 using System.Drawing.Imaging;
-using CashRegisterApp.PrintModelService.Components.PrintDrivers;
 
 namespace CashRegisterApp.PrintModelService.Components
 {

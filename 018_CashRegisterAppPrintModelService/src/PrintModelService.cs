@@ -1,12 +1,8 @@
 using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
-using CashRegisterApp.Common.DataAccess.BaseInfo.Sales.Settle;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.Entity;
-using CashRegisterApp.Common.Entity.ExtEntity.BaseInfo.PrintModelEntity;
-using CashRegisterApp.Common.Entity.ExtEntity.Sales.Order;
 using CashRegisterApp.Common.LogManager;
-using CashRegisterApp.PrintModelService.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
