@@ -261,6 +261,7 @@ namespace CashRegisterApp.Common.Camera
         GoodsManage,
         VipFace,
         VipFaceAdd,
-        Upload
+        Upload,
+        Face
     }
 }

@@ -23,6 +23,7 @@ namespace CashRegisterApp.Tests
             Assert.Equal("0123456789ABCDEF", Config.termKey);
             Assert.Equal("测试收银", RenriTecConfig.getAppName());
 
+            File.Delete(Path.Combine(dir, "skin", "test_ini.dat"));
             var ini = new IniHelper(dir + "\\skin\\test_ini.dat");
             Assert.Equal("", ini.ReadIniFile("custom", "language"));
             ini.WriteIniFile("custom", "language", "en");
