@@ -658,7 +658,7 @@ namespace CashRegisterApp.PrintModelService.Components
         /// such slip type". Every branch reads the store on each call, so an edit saved through
         /// SavePrintModel shows up on the next call.
         /// </summary>
-        public static string GetModelJSON(string mType, string mName)
+        public static string GetModelJSON(string mType, string mName = "")
         {
             switch (mType)
             {   //小票正式打印模板 -纸张 80 MM

@@ -408,9 +408,9 @@ namespace CashRegisterApp.PrintModelService.Components
                 }
                 else if (this.ImageType == 1)
                 {
-                    Hashtable hints = new Hashtable();
-                    hints.Add(com.google.zxing.EncodeHintType.ERROR_CORRECTION, com.google.zxing.qrcode.decoder.ErrorCorrectionLevel.M);
-                    Bitmap image = toBitmap(new com.google.zxing.MultiFormatWriter().encode(this.Context, com.google.zxing.BarcodeFormat.QR_CODE, this.Height, this.Height, hints));
+                    Dictionary<ZXing.EncodeHintType, object> hints = new Dictionary<ZXing.EncodeHintType, object>();
+                    hints.Add(ZXing.EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.M);
+                    Bitmap image = toBitmap(new ZXing.MultiFormatWriter().encode(this.Context, ZXing.BarcodeFormat.QR_CODE, this.Height, this.Height, hints));
                     // The QR code is forced square at the smaller of MaxWidth and Height, then
                     // centred horizontally on a white strip MaxWidth wide.
                     int side = Math.Min(this.MaxWidth, this.Height);
@@ -548,7 +548,7 @@ namespace CashRegisterApp.PrintModelService.Components
                     // anything else falls back to Code 128.
                     if ((this.Context.Length == 13) && IsEAN13(this.Context))
                     {
-                        image = toCenter(toBitmap(new com.google.zxing.MultiFormatWriter().encode(this.Context, com.google.zxing.BarcodeFormat.EAN_13, 20, 256)), MM2Inch(Inch2MM(this.MaxWidth)), this.Height);
+                        image = toCenter(toBitmap(new ZXing.MultiFormatWriter().encode(this.Context, ZXing.BarcodeFormat.EAN_13, 20, 256)), MM2Inch(Inch2MM(this.MaxWidth)), this.Height);
                     }
                     else
                     {
@@ -736,10 +736,10 @@ namespace CashRegisterApp.PrintModelService.Components
         }
 
         /// <summary>
-        /// ZXing marks dark modules as values other than -1. The first dark pixel, found scanning
+        /// ZXing marks dark modules as true. The first dark pixel, found scanning
         /// column by column, sets a symmetric quiet-zone crop that keeps a 2-pixel margin.
         /// </summary>
-        public static Bitmap toBitmap(com.google.zxing.common.ByteMatrix matrix)
+        public static Bitmap toBitmap(ZXing.Common.BitMatrix matrix)
         {
             int width = matrix.Width;
             int height = matrix.Height;
@@ -753,13 +753,13 @@ namespace CashRegisterApp.PrintModelService.Components
             {
                 for (int j = 0; j < height; j++)
                 {
-                    if ((matrix.get_Renamed(i, j) != -1) && !found)
+                    if (matrix[i, j] && !found)
                     {
                         found = true;
                         firstX = i;
                         firstY = j;
                     }
-                    bitmap.SetPixel(i, j, (matrix.get_Renamed(i, j) != -1) ? black : white);
+                    bitmap.SetPixel(i, j, matrix[i, j] ? black : white);
                 }
             }
             int margin = 2;

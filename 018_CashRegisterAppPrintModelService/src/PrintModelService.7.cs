@@ -743,7 +743,7 @@ namespace CashRegisterApp.PrintModelService.Components
             // A hidden shopName item still gets its text appended 4 below the last entry. It is
             // added twice, once as a preview entry and once as a command entry, matching the two
             // passes in ImplantationData.
-            if (model_shopName != null && model_shopName.Show == false && !IsMxipos())
+            if (model_shopName != null && model_shopName.Show == false && !IsMiritro())
             {
                 printInfos0.Add(new PrintInfo() { Content = "门店名称：" + goodsPrintData.shopName, Id = "shopName", Start = new Point(0, lastPrintInfo.Start.Y + 4), StartF = new PointF(0, lastPrintInfo.StartF.Y + 4) });
                 printInfos0.Add(new PrintInfo() { Content = "门店名称：" + goodsPrintData.shopName, Id = "shopName", IsCmd = true, Start = new Point(0, lastPrintInfo.Start.Y + 4), StartF = new PointF(0, lastPrintInfo.StartF.Y + 4) });

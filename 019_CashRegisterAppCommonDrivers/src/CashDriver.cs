@@ -20,7 +20,16 @@ namespace CashRegisterApp.Common.Drivers
             {
                 // These five values are the drawer-kick sequence passed to the local printer
                 // driver: ESC p, drawer 0, then two pulse timings.
-                OpenDriverCash2(0x1B, 0x70, 0x00, 0x80, 0x80, printerName);
+                // Open runs on the thread pool, where an uncaught exception ends the program, so a
+                // missing Drawcash.dll is only logged.
+                try
+                {
+                    OpenDriverCash2(0x1B, 0x70, 0x00, 0x80, 0x80, printerName);
+                }
+                catch (System.DllNotFoundException e)
+                {
+                    Log.Write(LogType.ERROR, "ERROR", "【" + printerName + "】打开钱箱->" + e.Message);
+                }
                 return;
             }
             var p = new BeiYangOPOS();

@@ -47,6 +47,18 @@ namespace CashRegisterApp.Common.Drivers
 
         
 
+        /// <summary>
+        /// 查找网络打印机，返回本次找到的打印机
+        /// </summary>
+        public static List<PrinterModel> GetPrinterModels()
+        {
+            GetPrinters();
+            lock (printerModels)
+            {
+                return printerModels.ToList();
+            }
+        }
+
         public static void ChangeIp(string oldIp,string newIp)
         {
             var localIpv4 = GetLocalIPAddress();

@@ -1,3 +1,4 @@
+using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Entity;
 using CashRegisterApp.Common.LogManager;
@@ -67,7 +68,7 @@ namespace CashRegisterApp.Common.Drivers
         /// 打开打印机
         /// </summary>
         /// <returns></returns>
-        public static bool Open(string Ip, string tmNameCn, bool netState, out string errorMsg)
+        public static bool Open(string Ip, string tmNameCn, bool netState, ref string errorMsg)
         {
             // Wraps the terminal name in brackets for error messages. It stays empty when no name
             // is given.
@@ -142,10 +143,17 @@ namespace CashRegisterApp.Common.Drivers
         }
 
         /// <summary>
-        /// 打印小票
+        /// 打印小票，返回 zh("打印成功") 或失败原因。autoRePrint 时每个任务自己连接、检查打印机状态并关闭端口，
+        /// 失败的任务由调用方重打。
         /// </summary>
-        public static void Print(PrintJob model)
+        public static string Print(PrintJob model, bool autoRePrint, int size)
         {
+            string errorMsg = "";
+            if (autoRePrint && !Open(model.PrinterName, "", true, ref errorMsg))
+            {
+                Close();
+                return errorMsg;
+            }
             //同一款机型的打印机光标起始位置在设计模式时会有不同的值，如st2b打印机：非文档模式137，文档模式91，st2a打印机：非文档模式137，文档模式73。其他机型也存在设备厂家和机型相同，起始位置不同，以上数据是实际测量的数据
             uint lineSpace = (uint)GetDriverLineSpace(model.PrinterName);
             // The buzzer setting defaults to "2" when the cache has no value. It is only used on
@@ -157,17 +165,30 @@ namespace CashRegisterApp.Common.Drivers
             }
             // A line space above zero means instruction mode with a known start offset. That path
             // always passes buzzer type "2" and ignores the setting.
+            bool sent;
             if (lineSpace > 0)
             {
-                model.Exec(opos, lineSpace , GetDriverEndLines(model.PrinterName), false, "2");
+                sent = model.Exec(opos, lineSpace , GetDriverEndLines(model.PrinterName), false, "2");
             }
             else
             {
                 // In default mode the line space is 60 and there are no extra end lines.
-                model.Exec(opos, 60, 0, false, printBuzzerType);
+                sent = model.Exec(opos, 60, 0, false, printBuzzerType);
             }
-            
+            model.DisposeImagePrintBitmaps();
+            if (autoRePrint)
+            {
+                Close();
+            }
+            if (!sent)
+            {
+                errorMsg = "【" + opos.PrinterName + "】打印数据发送失败!";
+                Log.Write(LogType.小票, "ERROR", errorMsg);
+                return errorMsg;
+            }
+
             Log.Write(LogType.小票, "SUCCESS", "【" + opos.PrinterName + "】打印完成!");
+            return RenriTecConfig.zh("打印成功");
         }
 
         /// <summary>

@@ -61,5 +61,20 @@ namespace CashRegisterApp.Common.Drivers
         public string Id { get; set; }
 
         public bool Landscape { get; set; }
+
+        /// <summary>
+        /// 对齐：0 左，1 居中，2 居右
+        /// </summary>
+        public int Align { get; set; }
+
+        /// <summary>
+        /// 图片类型：0 图片，1 二维码，2 条码，3xxxx 表格
+        /// </summary>
+        public int ImageType { get; set; }
+
+        /// <summary>
+        /// 图片按 8 倍大小生成，绘制时缩回原大小
+        /// </summary>
+        public bool ScalingImage { get; set; }
     }
 }

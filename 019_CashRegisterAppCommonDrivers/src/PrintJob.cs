@@ -89,8 +89,7 @@ namespace CashRegisterApp.Common.Drivers
                 }
             }
 
-            // A new document is built here, so the doc argument is never used.
-            PrintDocument Doc = new PrintDocument();
+            PrintDocument Doc = doc ?? new PrintDocument();
             Doc.PrintController = new StandardPrintController();
             Doc.PrintPage += Doc_PrintPage;
             Doc.PrinterSettings.PrinterName = PrinterName;//设置打印机名称
@@ -196,7 +195,7 @@ namespace CashRegisterApp.Common.Drivers
                             break;
                         case PrintType.IMAGE:
                             g.SmoothingMode = SmoothingMode.AntiAlias;
-                            g.DrawImage(p.image, p.Start.X, p.Start.Y - index * PageBoundsHeight, PrintInfo.Inch2MM(p.image.Width), PrintInfo.Inch2MM(p.image.Height));
+                            g.DrawImage(p.image, p.Start.X, p.Start.Y - index * PageBoundsHeight, PrintInfo.Inch2MM(p.image.Width / (p.ScalingImage ? 8 : 1)), PrintInfo.Inch2MM(p.image.Height / (p.ScalingImage ? 8 : 1)));
                             break;
                         default:
                             break;
@@ -534,7 +533,7 @@ namespace CashRegisterApp.Common.Drivers
                         case PrintType.IMAGE:
                             g.SmoothingMode = SmoothingMode.AntiAlias;
                             // Unlike text, images take no page offset here.
-                            g.DrawImage(p.image, p.Start.X, p.Start.Y, PrintInfo.Inch2MM(p.image.Width), PrintInfo.Inch2MM(p.image.Height));
+                            g.DrawImage(p.image, p.Start.X, p.Start.Y, PrintInfo.Inch2MM(p.image.Width / (p.ScalingImage ? 8 : 1)), PrintInfo.Inch2MM(p.image.Height / (p.ScalingImage ? 8 : 1)));
                             break;
                         default:
                             break;

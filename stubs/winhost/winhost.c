@@ -332,6 +332,12 @@ intptr_t SendMessage(void *hwnd, int msg, intptr_t w, intptr_t l)
 }
 int GetWindowLong(void *hwnd, int index) { (void)hwnd, (void)index; return 0; }
 int SetWindowLong(void *hwnd, int index, int value) { (void)hwnd, (void)index, (void)value; return 0; }
+/* No global keyboard hooks on this desktop: SetWindowsHookEx fails (0), so no hook ever runs. */
+int SetWindowsHookEx(int id, void *proc, void *inst, int thread) { (void)id, (void)proc, (void)inst, (void)thread; return 0; }
+int UnhookWindowsHookEx(int hook) { (void)hook; return 0; }
+int CallNextHookEx(int hook, int code, int w, void *l) { (void)hook, (void)code, (void)w, (void)l; return 0; }
+int GetKeyboardState(unsigned char *state) { (void)state; return 0; }
+int ToAscii(int vk, int scan, const unsigned char *state, void *buf, int flags) { (void)vk, (void)scan, (void)state, (void)buf, (void)flags; return 0; }
 
 /* ---- winmm: no sound is played (PlaySound says FALSE); the volume setting is kept ---- */
 

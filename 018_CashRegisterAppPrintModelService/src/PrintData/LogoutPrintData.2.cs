@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 namespace CashRegisterApp.PrintModelService.Components.PrintData
 {
+#if false // older copy of LogoutPrintData (LogoutPrintData.cs is fuller and built); TaxInfoItem and CouponData below stand only here
 	/// <summary>
 	/// Structured data for the cashier's shift handover report, with the lists still as objects.
 	/// </summary>
@@ -287,6 +288,7 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
 
 		public List<TaxInfoItem> taxInfoList { get; set; } = new List<TaxInfoItem>();
 	}
+#endif
 	/// <summary>
 	/// One tax summary line: a type code, a name, the count and the total tax.
 	/// </summary>

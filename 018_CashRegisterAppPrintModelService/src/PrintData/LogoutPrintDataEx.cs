@@ -221,7 +221,7 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
         /// <summary>
         /// 总客流
         /// </summary>
-        public int totalGuestsCount { get; set; }
+        public string totalGuestsCount { get; set; }
 
         /// <summary>
         /// 人均消费金额

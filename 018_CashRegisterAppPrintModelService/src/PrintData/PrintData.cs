@@ -1098,6 +1098,10 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
         /// </summary>
         public string goodsPrice { get; set; }
         /// <summary>
+        /// 会员价
+        /// </summary>
+        public string goodsMemberPrice { get; set; }
+        /// <summary>
         /// 菜品的原价
         /// </summary>
         public string originalPrice { get; set; }
@@ -1477,6 +1481,10 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
         /// 商品价格
         /// </summary>
         public string goodsPrice { get; set; }
+        /// <summary>
+        /// 会员价
+        /// </summary>
+        public string goodsMemberPrice { get; set; }
 
         /// <summary>
         /// 会员折扣金额
