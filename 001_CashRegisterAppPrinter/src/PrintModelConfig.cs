@@ -14,6 +14,15 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using KitChenGoodsComplatePrintData = CashRegisterApp.PrintModelService.Components.PrintData.KitChenGoodsComplatePrintData;
+using KitChenPrintData = CashRegisterApp.PrintModelService.Components.PrintData.KitChenPrintData;
+using LogoutDisPrintInfo = CashRegisterApp.PrintModelService.Components.PrintData.LogoutDisPrintInfo;
+using LogoutPrintData = CashRegisterApp.PrintModelService.Components.PrintData.LogoutPrintData;
+using PayTypeInfo = CashRegisterApp.PrintModelService.Components.PrintData.PayTypeInfo;
+using PkgGoodsPrintData = CashRegisterApp.PrintModelService.Components.PrintData.PkgGoodsPrintData;
+using ReceiptPrintData = CashRegisterApp.PrintModelService.Components.PrintData.ReceiptPrintData;
+using RechargeStatis = CashRegisterApp.PrintModelService.Components.PrintData.RechargeStatis;
+using ScheduledOrderData = CashRegisterApp.PrintModelService.Components.PrintData.ScheduledOrderData;
 
 namespace CashRegisterAppPrinter
 {

@@ -39,7 +39,7 @@ namespace CashRegisterAppPrinter
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new PrinterFrm(args));
+            Application.Run(new PrintModelConfig() { args = args });
         }
 
         /// <summary>

@@ -11,7 +11,8 @@ namespace CashRegisterApp.Common.Tools
         Google,
         Firefox,
         Edge,
-        Chrome360
+        Chrome360,
+        Chrome
     }
 
     /// <summary>
@@ -26,6 +27,7 @@ namespace CashRegisterApp.Common.Tools
         IE8,
         IE9,
         IE10,
-        IE11
+        IE11,
+        Default
     }
 }

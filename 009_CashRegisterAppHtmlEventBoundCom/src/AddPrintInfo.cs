@@ -1,5 +1,5 @@
-using com.google.zxing;
-using com.google.zxing.qrcode.decoder;
+using ZXing;
+using ZXing.QrCode.Internal;
 
 using System;
 using System.Collections;
@@ -128,7 +128,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
 
             try
             {
-                Hashtable hashtable = new Hashtable();
+                Dictionary<EncodeHintType, object> hashtable = new Dictionary<EncodeHintType, object>();
                 // Error-correction level M is requested; the caches below are overwritten on every
                 // call, since there is no URL check here.
                 hashtable.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.M);
@@ -778,7 +778,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         /// </summary>
         /// <param name="matrix">二维码对象</param>
         /// <returns></returns>
-        private static Bitmap toBitmap(com.google.zxing.common.ByteMatrix matrix)
+        private static Bitmap toBitmap(ZXing.Common.BitMatrix matrix)
         {
             int width = matrix.Width;
             int height = matrix.Height;
@@ -788,7 +788,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 for (int y = 0; y < height; y++)
                 {
                     //黑色方块 为 -1 ，（BarcodeWriter 默认黑为0， 黑白反向） SetPixel第三个参数为 颜色color，	获取指定像素的颜色。
-                    bmp.SetPixel(x, y, matrix[x, y] == -1 ? ColorTranslator.FromHtml("0xFF000000") : ColorTranslator.FromHtml("0xFFFFFFFF"));
+                    bmp.SetPixel(x, y, !matrix[x, y] ? ColorTranslator.FromHtml("0xFF000000") : ColorTranslator.FromHtml("0xFFFFFFFF"));
                 }
 
             }
@@ -799,7 +799,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         /// </summary>
         /// <param name="matrix"></param>
         /// <returns></returns>
-        private static Bitmap toRotateBitmap(com.google.zxing.common.ByteMatrix matrix)
+        private static Bitmap toRotateBitmap(ZXing.Common.BitMatrix matrix)
         {
             int width = matrix.Width;
             int height = matrix.Height;
@@ -809,7 +809,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 for (int y = 0; y < height; y++)
                 {
                     //黑色方块 为 -1 ，（BarcodeWriter 默认黑为0， 黑白反向） SetPixel第三个参数为 颜色color，	获取指定像素的颜色。
-                    bmp.SetPixel(y, x, matrix[x, y] != -1 ? ColorTranslator.FromHtml("0xFF000000") : ColorTranslator.FromHtml("0xFFFFFFFF"));
+                    bmp.SetPixel(y, x, matrix[x, y] ? ColorTranslator.FromHtml("0xFF000000") : ColorTranslator.FromHtml("0xFFFFFFFF"));
                 }
             }
             return bmp;

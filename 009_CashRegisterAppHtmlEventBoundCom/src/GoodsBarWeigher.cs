@@ -69,7 +69,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             if (!hasBandGoodsTypes && !hasBandGoods)
             {
                 //如果都没有设置去查询全部条码称商品数据
-                List<string> goodsDatas = GoodsDataCache.GetBarWeigherGoods();
+                string[] goodsDatas = GoodsDataCache.GetBarWeigherGoods();
                 foreach (var json in goodsDatas)
                 {
                     SendPluData sendPluData= GetPluData(JToken.Parse(json), barWeigherUnit);
@@ -84,7 +84,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             if (hasBandGoodsTypes)
             {
                 //按商品类型查询
-                List<string> goodsDatas = GoodsDataCache.GetBarWeigherGoodsByTypes(item.bandGoodsTypes.Select(e => e.id).ToArray());
+                string[] goodsDatas = GoodsDataCache.GetBarWeigherGoodsByTypes(item.bandGoodsTypes.Select(e => e.id).ToArray());
                 foreach (var json in goodsDatas)
                 {
                     SendPluData sendPluData = GetPluData(JToken.Parse(json), barWeigherUnit);
@@ -97,7 +97,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             if (hasBandGoods)
             {
                 //按指定商品查询
-                List<string> goodsDatas = GoodsDataCache.GetGoodsByIds(item.bandGoods.Select(e => e.goodsId).ToArray());
+                string[] goodsDatas = GoodsDataCache.GetGoodsByIds(item.bandGoods.Select(e => e.goodsId).ToArray());
                 foreach (var json in goodsDatas)
                 {
                     JToken jToken = JToken.Parse(json);

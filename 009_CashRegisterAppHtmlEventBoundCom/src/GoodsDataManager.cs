@@ -13,6 +13,8 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using IniHelper = CashRegisterApp.Common.Tools.IniHelper;
+using LoginInfo = CashRegisterApp.Common.TransData.MealCluster.Models.LoginInfo;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {

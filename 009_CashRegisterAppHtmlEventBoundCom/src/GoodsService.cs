@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
-using CashRegisterApp.Common.Drivers.Print;
 using CashRegisterApp.Common.Entity;
 using CashRegisterApp.Common.LogManager;
 using CashRegisterApp.Common.NetWork;

@@ -7,7 +7,6 @@ using CashRegisterApp.Common.Entity;
 using CashRegisterApp.Common.Tools;
 using CashRegisterApp.Common.NetWork;
 using System.IO.Compression;
-using CashRegisterApp.Common.Drivers.Print;
 using CefSharp;
 
 namespace CashRegisterApp.HtmlEventBound.Components

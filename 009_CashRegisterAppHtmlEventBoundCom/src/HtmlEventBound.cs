@@ -10,7 +10,6 @@ using CashRegisterApp.Common.LogManager;
 using CashRegisterApp.Common.NetWork;
 using CashRegisterApp.Common.Tools;
 using CashRegisterApp.Common.TransData;
-using CashRegisterApp.Common.TransData.KDS.Actions;
 using CashRegisterApp.Common.TransData.KDS.Models;
 using CashRegisterApp.Common.ThirdPackage;
 using CashRegisterApp.Common.TransData.MealCluster.ReqAndRspDatas;
@@ -19,9 +18,9 @@ using CashRegisterApp.HtmlMqttNotify.Components.TransData;
 using CashRegisterApp.PrintModelService.Components;
 using CashRegisterApp.PrintModelService.Components.PrintData;
 using CefSharp;
-using com.google.zxing;
-using com.google.zxing.common;
-using com.google.zxing.qrcode.decoder;
+using ZXing;
+using ZXing.Common;
+using ZXing.QrCode.Internal;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -39,6 +38,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using IniHelper = CashRegisterApp.Common.Tools.IniHelper;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {
@@ -1534,7 +1534,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             string lampName = getItem("selectedLampName");
             if ((string.IsNullOrEmpty(portName) && vendor != "evmemex4g" && vendor != "zhineng") || (string.IsNullOrEmpty(lampName) && vendor == "evmemex4g"))
             {
-                Lamp.LampClose();
+                Lamp2.LampClose();
                 return false;
             }
 
@@ -1544,7 +1544,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 return false;
             }
             List<TableLampInfo> infos = JsonConvert.DeserializeObject<List<TableLampInfo>>(lampCfg);
-            return Lamp.InitLamp(vendor, portName, lampName, infos);
+            return Lamp2.InitLamp(vendor, portName, lampName, infos);
         }
 
         public bool initLamp2(string vendor, string portName)
@@ -1578,7 +1578,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     if (info != null && !string.IsNullOrEmpty(info.deviceName) && getItem("lampVendor") == "zhineng")
                     {
                         Log.Write(LogType.D, "智能灯台位提醒", $"[灯控1]台位:{info.lineValue},语音:{voice}");
-                        Lamp.tableReminder(info.deviceName, voice);
+                        Lamp2.tableReminder(info.deviceName, voice);
                         return;
                     }
                 }
@@ -1645,7 +1645,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 }
 
                 string voice = openState == 0 ? getItem("closelampvoice") : getItem("lampvoice");
-                Lamp.LampChange(channel, openState, all, delayTm, voice);
+                Lamp2.LampChange(channel, openState, all, delayTm, voice);
             }
         }
 
@@ -1732,7 +1732,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         // 灯光闪烁
         public void lampBlink(int channel)
         {
-            Lamp.LampBlink(channel);
+            Lamp2.LampBlink(channel);
         }
 
         /// <summary>
@@ -1756,7 +1756,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     TableLampInfo info = infos?.Find(e => e.id == tableId);
                     if (info != null && !string.IsNullOrEmpty(info.lineValue))
                     {
-                        Lamp.LampBlink(int.Parse(info.lineValue));
+                        Lamp2.LampBlink(int.Parse(info.lineValue));
                         return;
                     }
                 }
@@ -4066,10 +4066,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
         {
             try
             {
-                Hashtable hashtable = new Hashtable();
+                Dictionary<EncodeHintType, object> hashtable = new Dictionary<EncodeHintType, object>();
                 hashtable.Add(EncodeHintType.ERROR_CORRECTION, ErrorCorrectionLevel.M);//设置QR二维码的容错性
                 hashtable.Add(EncodeHintType.CHARACTER_SET, "UTF-8");//设置编码
-                ByteMatrix bitMatrix = new MultiFormatWriter().encode(val, BarcodeFormat.QR_CODE, 200, 200, hashtable);//生成二维码
+                BitMatrix bitMatrix = new MultiFormatWriter().encode(val, BarcodeFormat.QR_CODE, 200, 200, hashtable);//生成二维码
                 int width = bitMatrix.Width;
                 int height = bitMatrix.Height;
                 using (System.Drawing.Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb))
@@ -4079,7 +4079,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     {
                         for (int y = 0; y < height; y++)
                         {
-                            bitmap.SetPixel(x, y, bitMatrix.get_Renamed(x, y) != -1 ? Color.Black : Color.White);
+                            bitmap.SetPixel(x, y, bitMatrix[x, y] ? Color.Black : Color.White);
                         }
                     }
 

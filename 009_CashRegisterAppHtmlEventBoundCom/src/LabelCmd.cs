@@ -7,7 +7,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Text;
-using QRCodeProvider;
 using CashRegisterApp.Common.Entity;
 
 namespace CashRegisterApp.HtmlEventBound.Components

@@ -15,6 +15,7 @@ using CashRegisterApp.Common.Tools;
 using CashRegisterApp.PrintModelService.Components;
 using CashRegisterApp.PrintModelService.Components.PrintData;
 using Newtonsoft.Json;
+using IniHelper = CashRegisterApp.Common.Tools.IniHelper;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {

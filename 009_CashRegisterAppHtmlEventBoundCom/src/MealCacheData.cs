@@ -14,7 +14,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Threading;
 using CashRegisterApp.Common.Tools;
-using CashRegisterApp.Common.TransData.TransDetailData;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {

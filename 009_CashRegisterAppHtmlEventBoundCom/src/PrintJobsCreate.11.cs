@@ -4,7 +4,6 @@ using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.Entity;
 using CashRegisterApp.PrintModelService.Components;
 using Newtonsoft.Json;
-using QRCodeProvider;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

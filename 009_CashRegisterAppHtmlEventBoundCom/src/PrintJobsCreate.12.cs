@@ -4,10 +4,7 @@ using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.FileWatchEvent;
 using CashRegisterApp.Common.LogManager;
 using CashRegisterApp.Common.Tools;
-using CashRegisterApp.HtmlEventBound.Components.PrintData;
-using CashRegisterApp.HtmlEventBound.Components.PrintModel;
 using CashRegisterApp.HtmlMqttNotify.Components;
-using CashRegisterApp.PrintModelService.Components.PrintTemplet;
 using CefSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -15,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO.Compression;
+using PrintData = CashRegisterApp.PrintModelService.Components.PrintData;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Linq;
 using CashRegisterApp.Common.AppConfig;
+using PrintData = CashRegisterApp.PrintModelService.Components.PrintData;
 
 
 namespace CashRegisterApp.HtmlEventBound.Components

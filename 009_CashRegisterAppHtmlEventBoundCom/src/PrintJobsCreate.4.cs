@@ -27,7 +27,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         /// <returns></returns>
         public List<PrintJob> receiptPrint(string pName, string netPrint, int width_p, string dataStr, int printCounts)
         {
-            var data = JsonConvert.DeserializeObject<ReceiptPrintData>(dataStr);
+            var data = JsonConvert.DeserializeObject<PrintModelService.Components.PrintData.ReceiptPrintData>(dataStr);
             if (data.subData.Any())
             {
                 var printJobs = new PrintModelService.Components.PrintModelService()

@@ -179,7 +179,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         /// </summary>
         public List<PrintJob> allGoodsPrint(String pName, String netPrint, int width_p, string dataStr)
         {
-            AllGoodsPrintData tempInfo = JsonConvert.DeserializeObject<AllGoodsPrintData>(dataStr);
+            CheckGoodsPrintData tempInfo = JsonConvert.DeserializeObject<CheckGoodsPrintData>(dataStr);
             if (tempInfo == null)
             {
                 return new List<PrintJob>();
@@ -210,7 +210,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 printJob.printInfos.Add(AddPrintInfo.GetLine(startPoint, width_p, RenriTecConfig.zh("【") + tempInfo.types[i].typeName + "】", 8, false, ref rowIndex));
                 // The extra row and the blank right-hand entry leave room to write on the paper.
                 rowIndex++;
-                foreach (AllGoodPrintInfo allGood in tempInfo.types[i].detailList)
+                foreach (CheckGoodPrintInfo allGood in tempInfo.types[i].detailList)
                 {
                     maxRowIndex = rowIndex;
                     printJob.printInfos.Add(AddPrintInfo.GetRightPrint(startPoint, width_p - 20, allGood.goodsNumber, 8, false, ref maxRowIndex));

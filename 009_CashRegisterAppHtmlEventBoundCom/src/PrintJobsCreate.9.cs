@@ -224,7 +224,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         {
             // The raw JSON is logged with the printer name before parsing, so a malformed payload
             // is still on record.
-            LogManager.Log.Write(LogType.APP_OP, "会员消费明细打印", "【" + pName + "】" + dataStr);
+            Log.Write(LogType.APP_OP, "会员消费明细打印", "【" + pName + "】" + dataStr);
             // This uses the same data type as the top-up history. Here the columns are read as
             // amount, balance after and pay type instead of order amount, free amount and pay
             // type.

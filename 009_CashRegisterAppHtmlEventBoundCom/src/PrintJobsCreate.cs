@@ -1,4 +1,3 @@
-using CashRegisterApp.Common.DataAccess.PrintDataAccess;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.Entity;
 using CashRegisterApp.PrintModelService.Components;

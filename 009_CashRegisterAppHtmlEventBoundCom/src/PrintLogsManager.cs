@@ -14,6 +14,7 @@ using CashRegisterApp.PrintModelService.Components;
 using CashRegisterApp.Common.Tools;
 using System.IO;
 using CashRegisterApp.Common.LogManager;
+using PrintData = CashRegisterApp.PrintModelService.Components.PrintData;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {
@@ -33,7 +34,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             return PrintLogsManager.Create(ptsFn, pName, netPrint, ptsWidth, dataStr, modelStr,rePrint, 0, "", "");
         }
 
-        public static PrinterLog Create(string ptsFn, string pName, string netPrint, int ptsWidth, string dataStr, string modelStr,string rePrint,int ptsHeight, string ptsFnP1, string ptsFnP2,string jobId="")
+        public static PrinterLog Create(string ptsFn, string pName, string netPrint, int ptsWidth, string dataStr, string modelStr,string rePrint,int ptsHeight, string ptsFnP1 = "", string ptsFnP2 = "",string jobId="")
         {
             PrinterLog printLog = new PrinterLog();
             // A caller-supplied jobId is kept as is, so a network job re-logged through
@@ -1262,7 +1263,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
 
         private static string GetAllGoodsPrintGoodsNames(string dataStr)
         {
-            AllGoodsPrintData data = JsonConvert.DeserializeObject<AllGoodsPrintData>(dataStr);
+            CheckGoodsPrintData data = JsonConvert.DeserializeObject<CheckGoodsPrintData>(dataStr);
             List<string> names = new List<string>();
             for (int i = 0; i < data.types.Length; i++)
             {

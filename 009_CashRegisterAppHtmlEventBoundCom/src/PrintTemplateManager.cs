@@ -3,7 +3,6 @@ namespace CashRegisterApp.HtmlEventBound.Components
     using CefSharp;
     using CashRegisterApp.Common.AppConfig;
     using CashRegisterApp.Common.DataAccess;
-    using CashRegisterApp.Common.Drivers.Device.Printers.StyleBuilders;
     using CashRegisterApp.Common.Entity;
     using CashRegisterApp.Common.LogManager;
     using CashRegisterApp.Common.Tools;
@@ -413,10 +412,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
             var priceModelList = CacheData.getItem("priceModelList");
             // Starts with the cached cloud models. User files found below are appended to this
             // list and written back, so the cache keeps both kinds.
-            var priceModels = new List<PrintModelService.Components.PrintData.CustomPriceModel>();
+            var priceModels = new List<CustomPriceModel>();
             if (!string.IsNullOrEmpty(priceModelList))
             {
-                priceModels = JsonConvert.DeserializeObject<List<PrintModelService.Components.PrintData.CustomPriceModel>>(priceModelList);
+                priceModels = JsonConvert.DeserializeObject<List<CustomPriceModel>>(priceModelList);
                 foreach (var item in priceModels)
                 {
                     sysDefPriceTypes.Add(new TemplateDto()
@@ -460,7 +459,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
 
                         // Sizes are not read from the file, so every imported user price tag is
                         // recorded as 95mm by 38mm.
-                        priceModels.Add(new PrintModelService.Components.PrintData.CustomPriceModel()
+                        priceModels.Add(new CustomPriceModel()
                         {
                             name = extra,
                             width = 95,

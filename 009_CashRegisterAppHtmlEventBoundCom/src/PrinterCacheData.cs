@@ -4,24 +4,21 @@ using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.Drivers.打印机;
 using CashRegisterApp.Common.Entity;
-using CashRegisterApp.Common.Entity.MealCluster;
 using CashRegisterApp.Common.FileWatchEvent;
 using CashRegisterApp.Common.LogManager;
 using CashRegisterApp.Common.NetWork;
 using CashRegisterApp.Common.ThirdPackage;
 using CashRegisterApp.Common.TransData;
-using CashRegisterApp.Common.TransData.Meal;
 using CashRegisterApp.Common.TransData.MealCluster.ReqAndRspDatas;
 using CashRegisterApp.Common.Tools;
-using CashRegisterApp.HtmlEventBound.Components.ExtendedElement;
 using CashRegisterApp.PrintModelService.Components;
 using Newtonsoft.Json;
-using QRCodeProvider;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
+using IniHelper = CashRegisterApp.Common.Tools.IniHelper;
 
 namespace CashRegisterApp.HtmlEventBound.Components
 {    

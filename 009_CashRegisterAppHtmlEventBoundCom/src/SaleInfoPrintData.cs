@@ -131,12 +131,14 @@ namespace CashRegisterApp.HtmlEventBound.Components
     /// <summary>
     /// Shared row shape for both fee sections and the header, spacer and total rows.
     /// </summary>
+#if false // ExtraFeeIncludeIncomeItem is built from LogoutPrintData.cs
     public class ExtraFeeIncludeIncomeItem
     {
         public string amt { get; set; }
 
         public string name { get; set; }
     }
+#endif
 
     public class SaleGoodsInfoTypes
     {

@@ -38,6 +38,9 @@ namespace CashRegisterApp.PrintModelService.Components
 
         public int UnEditState { get; set; }
 
+        // UnEditState 0 (Hide) locks nothing: the template editor lets the text be changed.
+        public static class UnEditStateType { public const int Hide = 0; }
+
         public bool IsImage { get; set; }
 
         public int ImageType { get; set; }

@@ -13,6 +13,9 @@ namespace CashRegisterApp.PrintModelService.Components
         /// <summary>
         /// Text ends at the right edge.
         /// </summary>
-        Right
+        Right,
+        // 009 的写法
+        left = Left, center = Center, right = Right,
+        textAlignLeft = Left, textAlignCenter = Center
     }
 }

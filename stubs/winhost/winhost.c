@@ -332,6 +332,9 @@ intptr_t SendMessage(void *hwnd, int msg, intptr_t w, intptr_t l)
 }
 int GetWindowLong(void *hwnd, int index) { (void)hwnd, (void)index; return 0; }
 int SetWindowLong(void *hwnd, int index, int value) { (void)hwnd, (void)index, (void)value; return 0; }
+/* The pointer stays where it is: SetCursorPos fails, mouse_event sends nothing. */
+int SetCursorPos(int x, int y) { (void)x, (void)y; return 0; }
+void mouse_event(int flags, int dx, int dy, int data, int extra) { (void)flags, (void)dx, (void)dy, (void)data, (void)extra; }
 /* No global keyboard hooks on this desktop: SetWindowsHookEx fails (0), so no hook ever runs. */
 int SetWindowsHookEx(int id, void *proc, void *inst, int thread) { (void)id, (void)proc, (void)inst, (void)thread; return 0; }
 int UnhookWindowsHookEx(int hook) { (void)hook; return 0; }

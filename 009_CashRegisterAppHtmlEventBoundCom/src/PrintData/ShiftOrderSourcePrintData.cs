@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace CashRegisterApp.HtmlEventBound.Components.PrintData
+namespace CashRegisterApp.PrintModelService.Components.PrintData
 {
     /// <summary>
     /// Shift summary grouped by order source; counts are ints while amounts stay preformatted

@@ -1,0 +1,21 @@
+using CashRegisterApp.HtmlEventBound.Components;
+using System;
+using System.IO;
+using System.Threading;
+
+namespace CashRegisterAppNetPrinter
+{
+    static class Program
+    {
+        /// <summary>
+        /// 网络打印机进程：IP 取自参数，或取自程序名 CashRegisterAppNP_&lt;ip&gt;.exe
+        /// </summary>
+        static void Main(string[] args)
+        {
+            string name = Path.GetFileNameWithoutExtension(Environment.GetCommandLineArgs()[0]);
+            string ip = args.Length > 0 ? args[0] : name.Substring(name.IndexOf('_') + 1);
+            PrinterCacheData.StartPrinterExec(ip);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
