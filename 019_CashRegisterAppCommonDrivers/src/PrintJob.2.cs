@@ -97,6 +97,10 @@ namespace CashRegisterApp.Common.Drivers
                     case PrintType.PAPERCUT:
                         if (!cut) AddCut(cmd, endLines);
                         break;
+                    case PrintType.蜂鸣器:
+                        byte bt;
+                        cmd.AddRange(new byte[] { 0x1B, 0x42, 1, byte.TryParse(buzzerType, out bt) ? bt : (byte)2 });
+                        break;
                 }
                 cut = item.printType == PrintType.PAPERCUT;
             }

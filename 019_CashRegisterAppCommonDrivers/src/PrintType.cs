@@ -20,6 +20,7 @@ namespace CashRegisterApp.Common.Drivers
         LINE = 1,
         Line = LINE,
         line = LINE,
+        分隔线 = LINE,
 
         /// <summary>
         /// 图片（二维码、条码、Logo）
@@ -48,5 +49,10 @@ namespace CashRegisterApp.Common.Drivers
         /// 两栏文本
         /// </summary>
         PrintTextByTwoCln = 5,
+
+        /// <summary>
+        /// 蜂鸣器响一次（指令打印）
+        /// </summary>
+        蜂鸣器 = 6,
     }
 }
