@@ -11,7 +11,7 @@ namespace CashRegisterApp
     using CashRegisterApp.Common.Tools;
     using CashRegisterApp.Common.TransData.MealCluster.Models;
     using CashRegisterApp.HtmlEventBound.Components;
-    using FrmFace;
+    using static FrmFace;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
@@ -20,6 +20,7 @@ namespace CashRegisterApp
     using System.IO;
     using System.Linq;
     using System.Windows.Forms;
+    using LoginInfo = CashRegisterApp.Common.TransData.MealCluster.Models.LoginInfo;
 
     /// <summary>
     /// AI 加菜摄像头弹窗。VideoCaptureDevice 事件回调直接刷新 UI 控件比较费事，

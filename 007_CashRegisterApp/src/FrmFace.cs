@@ -23,6 +23,7 @@ using ViewFaceCore;
 using ViewFaceCore.Configs;
 using ViewFaceCore.Core;
 using ViewFaceCore.Model;
+using LogManager = CashRegisterApp.Common.LogManager;
 
 namespace CashRegisterApp
 {

@@ -13,11 +13,9 @@ using CashRegisterApp.MealService.Components;
 using CashRegisterApp.SkinFrm.Components;
 using CefSharp;
 using CefSharp.WinForms;
-using Microsoft.Ink;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ViewFaceCore.Extension.SystemDrawing;
 using ViewFaceCore.Model;
 using System;
 using System.Diagnostics;
@@ -67,6 +65,7 @@ namespace CashRegisterApp
         private bool _wasMinimized = false;
         private bool loading = false;
         private static bool uiMqttTimeout = false;
+        private bool closing = false;
 
         private System.ComponentModel.IContainer components;
 
@@ -1312,6 +1311,9 @@ namespace CashRegisterApp
         /// <param name="e"></param>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            // Mono's Application.Exit (called below) raises FormClosing again and has no re-entry guard
+            if (closing) return;
+            closing = true;
             // Services are stopped and meal data is saved here, and the same steps are repeated in
             // OnFormClosed.
             WeigherService.CloseServer();

@@ -43,7 +43,6 @@ namespace CashRegisterApp.Common.NetWork
         /// </summary>
         /// <param name="stream"></param>
         /// <returns></returns>
-        [WebInvoke(Method = "POST", UriTemplate = "Foundation/SendMessage/")]
         public Stream Send(Stream stream)
         {
             string _Message = String.Empty;

@@ -20,6 +20,10 @@ namespace CashRegisterAppMealService
         /// </summary>
         public static bool self_main_flag = false;
         /// <summary>
+        /// 是否默认主机（云端shopAppSn与本机一致，由主副机自动组网判定）
+        /// </summary>
+        public static bool default_main_flag = false;
+        /// <summary>
         /// 本机IP
         /// </summary>
         public static string local_ip = "";
@@ -400,6 +404,13 @@ namespace CashRegisterAppMealService
                 rspmain.detailNos = MealCacheData.SyncQueryDetailNos(reqdata.detailnoTime);
             }
             return JsonConvert.SerializeObject(rspmain);
+        }
+        /// <summary>
+        /// 副机检查促销表。本程序的数据库中没有促销表（商品促销类型由页面通过 setGoodsPromotionTypes
+        /// 直接写入商品缓存），主机也不下发促销数据，因此这里没有可检查的内容。
+        /// </summary>
+        public static void CheckPromotionFromDB()
+        {
         }
         /// <summary>
         /// 检验IP是否为本机IP

@@ -25,13 +25,12 @@ using CashRegisterApp.Common.TransData.KDS.Models;
 
 namespace CashRegisterAppMealService
 {
-    public class KdsBusiness
+    public partial class KdsBusiness
     {
         public static List<CashRegisterApp.Common.Entity.KdsPrintDto> KdsPrintList { get; set; } = new List<CashRegisterApp.Common.Entity.KdsPrintDto>();
 
 
         #region 3.0.0 KDS打印改造
-        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> _orderLocks = new System.Collections.Concurrent.ConcurrentDictionary<string, object>();
         private static List<KDSOrderNeedPrint> needPrints = new List<KDSOrderNeedPrint>();
         private static object _locker = new object();
         private static object _printLocker = new object();

@@ -7,14 +7,12 @@ using CashRegisterApp.Common.TransData.KDS.ReqAndRspDatas;
 using CashRegisterApp.Common.TransData.MealCluster.Models;
 using CashRegisterApp.Common.TransData.MealCluster;
 using CashRegisterApp.HtmlEventBound.Components;
-using CashRegisterApp.Common.TransData.BaseModel;
 using CashRegisterApp.Common.LogManager;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using CashRegisterApp.Common.TransData.TicketOrder.Models;
 
 namespace CashRegisterAppMealService
 {

@@ -241,8 +241,8 @@ namespace CashRegisterAppMealService
 
 
                             string detailNo = string.IsNullOrEmpty(gPackageItem.thirdDetailNo) ? "" + gPackageItem.detailNo : gPackageItem.thirdDetailNo;
-                            FinishOrderKdsDetail detailItemData2 = GetValueFromKdsDetailData(detailData, detailNo);
-                            gPackageItem.alreadyMakedCount = string.IsNullOrEmpty(detailItemData2.completeCount) ? 0 : Convert.ToDouble(detailItemData2.completeCount); // -----菜品已制作完成数量-
+                            FinishOrderKdsDetail packageItemData = GetValueFromKdsDetailData(detailData, detailNo);
+                            gPackageItem.alreadyMakedCount = string.IsNullOrEmpty(packageItemData.completeCount) ? 0 : Convert.ToDouble(packageItemData.completeCount); // -----菜品已制作完成数量-
 
                             if (kdsOrder.mealCode == "0000")
                             {
@@ -254,8 +254,8 @@ namespace CashRegisterAppMealService
                             gPackageItem.dishTransferTm = GetValueFromJToken(fgoodsDetail, "dishTransferTm", ""); // -----出品时间-
                             // Unlike top-level lines, a component has no fallback to the JSON's
                             // dishHasFinish; with no progress data it counts as unfinished ("0").
-                            gPackageItem.dishHasFinish = string.IsNullOrEmpty(detailItemData2.dishHasFinish) ? "0" : detailItemData2.dishHasFinish; // -----菜品是否完成-
-                            gPackageItem.dishFinishTm = string.IsNullOrEmpty(detailItemData2.dishFinishTm) ? gPackageItem.dishCrtTm : detailItemData2.dishFinishTm; // -----菜品完成时间-
+                            gPackageItem.dishHasFinish = string.IsNullOrEmpty(packageItemData.dishHasFinish) ? "0" : packageItemData.dishHasFinish; // -----菜品是否完成-
+                            gPackageItem.dishFinishTm = string.IsNullOrEmpty(packageItemData.dishFinishTm) ? gPackageItem.dishCrtTm : packageItemData.dishFinishTm; // -----菜品完成时间-
                             gPackageItem.dishState = orderDetail.dishState; // -----菜明细状态明细状态-
                             if (gPackageItem.dishState == "0")
                             {

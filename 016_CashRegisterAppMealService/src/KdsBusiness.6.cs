@@ -6,13 +6,10 @@ namespace CashRegisterAppMealService
     using System.Collections.Generic;
     using CashRegisterApp.HtmlEventBound.Components;
     using Newtonsoft.Json;
-    using LogManager;
     using CashRegisterApp.Common.DataAccess;
     using CashRegisterApp.Common.NetWork;
     using CashRegisterApp.Common.Tools;
     using System.Linq;
-    using CashRegisterApp.Common.TransData.KDS.Common;
-    using Common.TransData.FireSystem;
   
 
     public partial class KdsBusiness

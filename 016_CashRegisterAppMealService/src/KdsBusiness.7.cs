@@ -1,11 +1,8 @@
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.LogManager;
-using CashRegisterApp.Common.TransData.Enum;
 using CashRegisterApp.Common.TransData.KDS.Models;
 using CashRegisterApp.Common.TransData.KDS.ReqAndRspDatas;
 using CashRegisterApp.Common.TransData;
-using CashRegisterApp.Common.TransData.KDS.Enum;
-using CashRegisterApp.Common.TransData.MealCluster.Enum;
 using CashRegisterApp.Common.TransData.MealCluster.Models;
 using CashRegisterApp.HtmlEventBound.Components;
 using CashRegisterAppMealService;

@@ -1,7 +1,5 @@
 using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
-using CashRegisterApp.Common.DataAccess.MealService;
-using CashRegisterApp.Common.DataAccess.UtilLog;
 using CashRegisterApp.Common.Entity;
 using CashRegisterApp.Common.LogManager;
 using CashRegisterApp.Common.TransData.KDS;
@@ -26,10 +24,6 @@ namespace CashRegisterAppMealService
 {
     public partial class KdsBusiness
     {
-        private static WebSocketServer _wsServer;
-        private static string _wsAddress;
-        private static bool _wsStarted;
-
         /// <summary>
         /// 每个订单对应一把锁，串行化同一订单的修改类流程；
         /// 查询类流程（QueryKDSOrderByNo）不加锁，保证纯读性能不受影响。
@@ -305,13 +299,13 @@ namespace CashRegisterAppMealService
                 List<KDSOrderPrintOperateDetailNo> goodsDetails = new List<KDSOrderPrintOperateDetailNo>();
                 if (req.dishOperateList != null && req.dishOperateList.Count > 0)
                 {
-                    foreach (DishOperateData item in req.dishOperateList)
+                    foreach (DishOperateData dishItem in req.dishOperateList)
                     {
                         goodsDetails.Add(new KDSOrderPrintOperateDetailNo
                         {
-                            detailNo = item.detailNo.ToString(),
-                            thirdDetailNo = item.thirdDetailNo,
-                            canPrint = item.canPrint
+                            detailNo = dishItem.detailNo.ToString(),
+                            thirdDetailNo = dishItem.thirdDetailNo,
+                            canPrint = dishItem.canPrint
 
                         });
                     }

@@ -17,6 +17,11 @@ namespace CashRegisterAppMealService
         private static bool InitEd = false;
 
         /// <summary>
+        /// 设备窗口是否显示（由收银机管理窗口设置）
+        /// </summary>
+        public static bool FrmShow { get; set; }
+
+        /// <summary>
         /// Both worker threads start when the class is first touched, not at Init; they idle until
         /// Init is called. Being background threads, they never keep the process alive on exit.
         /// </summary>

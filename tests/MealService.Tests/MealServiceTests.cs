@@ -1,0 +1,246 @@
+using CashRegisterApp.Common.AppConfig;
+using CashRegisterApp.Common.DataAccess;
+using CashRegisterApp.Common.NetWork;
+using CashRegisterApp.Common.Tools;
+using CashRegisterApp.HtmlEventBound.Components;
+using CashRegisterApp.MealService.Components;
+using CashRegisterAppMealService;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace MealService.Tests
+{
+    /// <summary>
+    /// The services as the main program starts them (MainAppServiceManger.Init) on a register that
+    /// is signed in and has no main register set (so it is the main one), with its ports taken from
+    /// saas_bak.dat and the cloud address (saas_url.dat) on 127.0.0.1.
+    /// </summary>
+    public class MealServiceHost : IDisposable
+    {
+        public const int HttpPort = 19528;
+        public const int KdsPort = 26868;
+        public const int NotifyPort = 9691;
+        public static readonly string SendUrl = "http://127.0.0.1:" + HttpPort + "/Foundation/SendMessage/";
+        public static readonly string KdsUrl = "http://127.0.0.1:" + KdsPort + "/";
+        public const string Login = "{\"cashierId\":\"C01\",\"shopId\":\"S01\",\"mchntCd\":\"M01\"}";
+
+        public readonly BlockingCollection<string> Orders = new BlockingCollection<string>();
+
+        public MealServiceHost()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory(Path.Combine(dir, "skin"));
+            File.WriteAllText(Path.Combine(dir, "saas_cfg.ini"), "[SAAS]\nRelease=0\ntermKey=0123456789ABCDEF\n");
+            File.WriteAllText(Path.Combine(dir, "skin", "skin.ini"), "[config]\nappname=测试收银\n");
+            string urls = "{\"SAAS_URL_TEST\":\"http://127.0.0.1:1/test/\",\"SAAS_URL\":\"http://127.0.0.1:1/prod/\"}";
+            File.WriteAllText(Path.Combine(dir, "saas_url.dat"), Convert.ToBase64String(Encoding.Default.GetBytes(urls)));
+            var bak = new IniHelper(dir + "\\saas_bak.dat");
+            bak.WriteIniFile("saas", "httpport", HttpPort.ToString());
+            bak.WriteIniFile("saas", "kdsport", KdsPort.ToString());
+
+            SqliteAccess.Init();
+            SqliteAccessMeal.Init();
+            SqliteAccessMealCache.Init();
+            CommCacheData.setItem("cache_login", Login);
+            MealCacheData.SetItem("devices", "");
+            MealCacheData.SetItem("mainip", "");
+            MealCacheData.SetItemCache("tableJsonData", "");
+
+            Assert.NotNull(Config.appSn); // the settings' static load (about 10 s under Mono) before the services
+
+            MainAppServiceManger.OnOrder += Orders.Add;
+            MainAppServiceManger.Init();
+
+            // Init puts the KDS notify socket on the first address Dns gives for this host name (under
+            // Mono an interface address, not loopback); the test moves it to 127.0.0.1, same port.
+            KdsBusiness.StartKDSNotifyService("ws://127.0.0.1:" + NotifyPort);
+        }
+
+        public void Dispose()
+        {
+            MainAppServiceManger.OnOrder -= Orders.Add;
+            MainAppServiceManger.StopHttpService();
+        }
+    }
+
+    public class MealServiceTests : IClassFixture<MealServiceHost>
+    {
+        private readonly MealServiceHost host;
+
+        public MealServiceTests(MealServiceHost host)
+        {
+            this.host = host;
+        }
+
+        private static string Send(string request)
+        {
+            return HttpClientHelper.PostMessage(MealServiceHost.SendUrl, request, 10000);
+        }
+
+        private static string SetTable(string tableId, string detailJson, string checkSign = "000000")
+        {
+            var req = new JObject
+            {
+                ["action"] = "setTableDetail",
+                ["data"] = new JObject
+                {
+                    ["tableId"] = tableId,
+                    ["statusJson"] = "{\"seatStatus\":\"03\"}",
+                    ["detailJson"] = detailJson,
+                    ["checkSign"] = checkSign,
+                },
+                ["log"] = new JObject { ["tableId"] = tableId, ["title"] = "测试", ["cxt"] = "set " + tableId },
+            };
+            return Send(req.ToString());
+        }
+
+        private static JObject GetTable(string tableId)
+        {
+            return JObject.Parse(Send("{\"action\":\"getTableDetail\",\"data\":{\"tableId\":\"" + tableId + "\"}}"));
+        }
+
+        private static string NewId()
+        {
+            return "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        [Fact]
+        public void TableSetOverHttpIsReturnedByDetailAndAllStatus()
+        {
+            string id = NewId();
+            string detail = "{\"tableId\":\"" + id + "\",\"tableNm\":\"A1\",\"orderlist\":[{\"thirdDetailNo\":\"d1\",\"goodsName\":\"面\"}]}";
+
+            var set = JObject.Parse(SetTable(id, detail));
+            Assert.Equal("0000", (string)set["resultCode"]);
+            Assert.False(string.IsNullOrEmpty((string)set["checkSign"]));
+
+            var got = GetTable(id);
+            Assert.Equal("0000", (string)got["resultCode"]);
+            Assert.Equal(detail, (string)got["data"]["detailJson"]);
+            Assert.Equal((string)set["checkSign"], (string)got["data"]["checkSign"]);
+
+            var all = JObject.Parse(Send("{\"action\":\"getAllTableStatus\"}"));
+            var status = all["data"].Single(t => (string)t["tableId"] == id);
+            Assert.Equal("{\"seatStatus\":\"03\"}", (string)status["statusJson"]);
+        }
+
+        [Fact]
+        public void PageRequestInProcessSeesTheTablesSetOverHttp()
+        {
+            string id = NewId();
+            SetTable(id, "{\"tableId\":\"" + id + "\"}");
+
+            var got = JObject.Parse(MainAppServiceManger.MainAppRequestAsync("{\"action\":\"getTableDetail\",\"data\":{\"tableId\":\"" + id + "\"}}"));
+            Assert.Equal("{\"tableId\":\"" + id + "\"}", (string)got["data"]["detailJson"]);
+        }
+
+        [Fact]
+        public void KdsServiceAnswersPingAndOrderList()
+        {
+            var ping = JObject.Parse(HttpClientHelper.Get(MealServiceHost.KdsUrl + "ping", 10000));
+            Assert.Equal("000000", (string)ping["resultCode"]);
+
+            var list = JObject.Parse(HttpClientHelper.PostAsync(MealServiceHost.KdsUrl + "getKDSOrderList.action", "{\"appSn\":\"KDS01\"}", 10000).Result);
+            Assert.Equal("000000", (string)list["resultCode"]);
+            Assert.Equal(JTokenType.Array, list["data"].Type);
+        }
+
+        [Fact]
+        public void KdsScreenIsToldToRefreshWhenATablesOrdersChange()
+        {
+            string id = NewId();
+            var buffer = new byte[4096];
+            using (var ws = new ClientWebSocket())
+            {
+                Assert.True(ws.ConnectAsync(new Uri("ws://127.0.0.1:" + MealServiceHost.NotifyPort), CancellationToken.None).Wait(10000));
+                var got = ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                Assert.True(got.Wait(10000)); // a new screen loads at once
+                Assert.Equal("{type:1}", Encoding.UTF8.GetString(buffer, 0, got.Result.Count));
+
+                got = ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                SetTable(id, "{\"tableId\":\"" + id + "\",\"orderlist\":[{\"thirdDetailNo\":\"d1\"}]}");
+                Assert.True(got.Wait(10000));
+                Assert.Equal("{type:1}", Encoding.UTF8.GetString(buffer, 0, got.Result.Count));
+
+                // Only the dishes (orderlist) count: another change of the table is not pushed
+                got = ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                string sign = (string)GetTable(id)["data"]["checkSign"];
+                SetTable(id, "{\"tableId\":\"" + id + "\",\"tableNm\":\"B2\",\"orderlist\":[{\"thirdDetailNo\":\"d1\"}]}", sign);
+                Assert.False(got.Wait(1500));
+
+                sign = (string)GetTable(id)["data"]["checkSign"];
+                SetTable(id, "{\"tableId\":\"" + id + "\",\"tableNm\":\"B2\",\"orderlist\":[{\"thirdDetailNo\":\"d1\"},{\"thirdDetailNo\":\"d2\"}]}", sign);
+                Assert.True(got.Wait(10000));
+                Assert.Equal("{type:1}", Encoding.UTF8.GetString(buffer, 0, got.Result.Count));
+            }
+        }
+
+        [Fact]
+        public void OrderPushedToTheKdsServiceReachesTheMainProgram()
+        {
+            string req = "{\"json\":\"{\\\"orderNo\\\":\\\"P100\\\",\\\"orderState\\\":\\\"02\\\",\\\"shopId\\\":\\\"S01\\\"}\"}";
+            var rsp = JObject.Parse(HttpClientHelper.PostAsync(MealServiceHost.KdsUrl + "pushOrderInfo.action", req, 10000).Result);
+            Assert.Equal("000000", (string)rsp["resultCode"]);
+
+            string order;
+            Assert.True(host.Orders.TryTake(out order, 10000));
+            var msg = JObject.Parse(order);
+            Assert.Equal("P100", (string)msg["orderNo"]);
+            Assert.Equal("02", (string)msg["orderSt"]);
+            Assert.Equal("00", (string)msg["toObject"]);
+        }
+
+        [Fact]
+        public void StaleWriteIsRefusedAndKeepsTheTable()
+        {
+            string id = NewId();
+            string first = "{\"tableId\":\"" + id + "\",\"orderlist\":[{\"thirdDetailNo\":\"a\"}]}";
+            string sign = (string)JObject.Parse(SetTable(id, first))["checkSign"];
+
+            // another register writes first
+            var second = JObject.Parse(SetTable(id, "{\"tableId\":\"" + id + "\",\"orderlist\":[{\"thirdDetailNo\":\"b\"}]}", sign));
+            Assert.Equal("0000", (string)second["resultCode"]);
+
+            // a write based on the old copy is refused
+            var stale = JObject.Parse(SetTable(id, "{\"tableId\":\"" + id + "\",\"orderlist\":[]}", sign));
+            Assert.Equal("0001", (string)stale["resultCode"]);
+            Assert.Contains("\"b\"", (string)GetTable(id)["data"]["detailJson"]);
+
+            Assert.Equal("0002", (string)JObject.Parse(SetTable("0", "{}"))["resultCode"]);
+        }
+
+        [Fact]
+        public void WritesWaitForTheMainRegisterToBeSignedIn()
+        {
+            string id = NewId();
+            CommCacheData.setItem("cache_login", "");
+            try
+            {
+                Assert.Equal("FFFF", (string)JObject.Parse(SetTable(id, "{\"tableId\":\"" + id + "\"}"))["resultCode"]);
+            }
+            finally
+            {
+                CommCacheData.setItem("cache_login", MealServiceHost.Login);
+            }
+            Assert.Equal(JTokenType.Null, GetTable(id)["data"].Type);
+        }
+
+        [Fact]
+        public void BadRequestsGetAnAnswerAndTheServiceGoesOn()
+        {
+            Assert.Equal("success", Send("connection"));
+            Assert.Equal("undefine action", Send("{\"action\":\"noSuchAction\"}"));
+            string bad = Send("not json");
+            Assert.False(string.IsNullOrEmpty(bad));
+            Assert.Throws<Newtonsoft.Json.JsonReaderException>(() => JObject.Parse(bad));
+            Assert.Equal("0000", (string)JObject.Parse(Send("{\"action\":\"getAllTableStatus\"}"))["resultCode"]);
+        }
+    }
+}
