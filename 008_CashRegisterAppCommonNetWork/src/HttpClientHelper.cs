@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Net;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace CashRegisterApp.Common.NetWork
@@ -44,38 +40,7 @@ namespace CashRegisterApp.Common.NetWork
 
         private static string Send(string url, string method, string contentType, string message, int timeout)
         {
-            HttpWebRequest request = null;
-            try
-            {
-                request = (HttpWebRequest)WebRequest.Create(url);
-                request.Method = method;
-                request.Timeout = timeout;
-                request.ReadWriteTimeout = timeout;
-                request.Proxy = null;
-                request.KeepAlive = false;
-                if (message != null)
-                {
-                    byte[] data = Encoding.UTF8.GetBytes(message);
-                    request.ContentType = contentType;
-                    using (Stream outStream = request.GetRequestStream())
-                    {
-                        outStream.Write(data, 0, data.Length);
-                    }
-                }
-                using (WebResponse response = request.GetResponse())
-                using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
-            catch (Exception ex)
-            {
-                return ex.ToString();
-            }
-            finally
-            {
-                request?.Abort();
-            }
+            return new Request().Send(url, method, contentType, message, timeout, "");
         }
     }
 }

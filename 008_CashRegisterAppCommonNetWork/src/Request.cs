@@ -94,7 +94,7 @@ namespace CashRegisterApp.Common.NetWork
             return rspData;
         }
 
-        private string Send(string url, string method, string contentType, string message, int timeout, string header)
+        internal string Send(string url, string method, string contentType, string message, int timeout, string header)
         {
             return Send(url, method, contentType, message == null ? null : Encoding.UTF8.GetBytes(message), timeout, header);
         }
