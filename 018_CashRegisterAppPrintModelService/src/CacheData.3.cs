@@ -276,13 +276,20 @@ namespace CashRegisterApp.PrintModelService.Components
 
         private static PrintModel Txt(string id, string showTxt, int y, int maxWidth, int fontSize = 9, PrintTextAlign align = PrintTextAlign.Left, int x = 0)
         {
-            return new PrintModel { Id = id, ShowTxt = showTxt, Show = true, X = x, Y = y, MaxWidth = maxWidth, FontSize = fontSize, TextAlign = align };
+            // The name the template editor lists is the field in brackets, or the id.
+            string name = showTxt.Contains("[") ? showTxt.Substring(showTxt.IndexOf('[') + 1).TrimEnd(']') : id;
+            return new PrintModel { Id = id, Name = name, ShowTxt = showTxt, Show = true, X = x, Y = y, MaxWidth = maxWidth, FontSize = fontSize, TextAlign = align };
         }
 
         private static PrintModel Rows(string id, int y, int maxWidth, params PrintModel[] cells)
         {
             PrintModel rows = Txt(id, "", y, maxWidth);
             rows.SubModels = new List<PrintModel>(cells);
+            // A cell prints only its field; the editor keeps a cell by the field in its ShowTxt.
+            foreach (PrintModel cell in cells)
+            {
+                if (string.IsNullOrEmpty(cell.ShowTxt)) cell.ShowTxt = "[" + cell.Name + "]";
+            }
             return rows;
         }
     }

@@ -146,6 +146,19 @@ namespace Printer.Tests
         }
 
         [Fact]
+        public void TheBuiltInReceiptKeepsItsGoodsColumnsThroughASave()
+        {
+            string id = Store("1", "默认小票", CacheData.GetModel("1", ""));
+
+            using (PrintModelConfig frm = Open("1", "默认小票", id))
+            {
+                Save(frm);
+            }
+
+            Assert.Contains(Saved(id).Single(m => m.Id == "detailList").SubModels, m => m.Id == "detailList.goodsName" && m.Show);
+        }
+
+        [Fact]
         public void DefaultItemsMissingFromTheTemplateAreSavedHidden()
         {
             string id = Store("1", "测试小票", new[] { Txt("shopName", "门店名称", "[门店名称]", 0, 0) });
