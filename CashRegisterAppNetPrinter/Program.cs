@@ -1,5 +1,6 @@
 using CashRegisterApp.HtmlEventBound.Components;
 using System;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 
@@ -14,6 +15,11 @@ namespace CashRegisterAppNetPrinter
         {
             string name = Path.GetFileNameWithoutExtension(Environment.GetCommandLineArgs()[0]);
             string ip = args.Length > 0 ? args[0] : name.Substring(name.IndexOf('_') + 1);
+            // The print layout measures text on the X display; under Mono the first open of it can fail
+            for (int i = 0; i < 10; i++)
+            {
+                try { Graphics.FromHwnd(IntPtr.Zero).Dispose(); break; } catch (NotSupportedException) { Thread.Sleep(100); }
+            }
             PrinterCacheData.StartPrinterExec(ip);
             Thread.Sleep(Timeout.Infinite);
         }

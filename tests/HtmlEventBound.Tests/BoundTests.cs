@@ -18,6 +18,12 @@ namespace HtmlEventBound.Tests
     {
         static BoundTests()
         {
+            // As the network printer program does at start: open the X display (under Mono the first
+            // open can fail) before the worker lays out a job.
+            for (int i = 0; i < 10; i++)
+            {
+                try { Graphics.FromHwnd(IntPtr.Zero).Dispose(); break; } catch (NotSupportedException) { System.Threading.Thread.Sleep(100); }
+            }
             SqliteAccess.Init();
             SqliteAccessPrinter.Init();
             SqliteAccessOrder.Init();

@@ -11,6 +11,16 @@ namespace PrintModel.Tests
 {
     public class PrintModelTests
     {
+        static PrintModelTests()
+        {
+            // The layout measures text on the X display, which the program's UI has open; under Mono
+            // the first open of it can fail.
+            for (int i = 0; i < 10; i++)
+            {
+                try { Graphics.FromHwnd(System.IntPtr.Zero).Dispose(); break; } catch (System.NotSupportedException) { System.Threading.Thread.Sleep(100); }
+            }
+        }
+
         public PrintModelTests()
         {
             SqliteAccess.Init();
