@@ -136,12 +136,9 @@ namespace CefSharp
 
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public string Url { get; set; }
-        public int HttpStatusCode { get; set; }
     }
 
     public class IsBrowserInitializedChangedEventArgs : EventArgs
     {
-        public bool IsBrowserInitialized { get; set; }
     }
 }

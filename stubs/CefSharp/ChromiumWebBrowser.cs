@@ -9,10 +9,8 @@ namespace CefSharp.WinForms
     {
         public ChromiumWebBrowser(string address)
         {
-            Address = address;
         }
 
-        public string Address { get; private set; }
         public BrowserSettings BrowserSettings { get; } = new BrowserSettings();
         public ILifeSpanHandler LifeSpanHandler { get; set; }
         public IKeyboardHandler KeyboardHandler { get; set; }
@@ -75,8 +73,8 @@ namespace CefSharp.WinForms
         {
             base.OnHandleCreated(e);
             IsBrowserInitialized = true;
-            IsBrowserInitializedChanged?.Invoke(this, new IsBrowserInitializedChangedEventArgs { IsBrowserInitialized = true });
-            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs { Url = Address, HttpStatusCode = 200 });
+            IsBrowserInitializedChanged?.Invoke(this, new IsBrowserInitializedChangedEventArgs());
+            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs());
         }
 
         protected override void OnKeyDown(KeyEventArgs e)

@@ -1,8 +1,8 @@
 // Stand-in for the MQTTnet 2.x client, written from its callers (015 MqttNotify).
 // MQTT 3.1.1 over plain TCP: CONNECT/CONNACK, SUBSCRIBE/SUBACK, PUBLISH in (QoS 0 and 1, PUBACK
-// sent) and out (QoS 0 and 1, PUBACK awaited), PINGREQ every keep-alive period, DISCONNECT.
-// As in 2.x: Disconnected is raised when the connection drops, when a connect attempt fails
-// (ClientWasConnected false) and after DisconnectAsync; Dispose raises nothing.
+// sent), PINGREQ every keep-alive period.
+// As in 2.x: Disconnected is raised when the connection drops and when a connect attempt fails
+// (ClientWasConnected false); Dispose raises nothing.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -59,40 +59,6 @@ namespace MQTTnet.Client
             });
             for (int i = 2; i < ack.Length; i++)
                 if (ack[i] == 0x80) throw new IOException("Broker refused subscription to '" + topicFilters[i - 2].Topic + "'.");
-        }
-
-        public async Task PublishAsync(MqttApplicationMessage message)
-        {
-            if (message == null) throw new ArgumentNullException(nameof(message));
-            int qos = (int)message.QualityOfServiceLevel;
-            if (qos > 1) throw new NotSupportedException("QoS 2 is not supported.");
-            int header = 0x30 | (qos << 1) | (message.Retain ? 1 : 0);
-            Func<ushort, List<byte>> build = id =>
-            {
-                var body = new List<byte>();
-                AddString(body, message.Topic);
-                if (qos == 1) body.AddRange(new[] { (byte)(id >> 8), (byte)id });
-                if (message.Payload != null) body.AddRange(message.Payload);
-                return body;
-            };
-            if (qos == 0)
-                Send(Packet(header, build(0)));
-            else
-                await Request(header, build);
-        }
-
-        public Task DisconnectAsync()
-        {
-            TcpClient tcp;
-            lock (_sync) tcp = _tcp;
-            if (tcp != null)
-            {
-                try { Send(new byte[] { 0xE0, 0 }); } catch (Exception) { }
-                bool wasConnected;
-                if (Drop(tcp, out wasConnected))
-                    Raise(Disconnected, new MqttClientDisconnectedEventArgs(wasConnected, null));
-            }
-            return Task.CompletedTask;
         }
 
         public void Dispose()
@@ -218,10 +184,7 @@ namespace MQTTnet.Client
             if (pos > body.Length) throw new IOException("Short PUBLISH packet.");
             var message = new MqttApplicationMessage
             {
-                Topic = Encoding.UTF8.GetString(body, 2, topicLength),
                 Payload = new byte[body.Length - pos],
-                QualityOfServiceLevel = (MqttQualityOfServiceLevel)qos,
-                Retain = (flags & 1) != 0,
             };
             Buffer.BlockCopy(body, pos, message.Payload, 0, message.Payload.Length);
             Raise(ApplicationMessageReceived, new MqttApplicationMessageReceivedEventArgs(message));

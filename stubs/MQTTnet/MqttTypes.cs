@@ -20,10 +20,7 @@ namespace MQTTnet
 
     public class MqttApplicationMessage
     {
-        public string Topic { get; set; }
         public byte[] Payload { get; set; }
-        public MqttQualityOfServiceLevel QualityOfServiceLevel { get; set; }
-        public bool Retain { get; set; }
     }
 
     public static class MqttApplicationMessageExtensions
@@ -135,6 +132,6 @@ namespace MQTTnet.Client
         }
 
         public bool ClientWasConnected { get; }
-        public Exception Exception { get; }   // why the connection ended; null when DisconnectAsync ended it
+        public Exception Exception { get; }   // why the connection ended; null when the client ended it
     }
 }

@@ -13,10 +13,6 @@ namespace ViewFaceCore.Configs
 {
     public class FaceDetectConfig
     {
-        /// <summary>
-        /// Smallest face reported, in pixels.
-        /// </summary>
-        public int FaceSize { get; set; } = 20;
     }
 }
 
@@ -33,10 +29,6 @@ namespace ViewFaceCore.Model
     public struct FaceInfo
     {
         public FaceRect Location { get; set; }
-        /// <summary>
-        /// Share of skin cells in the box, 0-1.
-        /// </summary>
-        public float Score { get; set; }
     }
 }
 
@@ -46,12 +38,14 @@ namespace ViewFaceCore.Core
     {
         private const int Step = 4;
 
+        /// <summary>
+        /// Smallest face reported, in pixels.
+        /// </summary>
+        private const int FaceSize = 20;
+
         public FaceDetector(FaceDetectConfig config = null)
         {
-            DetectConfig = config ?? new FaceDetectConfig();
         }
-
-        public FaceDetectConfig DetectConfig { get; private set; }
 
         public FaceInfo[] Detect(Bitmap image)
         {
@@ -91,12 +85,11 @@ namespace ViewFaceCore.Core
                     }
                     int w = maxX - minX + 1, h = maxY - minY + 1;
                     float fill = (float)count / (w * h);
-                    if (w * Step < DetectConfig.FaceSize || h * Step < DetectConfig.FaceSize) continue;
+                    if (w * Step < FaceSize || h * Step < FaceSize) continue;
                     if (w > 2 * h || h > 2 * w || fill < 0.4f) continue;
                     faces.Add(new FaceInfo
                     {
-                        Location = new FaceRect { X = minX * Step, Y = minY * Step, Width = w * Step, Height = h * Step },
-                        Score = fill
+                        Location = new FaceRect { X = minX * Step, Y = minY * Step, Width = w * Step, Height = h * Step }
                     });
                 }
             return faces.ToArray();

@@ -1,8 +1,5 @@
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.HtmlMqttNotify.Components.TransData;
-using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Protocol;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -53,7 +50,6 @@ namespace MqttNotify.Tests
             Notifier.MqttNotifyMessageHandler onMessage = m => got.Add(m);
             var connected = new ManualResetEventSlim();
             Notifier.MqttNotifyConnectHandler onState = c => { if (c) connected.Set(); };
-            var publisher = new MqttFactory().CreateMqttClient();
             try
             {
                 string topic = "saas/notify/" + Guid.NewGuid().ToString("N");
@@ -71,7 +67,6 @@ namespace MqttNotify.Tests
 
                 Call("InitEvmemexMqtt");
                 Assert.True(connected.Wait(10000));
-                publisher.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).Build()).Wait();
 
                 string ordinary = "{\"toObject\":\"01\",\"outTransId\":\"o" + id + "\"}";
                 string aomentong = "{\"toObject\":\"35\",\"outTransId\":\"a" + id + "\"}";
@@ -79,11 +74,11 @@ namespace MqttNotify.Tests
                 // The subscription goes out from the Connected handler: publish until it is in place.
                 for (int i = 0; i < 10 && !seen.Contains(ordinary); i++)
                 {
-                    Publish(publisher, topic, ordinary);
+                    Publish(port, topic, ordinary);
                     while (got.TryTake(out string m, 1000)) seen += m;
                 }
                 Assert.Contains(ordinary, seen);
-                Publish(publisher, topic, aomentong);
+                Publish(port, topic, aomentong);
                 for (int i = 0; i < 20 && SqliteAccess.ExecuteScalar("select v from t_saas_cache where k = 'aomentong_a" + id + "'") == null; i++) Thread.Sleep(100);
                 Assert.Equal(aomentong, SqliteAccess.ExecuteScalar("select v from t_saas_cache where k = 'aomentong_a" + id + "'"));
             }
@@ -91,7 +86,6 @@ namespace MqttNotify.Tests
             {
                 Notifier.OnMessage -= onMessage;
                 Notifier.OnConnectStateChange -= onState;
-                publisher.Dispose();
                 var client = Notify.GetField("mqttClient", BindingFlags.NonPublic | BindingFlags.Static);
                 ((IDisposable)client.GetValue(null))?.Dispose();
                 client.SetValue(null, null);
@@ -101,9 +95,18 @@ namespace MqttNotify.Tests
             }
         }
 
-        private static void Publish(MqttClient publisher, string topic, string message)
+        /// <summary>
+        /// The cloud's side: Debian's mosquitto_pub sends the notice at QoS 1.
+        /// </summary>
+        private static void Publish(int port, string topic, string message)
         {
-            publisher.PublishAsync(new MqttApplicationMessage { Topic = topic, Payload = Encoding.UTF8.GetBytes(message), QualityOfServiceLevel = MqttQualityOfServiceLevel.AtLeastOnce }).Wait();
+            var pub = new ProcessStartInfo("mosquitto_pub", "-h 127.0.0.1 -p " + port + " -q 1 -t " + topic + " -s") { UseShellExecute = false, RedirectStandardInput = true };
+            using (Process p = Process.Start(pub))
+            {
+                p.StandardInput.Write(message);
+                p.StandardInput.Close();
+                p.WaitForExit(10000);
+            }
         }
 
         private static bool CanConnect(int port)
