@@ -18,6 +18,12 @@ namespace MqttNotify.Tests
     {
         private static readonly Type Notify = typeof(Notifier);
 
+        static MqttNotifyTests()
+        {
+            // The program has read its settings before the cloud notices start.
+            Assert.NotNull(CashRegisterApp.Common.AppConfig.Config.version);
+        }
+
         // The broker settings and the signed-in session that GetMqttAuthParams/PackageQueryParmas
         // would set from the cloud (behind the licence gate): the test puts its own in place.
         private static void Set(string field, object value)
@@ -100,13 +106,13 @@ namespace MqttNotify.Tests
         /// </summary>
         private static void Publish(int port, string topic, string message)
         {
-            var pub = new ProcessStartInfo("mosquitto_pub", "-h 127.0.0.1 -p " + port + " -q 1 -t " + topic + " -s") { UseShellExecute = false, RedirectStandardInput = true };
-            using (Process p = Process.Start(pub))
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, message);
+            using (Process p = Process.Start(new ProcessStartInfo("mosquitto_pub", "-h 127.0.0.1 -p " + port + " -q 1 -t " + topic + " -f " + file) { UseShellExecute = false }))
             {
-                p.StandardInput.Write(message);
-                p.StandardInput.Close();
                 p.WaitForExit(10000);
             }
+            File.Delete(file);
         }
 
         private static bool CanConnect(int port)
