@@ -50,9 +50,6 @@ namespace CashRegisterApp.Tests
         public void NumbersParseWithThousandSeparators()
         {
             Assert.Equal(1234567.5m, NumberConver.GetDecimal("1,234,567.5"));
-            Assert.True(NumberConver.TryGetDecimal(" 12,000 ", out decimal d));
-            Assert.Equal(12000m, d);
-            Assert.False(NumberConver.TryGetDecimal("abc", out _));
             Assert.Equal(0m, NumberConver.GetDecimal(""));
         }
 

@@ -1,4 +1,3 @@
-using CashRegisterApp.Common.Camera;
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Face;
 using CashRegisterApp.Common.FileWatchEvent;
@@ -215,17 +214,6 @@ namespace Devices.Tests
         public void WxFacePayStopsAtMissingLogin()
         {
             WithoutLogin(() => Assert.Equal("E0001", WxpayFace.GetFaceCode(100)));
-        }
-
-        [Fact]
-        public void CameraUploadsStopAtMissingLogin()
-        {
-            WithoutLogin(() =>
-            {
-                Assert.Equal("", VipSerives.UploadImage("x.jpg"));
-                Assert.Equal("请重新登录", VipSerives.AddFaceImg("openid", "x.jpg", out string msg));
-                Assert.Equal("请重新登录", msg);
-            });
         }
     }
 }

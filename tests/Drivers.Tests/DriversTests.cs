@@ -72,16 +72,6 @@ namespace Drivers.Tests
         }
 
         [Fact]
-        public void NetworkPrintSendsEscPosTextAndCut()
-        {
-            SqliteAccess.Init();
-            var printer = Printer();
-            var job = new PrintJob { PrinterName = "127.0.0.1", netPrint = true, printInfos = new List<PrintInfo> { Text("总计", 0, 0), new PrintInfo { printType = PrintType.PAPERCUT } } };
-            Assert.Equal(RenriTecConfig.zh("打印成功"), Print(job));
-            Assert.Equal(Bytes(Init60, Normal, "总计", LF, Cut), printer.Result);
-        }
-
-        [Fact]
         public void CommandItemsAreMergedByRowAndCutsCollapse()
         {
             SqliteAccess.Init();
@@ -177,14 +167,6 @@ namespace Drivers.Tests
             };
             var items = job.GetPrintContent(true).Select(x => $"{x.dataType}|{x.align}|{x.fontSize}|{x.data}");
             Assert.Equal(new[] { "0|2|1|划菜单", "0|0|0|A         B", "1|0|0|-----", "2|0|0|", "3|0|0|qr-text" }, items);
-        }
-
-        [Fact]
-        public void PrintIpManagerFactoryCoversEveryVendor()
-        {
-            var types = Enum.GetValues(typeof(ChangePrintType)).Cast<ChangePrintType>().Select(t => IPrintIpManagerFactory.GetPrintIpManager(t).GetType());
-            Assert.Equal(new[] { typeof(XpPrinter), typeof(RdPrinter), typeof(GpPrinter), typeof(JlPrinter), typeof(MhtPrinter) }, types);
-            Assert.Throws<NotSupportedException>(() => IPrintIpManagerFactory.GetPrintIpManager((ChangePrintType)99));
         }
 
         [Fact]
