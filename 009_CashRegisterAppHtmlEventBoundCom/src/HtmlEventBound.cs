@@ -1534,7 +1534,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             string lampName = getItem("selectedLampName");
             if ((string.IsNullOrEmpty(portName) && vendor != "evmemex4g" && vendor != "zhineng") || (string.IsNullOrEmpty(lampName) && vendor == "evmemex4g"))
             {
-                Lamp2.LampClose();
+                Lamp.LampClose();
                 return false;
             }
 
@@ -1544,7 +1544,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 return false;
             }
             List<TableLampInfo> infos = JsonConvert.DeserializeObject<List<TableLampInfo>>(lampCfg);
-            return Lamp2.InitLamp(vendor, portName, lampName, infos);
+            return Lamp.InitLamp(vendor, portName, lampName, infos);
         }
 
         public bool initLamp2(string vendor, string portName)
@@ -1578,7 +1578,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     if (info != null && !string.IsNullOrEmpty(info.deviceName) && getItem("lampVendor") == "zhineng")
                     {
                         Log.Write(LogType.D, "智能灯台位提醒", $"[灯控1]台位:{info.lineValue},语音:{voice}");
-                        Lamp2.tableReminder(info.deviceName, voice);
+                        Lamp.tableReminder(info.deviceName, voice);
                         return;
                     }
                 }
@@ -1645,7 +1645,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 }
 
                 string voice = openState == 0 ? getItem("closelampvoice") : getItem("lampvoice");
-                Lamp2.LampChange(channel, openState, all, delayTm, voice);
+                Lamp.LampChange(channel, openState, all, delayTm, voice);
             }
         }
 
@@ -1732,7 +1732,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         // 灯光闪烁
         public void lampBlink(int channel)
         {
-            Lamp2.LampBlink(channel);
+            Lamp.LampBlink(channel);
         }
 
         /// <summary>
@@ -1756,7 +1756,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     TableLampInfo info = infos?.Find(e => e.id == tableId);
                     if (info != null && !string.IsNullOrEmpty(info.lineValue))
                     {
-                        Lamp2.LampBlink(int.Parse(info.lineValue));
+                        Lamp.LampBlink(int.Parse(info.lineValue));
                         return;
                     }
                 }

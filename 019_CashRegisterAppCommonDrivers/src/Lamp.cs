@@ -1,3 +1,5 @@
+using CashRegisterApp.Common.Drivers.灯光控制;
+using CashRegisterApp.Common.Entity.Device;
 using CashRegisterApp.Common.LogManager;
 using System;
 using System.Collections.Generic;
@@ -24,10 +26,16 @@ namespace CashRegisterApp.Common.Drivers
         /// Guards _vendor and port setup in InitLamp and every change to lampCloseLst.
         /// </summary>
         private static object _locker = new object();
+        /// <summary>
+        /// 所选灯光（evmemex4g）与桌台灯配置，InitLamp设置
+        /// </summary>
+        private static string selectedLampName = string.Empty;
+        private static List<TableLampInfo> tableLampConfig = new List<TableLampInfo>();
 
         #region 初始化、控制、关闭
-        public static bool InitLamp(string vendor, string portName)
+        public static bool InitLamp(string vendor, string portName, string lampName, List<TableLampInfo> tableLampCfg)
         {
+            tableLampConfig = tableLampCfg;
             Log.Write(LogType.灯光控制, "设置灯光控制器型号与端口", string.Format("vendor={0} portName={1}", vendor, portName));
             // The saved Youze channel list is reloaded on every InitLamp, before the vendor is
             // chosen.
@@ -219,6 +227,11 @@ namespace CashRegisterApp.Common.Drivers
                             }
                         }
                         break;
+                    case "evmemex4g":
+                        selectedLampName = lampName;
+                        break;
+                    case "zhineng":
+                        break;
                     // An unrecognised vendor matches no case: the port is left as it was, the call
                     // still reports success, and later commands send nothing.
                     default:
@@ -236,7 +249,8 @@ namespace CashRegisterApp.Common.Drivers
         /// <param name="openState">开关</param>
         /// <param name="all">是否全部</param>
         /// <param name="lampDelayTm">延迟时间</param>
-        public static void LampChange(int channel, int openState, bool all, string lampDelayTm)
+        /// <param name="voice">语音（zhineng）</param>
+        public static void LampChange(int channel, int openState, bool all, string lampDelayTm, string voice)
         {
             // An empty vendor means InitLamp has not run or LampClose has run; every command is
             // then ignored.
@@ -272,7 +286,7 @@ namespace CashRegisterApp.Common.Drivers
             {
                 RemoveLampCloseDelayTm(channel);
             }
-            LampExec(channel, openState, all);
+            LampExec(channel, openState, all, voice);
         }
 
         /// <summary>
@@ -280,13 +294,13 @@ namespace CashRegisterApp.Common.Drivers
         /// dropped by the empty catch. The state is recorded after the write, so a failed write
         /// keeps the old record and the same request is sent again next time.
         /// </summary>
-        private static void LampExec(int channel, int openState, bool all)
+        private static void LampExec(int channel, int openState, bool all, string voice)
         {
             try
             {
                 // Several branches close the port after writing, so it is reopened here on each
-                // call.
-                if (!serialPort.IsOpen)
+                // call; the network vendors (evmemex4g, zhineng) do not use it.
+                if (_vendor != "evmemex4g" && _vendor != "zhineng" && !serialPort.IsOpen)
                 {
                     serialPort.Open();
                 }
@@ -458,6 +472,40 @@ namespace CashRegisterApp.Common.Drivers
                             }
                         }
                         break;
+                    case "evmemex4g":
+                        {
+                            if (all)
+                            {
+                                ClearLastState();
+                            }
+                            if (!all)
+                            {
+                                SaveLastState(channel, openState);
+                            }
+                            Evmemex4GLampHelper.SetLampStatus(channel, openState, all, selectedLampName, tableLampConfig);
+                            Log.Write(LogType.灯光控制, "灯光控制", "openState" + openState);
+                        }
+                        break;
+                    case "zhineng":
+                        {
+                            TableLampInfo table = tableLampConfig.FirstOrDefault(x => x.lineValue == channel.ToString());
+                            if (table == null)
+                            {
+                                Log.Write(LogType.灯光控制, "灯光控制", "未找到对应的智能灯配置，lineValue=" + channel);
+                                break;
+                            }
+                            if (all)
+                            {
+                                ClearLastState();
+                            }
+                            if (!all)
+                            {
+                                SaveLastState(channel, openState);
+                            }
+                            Evmemex4GLampHelper.SetLampStatus(openState, all, table.deviceName, voice, tableLampConfig);
+                            Log.Write(LogType.灯光控制, "灯光控制", "openState" + openState);
+                        }
+                        break;
                     default:
                         break;
                 }
@@ -541,7 +589,7 @@ namespace CashRegisterApp.Common.Drivers
             }
             try
             {
-                if (!serialPort.IsOpen)
+                if (_vendor != "evmemex4g" && _vendor != "zhineng" && !serialPort.IsOpen)
                 {
                     serialPort.Open();
                 }
@@ -648,6 +696,24 @@ namespace CashRegisterApp.Common.Drivers
                             }
                         }
                         break;
+                    case "evmemex4g":
+                        {
+                            Evmemex4GLampHelper.SetLampStatus(channel, 0, false, selectedLampName, tableLampConfig);
+                            Log.Write(LogType.灯光控制, "灯光控制", string.Format("关闭{0}路灯", channel));
+                        }
+                        break;
+                    case "zhineng":
+                        {
+                            TableLampInfo table = tableLampConfig.FirstOrDefault(x => x.lineValue == channel.ToString());
+                            if (table == null)
+                            {
+                                Log.Write(LogType.灯光控制, "灯光控制", "未找到对应的智能灯配置，lineValue=" + channel);
+                                break;
+                            }
+                            Evmemex4GLampHelper.SetLampStatus(0, false, table.deviceName, "", tableLampConfig);
+                            Log.Write(LogType.灯光控制, "灯光控制", string.Format("关闭{0}路灯", channel));
+                        }
+                        break;
                     default:
                         break;
                 }
@@ -707,10 +773,18 @@ namespace CashRegisterApp.Common.Drivers
                     {
                         LampDelayCloseExec(Convert.ToInt32(obj));
                         Thread.Sleep(1000);
-                        LampExec(Convert.ToInt32(obj), 1, false);
+                        LampExec(Convert.ToInt32(obj), 1, false, "");
                         Thread.Sleep(1000);
                     }
                 }), channel);
+        }
+
+        /// <summary>
+        /// 智能灯台位提醒
+        /// </summary>
+        public static void tableReminder(string deviceName, string voice)
+        {
+            Evmemex4GLampHelper.TableReminder(deviceName, voice);
         }
         #endregion
 

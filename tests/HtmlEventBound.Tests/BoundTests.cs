@@ -1,11 +1,15 @@
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.HtmlEventBound.Components;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using ZXing;
 
@@ -25,6 +29,7 @@ namespace HtmlEventBound.Tests
                 try { Graphics.FromHwnd(IntPtr.Zero).Dispose(); break; } catch (NotSupportedException) { System.Threading.Thread.Sleep(100); }
             }
             SqliteAccess.Init();
+            SqliteAccessMeal.Init();
             SqliteAccessPrinter.Init();
             SqliteAccessOrder.Init();
         }
@@ -106,6 +111,67 @@ namespace HtmlEventBound.Tests
             finally
             {
                 printer.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The 4G lamp cloud (https://iot-api.heclouds.com/..., one URL, lamps told apart by
+        /// device_name) served by a listener on 127.0.0.1.
+        /// </summary>
+        class LampCloud : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri("http://127.0.0.1:18931" + uri.PathAndQuery));
+        }
+
+        /// <summary>
+        /// Controller 1 on 4G lamp A (T1 on line 1), controller 2 on lamp B (T2 on line 12): each
+        /// table reaches its own lamp once, and closing one controller leaves the other working.
+        /// </summary>
+        [Fact]
+        public void TwoLampControllersKeepTheirOwnLamp()
+        {
+            var cloud = new HttpListener();
+            cloud.Prefixes.Add("http://127.0.0.1:18931/");
+            cloud.Start();
+            WebRequest.RegisterPrefix("https://iot-api.heclouds.com/", new LampCloud());
+            var got = new List<string>();
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext c = cloud.GetContext();
+                    JObject body = JObject.Parse(new StreamReader(c.Request.InputStream).ReadToEnd());
+                    lock (got) got.Add(body["device_name"] + ":" + body["params"].ToString(Formatting.None));
+                    c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{}"), 0, 2);
+                    c.Response.Close();
+                }
+            });
+            // This register is the shop's main one (as the meal auto-link decides), so the page's
+            // table switch runs here.
+            MealActionClient.defaultMainDecided = true;
+            try
+            {
+                bound.setItem("selectedLampName", "A");
+                bound.setItem("tableLampCfg", "[{\"id\":\"T1\",\"lineValue\":\"1\"}]");
+                bound.setItem("selectedLamp2Name", "B");
+                bound.setItem("tableLamp2Cfg", "[{\"id\":\"T2\",\"lineValue\":\"12\"}]");
+                Assert.True(bound.initLamp("evmemex4g", ""));
+                Assert.True(bound.initLamp2("evmemex4g", ""));
+                bound.tableLampChange("T1", 1, true);
+                bound.tableLampChange("T2", 1, true);
+                bound.initLamp("", "");
+                bound.tableLampChange("T1", 0, true);
+                bound.tableLampChange("T2", 0, true);
+                Assert.True(bound.initLamp("evmemex4g", ""));
+                bound.initLamp2("", "");
+                bound.tableLampChange("T2", 1, true);
+                bound.tableLampChange("T1", 0, true);
+                lock (got) Assert.Equal(new[] { "A:{\"sw01a\":1}", "B:{\"sw12a\":1}", "B:{\"sw12a\":0}", "A:{\"sw01a\":0}" }, got);
+            }
+            finally
+            {
+                MealActionClient.defaultMainDecided = false;
+                cloud.Close();
             }
         }
     }
