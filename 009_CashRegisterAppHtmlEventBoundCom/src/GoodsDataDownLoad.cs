@@ -123,10 +123,8 @@ namespace CashRegisterApp.HtmlEventBound.Components
         {
             try
             {
-                int lstIndex = fileName.LastIndexOf("\\");
-                int dotIndex = fileName.LastIndexOf(".");
-                // A name without a dot, or a non-numeric stem, lands in the catch.
-                return int.Parse(fileName.Substring(lstIndex + 1, dotIndex - lstIndex - 1));
+                // A non-numeric stem lands in the catch.
+                return int.Parse(Path.GetFileNameWithoutExtension(fileName.Replace('\\', '/')));
             }
             catch
             {

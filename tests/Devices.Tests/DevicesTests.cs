@@ -129,6 +129,7 @@ namespace Devices.Tests
                         var ctx = l.GetContext();
                         bodies[ctx.Request.Url.AbsolutePath] = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
                         byte[] b = Encoding.UTF8.GetBytes(replies[ctx.Request.Url.AbsolutePath]);
+                        ctx.Response.ContentLength64 = b.Length;
                         ctx.Response.OutputStream.Write(b, 0, b.Length);
                         ctx.Response.Close();
                     }
@@ -144,10 +145,15 @@ namespace Devices.Tests
             var bodies = new ConcurrentDictionary<string, string>();
             var l = Serve(new Dictionary<string, string> { { "/grpc/ai/matching", "{\"Status\":{\"Code\":1,\"Msg\":\"ok\"},\"IdentifyID\":\"id-1\",\"PluList\":[{\"Code\":\"G1\",\"Name\":\"苹果\"}]}" } }, bodies);
             string elsaRen = "{\"deviceType\":\"60\",\"deviceProducer\":\"60\"}";
-            var r = JObject.Parse(ThirdPackageMng.AiMatching(elsaRen, 350));
+            // Five in a row on kept-alive connections (the replies carry their length): each call
+            // hands its connection back.
+            for (int i = 0; i < 5; i++)
+            {
+                var r = JObject.Parse(ThirdPackageMng.AiMatching(elsaRen, 350));
+                Assert.Equal(1, (int)r["Status"]["Code"]);
+                Assert.Equal("G1", (string)r["PluList"][0]["Code"]);
+            }
             l.Close();
-            Assert.Equal(1, (int)r["Status"]["Code"]);
-            Assert.Equal("G1", (string)r["PluList"][0]["Code"]);
             var req = JObject.Parse(bodies["/grpc/ai/matching"]);
             Assert.Equal(350, (int)req["Weight"]);
             Assert.Equal(5, (int)req["MaxNum"]);

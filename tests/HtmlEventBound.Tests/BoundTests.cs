@@ -1,11 +1,16 @@
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.HtmlEventBound.Components;
+using CefSharp;
 using System;
 using System.Drawing;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using ZXing;
 
@@ -16,8 +21,15 @@ namespace HtmlEventBound.Tests
     /// </summary>
     public class BoundTests
     {
+        const string Cloud = "http://127.0.0.1:18480/";
+
         static BoundTests()
         {
+            // The cloud (saas_url.dat) on a local listener, in place before the settings first load.
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            File.WriteAllText(Path.Combine(dir, "saas_cfg.ini"), "[SAAS]\nRelease=0\ntermKey=0123456789ABCDEFFEDCBA9876543210\n");
+            string urls = "{\"SAAS_URL_TEST\":\"" + Cloud + "\",\"SAAS_URL\":\"" + Cloud + "\"}";
+            File.WriteAllText(Path.Combine(dir, "saas_url.dat"), Convert.ToBase64String(Encoding.Default.GetBytes(urls)));
             // As the network printer program does at start: open the X display (under Mono the first
             // open can fail) before the worker lays out a job.
             for (int i = 0; i < 10; i++)
@@ -107,6 +119,68 @@ namespace HtmlEventBound.Tests
             {
                 printer.Stop();
             }
+        }
+
+        class Callback : IJavascriptCallback
+        {
+            public readonly TaskCompletionSource<string> Result = new TaskCompletionSource<string>();
+            public Task<JavascriptResponse> ExecuteAsync(params object[] parms) { Result.TrySetResult((string)parms[0]); return Task.FromResult(new JavascriptResponse()); }
+            public void Dispose() { }
+        }
+
+        /// <summary>
+        /// The full goods update by zip: the cloud names a zip of info.txt and pages 1.txt, 2.txt;
+        /// the goods on sale go into t_saas_goods and the cache, the one off sale does not.
+        /// </summary>
+        [Fact]
+        public void GoodsZipDownloadLoadsGoodsOnSale()
+        {
+            var zip = new MemoryStream();
+            using (var a = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                string g = "{{\"goodsId\":{0},\"goodsName\":\"{1}\",\"barCode\":\"69{0}\",\"typeId\":\"T{2}\",\"sellState\":\"{3}\"}}";
+                var pages = new[] { "info", "{\"startTime\":\"2026-01-01 00:00:00\"}",
+                    "1", "[" + string.Format(g, 1001, "苹果", 1, "01") + "," + string.Format(g, 1002, "香蕉", 1, "01") + "," + string.Format(g, 1003, "橙子", 2, "01") + "]",
+                    "2", "[" + string.Format(g, 1004, "西瓜", 2, "01") + "," + string.Format(g, 1005, "葡萄", 2, "02") + "]" };
+                for (int i = 0; i < pages.Length; i += 2)
+                    using (var w = new StreamWriter(a.CreateEntry(pages[i] + ".txt").Open())) w.Write(pages[i + 1]);
+            }
+            var l = new HttpListener();
+            l.Prefixes.Add(Cloud);
+            l.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var ctx = l.GetContext();
+                        byte[] b = ctx.Request.Url.AbsolutePath == "/goods.zip" ? zip.ToArray() : Encoding.UTF8.GetBytes(
+                            "{\"resultCode\":\"000000\",\"totalPages\":1,\"data\":{\"useZipDownload\":true,\"zipUrl\":\"" + Cloud + "goods.zip\"}}");
+                        ctx.Response.ContentLength64 = b.Length;
+                        ctx.Response.OutputStream.Write(b, 0, b.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                bound.setItem("cache_login", "{\"cashierId\":\"C01\",\"shopId\":\"S01\",\"mchntCd\":\"M01\"}");
+                var cb = new Callback();
+                bound.updateGoodsAction(cb, true, false);
+                Assert.True(cb.Result.Task.Wait(60000));
+                Assert.Contains("\"resultCode\":\"000000\"", cb.Result.Task.Result);
+            }
+            finally
+            {
+                l.Close();
+            }
+            Assert.Equal(4L, SqliteAccess.ExecuteScalar("select count(*) from t_saas_goods"));
+            Assert.Contains("西瓜", bound.goodsDataCache_GetByCode("691004", "").Single());
+            Assert.Empty(bound.goodsDataCache_GetByCode("691005", ""));
+            Assert.Equal(2, bound.goodsDataCache_GetByQuery("T1", "", false, false, false, false, false, "").Length);
+            Assert.Contains("橙子", bound.goodsDataCache_GetByQuery("-1", "橙", false, false, false, false, false, "").Single());
         }
     }
 }

@@ -83,12 +83,14 @@ namespace EvdaRen.ElsaRenSDK.Client
             }
 
             // A non-success HTTP status or a network failure throws here and reaches the caller's
-            // catch block; the response object is not disposed.
-            HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-            byte[] data = ReadStream(httpWebResponse.GetResponseStream());
-            // Body is decoded as UTF-8; an empty body deserializes to null, so a caller can
-            // receive a null reply without an exception.
-            return JsonConvert.DeserializeObject<F>(Encoding.UTF8.GetString(data), ConverterJSON.Settings);
+            // catch block; the response is closed, so its connection goes back for the next call.
+            using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+            {
+                byte[] data = ReadStream(httpWebResponse.GetResponseStream());
+                // Body is decoded as UTF-8; an empty body deserializes to null, so a caller can
+                // receive a null reply without an exception.
+                return JsonConvert.DeserializeObject<F>(Encoding.UTF8.GetString(data), ConverterJSON.Settings);
+            }
         }
 
         /// <summary>
