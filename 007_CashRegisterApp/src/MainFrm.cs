@@ -975,17 +975,21 @@ namespace CashRegisterApp
                     return;
                 StopSmoothProgress();
                 EndLoading();
-                if ((browser.LifeSpanHandler as CefLifeSpanHandler).Page != null)
-                    (browser.LifeSpanHandler as CefLifeSpanHandler).Page.WindowState = FormWindowState.Normal;
-                this.Left = 0;
-                this.Top = 0;
-                // Switching to Maximized and then Normal raises OnResize with a shown state. That
-                // is what makes the menu and tablet windows appear once loading ends.
-                this.WindowState = FormWindowState.Maximized;
-                this.WindowState = FormWindowState.Normal;
-                this.Activate();
-                browser.Refresh();
-                browser.Focus();
+                // The page calls on the browser's thread; the window moves on its own thread.
+                this.Invoke(new Action(() =>
+                {
+                    if ((browser.LifeSpanHandler as CefLifeSpanHandler).Page != null)
+                        (browser.LifeSpanHandler as CefLifeSpanHandler).Page.WindowState = FormWindowState.Normal;
+                    this.Left = 0;
+                    this.Top = 0;
+                    // Switching to Maximized and then Normal raises OnResize with a shown state. That
+                    // is what makes the menu and tablet windows appear once loading ends.
+                    this.WindowState = FormWindowState.Maximized;
+                    this.WindowState = FormWindowState.Normal;
+                    this.Activate();
+                    browser.Refresh();
+                    browser.Focus();
+                }));
             }
         }
 

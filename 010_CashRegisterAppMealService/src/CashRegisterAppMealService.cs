@@ -82,9 +82,9 @@ namespace CashRegisterAppMealService
         {
             base.WndProc(ref m);
 
-            // 1025 is WM_USER + 1; on this message the form reloads the till list, centres itself,
-            // comes to the front and opens the till tab.
-            if (m.Msg == 1025)
+            // 0x8001 is WM_APP + 1 (Program's WM_SHOWME); on this message the form reloads the till
+            // list, centres itself, comes to the front and opens the till tab.
+            if (m.Msg == 0x8001)
             {
                 DeviceMng.ReadFromDB();
                 InitDevices();
@@ -174,7 +174,7 @@ namespace CashRegisterAppMealService
 
         private void lab_close_Click(object sender, EventArgs e)
         {
-            // Hides instead of closing, so the form and its timer keep running and message 1025
+            // Hides instead of closing, so the form and its timer keep running and message 0x8001
             // can bring it back.
             this.TopMost = false;
             this.Hide();

@@ -11,7 +11,8 @@ namespace CashRegisterAppMealService
 {
     static class Program
     {
-        private const int WM_SHOWME = 0x0401;
+        // WM_APP + 1: Mono's own messages use WM_USER + 1 (mouse enter) to WM_USER + 5
+        private const int WM_SHOWME = 0x8001;
 
         [DllImport("User32.dll", EntryPoint = "SendMessage")]
         public static extern int PostMessage(IntPtr hWnd, int Msg, int wParam, int lParam);

@@ -4,6 +4,7 @@ using CefSharp.WinForms;
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace PageExample
@@ -27,7 +28,8 @@ namespace PageExample
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             MainFrm frm = new MainFrm();
-            frm.Shown += (s, e) => frm.BeginInvoke(new Action(() => Page(frm)));
+            // The browser calls the objects on a thread of its own, not on the window's thread
+            frm.Shown += (s, e) => new Thread(() => Page(frm)).Start();
             Application.Run(frm);
             Console.WriteLine("closed");
             // The program itself ends here by killing its own process (MainFrm.KillTerminalApp).

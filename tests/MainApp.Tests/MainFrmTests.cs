@@ -13,7 +13,8 @@ namespace MainApp.Tests
     {
         /// <summary>
         /// MainFrm.OnLoad joins the parts (databases, bound objects, background services) and registers
-        /// bound with the browser; the page's calls reach it.
+        /// bound with the browser; the page's calls reach it from a thread of their own, as the browser's
+        /// do, and loadPercent(100) brings the main window on screen.
         /// </summary>
         [Fact]
         public void OnLoadRegistersBoundAndItAnswers()
@@ -25,14 +26,14 @@ namespace MainApp.Tests
 
             string registered = null;
             object answer = null;
-            int left = -1;
+            int left = -1, top = -1;
             Exception error = null;
             Thread ui = new Thread(() =>
             {
                 try
                 {
                     MainFrm frm = new MainFrm();
-                    frm.Shown += (s, e) => frm.BeginInvoke(new Action(() =>
+                    frm.Shown += (s, e) => new Thread(() =>
                     {
                         try
                         {
@@ -42,6 +43,7 @@ namespace MainApp.Tests
                             answer = Call(bound, "getItem", "mainAppTest");
                             Call(bound, "loadPercent", 100);
                             left = frm.Left;
+                            top = frm.Top;
                             Call(bound, "exit", false);
                         }
                         catch (Exception ex)
@@ -49,7 +51,7 @@ namespace MainApp.Tests
                             error = ex;
                             Application.Exit();
                         }
-                    }));
+                    }).Start();
                     Application.Run(frm);
                 }
                 catch (Exception ex)
@@ -66,6 +68,7 @@ namespace MainApp.Tests
             Assert.Equal("bound,boundAsync,payBoundAsync", registered);
             Assert.Equal("ok", answer);
             Assert.Equal(0, left);
+            Assert.Equal(0, top);
         }
 
         private static object Call(object target, string method, params object[] args)

@@ -9,10 +9,13 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Drawing;
 using System.Linq;
+using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace MealService.Tests
@@ -230,6 +233,99 @@ namespace MealService.Tests
                 CommCacheData.setItem("cache_login", MealServiceHost.Login);
             }
             Assert.Equal(JTokenType.Null, GetTable(id)["data"].Type);
+        }
+
+        /// <summary>
+        /// The meal program's device window, clicked through its own buttons and dialogs, with the
+        /// pointer entering it between the steps: both added registers show, the one set as main is
+        /// stored and shown, a deleted one goes, and the operations tab lists the change.
+        /// </summary>
+        [Fact]
+        public void DeviceWindowAddsSetsMainDeletesAndListsOperations()
+        {
+            string self = Dns.GetHostAddresses(Dns.GetHostName())[0].ToString(), other = "127.0.0.2";
+            CommCacheData.setItem("mealtables", "[{\"tableId\":\"T1\",\"tableNm\":\"A1\"}]");
+            string[] added = null, left = null;
+            string main = null, label = null, log = null;
+            Exception error = null;
+            Thread ui = new Thread(() =>
+            {
+                var frm = new CashRegisterAppMealService.CashRegisterAppMealService(false);
+                frm.Shown += (s, e) => frm.BeginInvoke(new Action(() =>
+                {
+                    try
+                    {
+                        Answer(self);
+                        Click(frm, "btn_Add_Device");
+                        Enter(frm);
+                        Answer(other);
+                        Click(Row(frm, self), "btn_Ctrl_Add");
+                        Enter(frm);
+                        added = Ips(frm);
+                        Answer(null);
+                        Click(Row(frm, self), "btn_Show");
+                        main = MealCacheData.GetItem("mainip");
+                        label = Row(frm, self).Controls.Find("lab_main", true)[0].Text;
+                        Click(Row(frm, other), "btn_Ctrl_Del");
+                        left = Ips(frm);
+                        Click(Row(frm, self), "btn_Ctrl_Del"); // back to no registers
+                        Click(frm, "btn_Log");
+                        log = frm.Controls.Find("txt_record", true)[0].Text;
+                    }
+                    catch (Exception ex) { error = ex; }
+                    frm.Close();
+                }));
+                Application.Run(frm);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ui.Join(TimeSpan.FromMinutes(1)));
+            Assert.Null(error);
+            Assert.Equal(new[] { other, self }, added);
+            Assert.Equal(self, main);
+            Assert.Equal("主机", label);
+            Assert.Equal(new[] { self }, left);
+            Assert.Contains("[" + self + "]被设置为主机", log);
+        }
+
+        /// <summary>The next dialog is answered as a user does: the IP typed in (if any), then 确定.</summary>
+        private static void Answer(string ip)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dlg == null) return;
+                timer.Dispose();
+                if (ip != null) dlg.Controls["txt_ip"].Text = ip;
+                ((Button)dlg.AcceptButton).PerformClick();
+            };
+            timer.Start();
+        }
+
+        private static void Click(Control parent, string button)
+        {
+            ((Button)parent.Controls.Find(button, true)[0]).PerformClick();
+        }
+
+        private static Control Row(Form frm, string ip)
+        {
+            return frm.Controls.Find("lab_Text", true).First(l => l.Text == ip).Parent.Parent.Parent;
+        }
+
+        private static string[] Ips(Form frm)
+        {
+            return frm.Controls.Find("lab_Text", true).Select(l => l.Text).ToArray();
+        }
+
+        /// <summary>The pointer leaves the window and comes back in.</summary>
+        private static void Enter(Form frm)
+        {
+            foreach (Point p in new[] { new Point(frm.Right + 20, frm.Bottom + 20), new Point(frm.Left + 100, frm.Top + 150) })
+            {
+                Cursor.Position = p;
+                for (int i = 0; i < 10; i++) { Thread.Sleep(30); Application.DoEvents(); }
+            }
         }
 
         [Fact]
