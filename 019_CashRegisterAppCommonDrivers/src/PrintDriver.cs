@@ -36,6 +36,12 @@ namespace CashRegisterApp.Common.Drivers
                 job.ExecDrareVex();
                 return;
             }
+            // 网络打印机：ESC/POS 发送至 ip:9100（打印机名即 IP）
+            if (job.netPrint)
+            {
+                PrintDriverEx.Print(job, true, 0);
+                return;
+            }
 
             PrintDocument doc = new PrintDocument();
             doc.PrinterSettings.PrinterName = job.PrinterName;

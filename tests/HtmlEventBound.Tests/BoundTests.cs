@@ -1,11 +1,9 @@
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.HtmlEventBound.Components;
+using Newtonsoft.Json;
 using System;
 using System.Drawing;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Xunit;
 using ZXing;
 
@@ -60,52 +58,56 @@ namespace HtmlEventBound.Tests
         }
 
         /// <summary>
-        /// netPrint "1": the job is queued for the printer's ip, and the network printer program's
-        /// worker (what CashRegisterAppNP_127.0.0.1.exe runs, here in this process) sends it as
-        /// ESC/POS to ip:9100.
+        /// netPrint "1": each receipt is queued for the printer's ip, and the network printer program's
+        /// worker (what CashRegisterAppNP_127.0.0.1.exe runs, here in this process) sends it once as
+        /// ESC/POS to ip:9100, empties the queue and logs it as printed. A reprint from the print log
+        /// (its row given back to receiptPrint, as the page does) arrives once more.
         /// </summary>
         [Fact]
-        public void NetworkReceiptReachesThePrinter()
+        public void NetworkReceiptsArriveOnceAndAreLogged()
         {
-            var printer = new TcpListener(IPAddress.Loopback, 9100);
-            printer.Start();
-            try
+            string no = DateTime.Now.ToString("MMddHHmmssfff");
+            using (var printer = new NetPrinter())
             {
-                string receipt = "{\"shopName\":\"小满奶茶店\",\"orderNo\":\"20261213001\",\"orderType\":\"01\",\"orderState\":\"02\",\"orderAmt\":\"25.00\",\"goodsNumbers\":\"2\","
-                    + "\"cashierDis\":[],\"detailList\":[{\"goodsName\":\"珍珠奶茶\",\"goodsNumber\":\"2\",\"goodsPrice\":\"12.50\",\"cashierDisPrice\":\"25.00\"}]}";
-                bound.receiptPrint("127.0.0.1", "1", 80, receipt, 1);
-                PrinterCacheData.StartPrinterExec("127.0.0.1");
-                // A printer that answers the status queries (DLE EOT n) as online, and keeps
-                // what it is sent until the worker closes the port.
-                var accept = printer.AcceptTcpClientAsync();
-                Assert.True(accept.Wait(30000), "no connection from the network printer worker");
-                var received = new MemoryStream();
-                using (TcpClient client = accept.Result)
+                foreach (string n in new[] { no + "1", no + "2" })
                 {
-                    client.ReceiveTimeout = 30000;
-                    NetworkStream stream = client.GetStream();
-                    byte[] online = { 0x16, 0x12, 0x12, 0x12 };
-                    int b;
-                    try
-                    {
-                        while ((b = stream.ReadByte()) >= 0)
-                        {
-                            received.WriteByte((byte)b);
-                            byte[] all = received.GetBuffer();
-                            long n = received.Length;
-                            if (n >= 3 && all[n - 3] == 0x10 && all[n - 2] == 0x04) stream.WriteByte(online[b - 1]);
-                        }
-                    }
-                    catch (IOException) { }
+                    bound.receiptPrint("127.0.0.1", "1", 80, "{\"shopName\":\"小满奶茶店\",\"orderNo\":\"" + n + "\",\"orderType\":\"01\",\"orderState\":\"02\",\"orderAmt\":\"25.00\",\"goodsNumbers\":\"2\","
+                        + "\"cashierDis\":[],\"detailList\":[{\"goodsName\":\"珍珠奶茶\",\"goodsNumber\":\"2\",\"goodsPrice\":\"12.50\",\"cashierDisPrice\":\"25.00\"}]}", 1);
                 }
-                string text = Encoding.GetEncoding(936).GetString(received.ToArray());
-                Assert.Contains("小满奶茶店", text);
-                Assert.Contains("20261213001", text);
-                Assert.Contains("珍珠奶茶", text);
+                PrinterCacheData.StartPrinterExec("127.0.0.1");
+                Assert.True(NetPrinter.Eventually(() => printer.Text.Contains(no + "2") && bound.readPrintJobs("127.0.0.1").Length == 0));
+                Assert.Contains("珍珠奶茶", printer.Text);
+                PrinterLog log = null;
+                foreach (string n in new[] { no + "1", no + "2" })
+                {
+                    Assert.Equal(1, printer.Count(n));
+                    log = Assert.Single(JsonConvert.DeserializeObject<PrintLogsByPageRspData>(bound.getPrintLogsByPage("{\"orderNo\":\"" + n + "\",\"pageIdx\":\"1\",\"pageSize\":\"9\"}")).data);
+                    Assert.Equal("1", log.state);
+                }
+                bound.receiptPrint(log.printer, log.net, int.Parse(log.ptsWidth), log.dataStr, 1);
+                Assert.True(NetPrinter.Eventually(() => printer.Count(no + "2") == 2 && bound.readPrintJobs("127.0.0.1").Length == 0));
+                Assert.Equal(2, printer.Count(no + "2"));
             }
-            finally
+        }
+
+        /// <summary>
+        /// Jobs the page prints straight away (not queued) to a network printer go as ESC/POS to
+        /// ip:9100, once each.
+        /// </summary>
+        [Fact]
+        public void DirectNetworkPrintsArriveOnce()
+        {
+            string no = DateTime.Now.ToString("MMddHHmmssfff");
+            using (var printer = new NetPrinter())
             {
-                printer.Stop();
+                bound.rechargePrint("127.0.0.1", "1", 80, "{\"shopName\":\"小满奶茶店\",\"mchntOrderNo\":\"R" + no + "\",\"userName\":\"王小满\",\"payAmt\":\"100.00\"}");
+                bound.preOrderNoPrint("127.0.0.1", "1", 80, "{\"shopName\":\"小满奶茶店\",\"context\":\"大厅3号桌\",\"preOrderNo\":\"P" + no + "\"}");
+                Assert.True(NetPrinter.Eventually(() => printer.Text.Contains("P" + no)));
+                Assert.Equal(1, printer.Count("R" + no));
+                Assert.Equal(1, printer.Count("P" + no));
+                Assert.Contains("王小满", printer.Text);
+                Assert.Contains("100.00", printer.Text);
+                Assert.Contains("大厅3号桌", printer.Text);
             }
         }
     }
