@@ -110,9 +110,11 @@ namespace CashRegisterApp.Common.Drivers
             }
 
             // PrintableArea is in hundredths of an inch; this gives the page height in
-            // millimetres, which is the unit every Y offset below uses.
-            PageBoundsHeight = PrintInfo.Inch2MM((int)Doc.DefaultPageSettings.PrintableArea.Height);
+            // millimetres, which is the unit every Y offset below uses. Mono leaves PrintableArea
+            // empty (a zero height never ends the pages); there the paper height stands in.
+            PageBoundsHeight = PrintInfo.Inch2MM(Doc.DefaultPageSettings.PrintableArea.Height > 0 ? (int)Doc.DefaultPageSettings.PrintableArea.Height : Doc.DefaultPageSettings.PaperSize.Height);
             Doc.Print();
+            SqliteAccessPrinterLog.UpdateLog(new PrinterLog { jobId = JobId, errorMsg = "打印完成", state = "1" });
         }
 
         /// <summary>

@@ -108,5 +108,25 @@ namespace HtmlEventBound.Tests
                 printer.Stop();
             }
         }
+
+        /// <summary>
+        /// netPrint "0": the job goes to the system print queue, here the CUPS queue POS-80C that
+        /// .ci/run sets up; its device keeps the last job it completed in /tmp/POS-80C.ps.
+        /// </summary>
+        [Fact]
+        public void LocalReceiptReachesThePrintQueue()
+        {
+            File.Delete("/tmp/POS-80C.ps");
+            Assert.Contains("POS-80C", bound.getPrinterList());
+            bound.receiptPrint("POS-80C", "0", 80, "{\"shopName\":\"小满奶茶店\",\"orderNo\":\"20261213002\",\"orderType\":\"01\",\"orderState\":\"02\",\"orderAmt\":\"12.50\",\"goodsNumbers\":\"1\","
+                + "\"cashierDis\":[],\"detailList\":[{\"goodsName\":\"珍珠奶茶\",\"goodsNumber\":\"1\",\"goodsPrice\":\"12.50\",\"cashierDisPrice\":\"12.50\"}]}", 1);
+            string job = "";
+            for (int i = 0; i < 300 && !job.Contains("%%EOF"); i++, System.Threading.Thread.Sleep(100))
+            {
+                try { job = File.ReadAllText("/tmp/POS-80C.ps"); } catch (IOException) { }
+            }
+            Assert.StartsWith("%!PS", job);
+            Assert.Contains("\"state\":\"1\"", bound.getPrintLogsByPage("{\"orderNo\":\"20261213002\",\"pageIdx\":\"1\",\"pageSize\":\"1\"}"));
+        }
     }
 }
