@@ -779,9 +779,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
 
                             Id = child.goodsId;
                             setItemGoods(Id.ToString(), Newtonsoft.Json.JsonConvert.SerializeObject(cojb));
-                            // The entry records item.goodsId, not child.goodsId, with the child's
-                            // computed count.
-                            resultIds.Add(new GoodsCountItem() { goodsCount = ccc, parentGoodsId = _parentGoodsId, goodsId = item.goodsId });
+                            resultIds.Add(new GoodsCountItem() { goodsCount = ccc, parentGoodsId = _parentGoodsId, goodsId = child.goodsId });
                         }
                     }
                     else if (_parentGoodsId > 0)

@@ -46,9 +46,9 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 var tempIndex = allReceiptPrintInfo.FindIndex(x => x.Id == "detailList.goodsName");
                 if (takeOutAddress == null)
                 {
-                    // If there is no address entry, the tail starts at the last entry whose Id
+                    // If there is no address entry, the tail starts after the last entry whose Id
                     // contains "detailList".
-                    takeOutAddressIndex = allReceiptPrintInfo.FindLastIndex(x => x.Id != null && x.Id.Contains("detailList"));
+                    takeOutAddressIndex = allReceiptPrintInfo.FindLastIndex(x => x.Id != null && x.Id.Contains("detailList")) + 1;
                 }
 
                 // The head runs up to the tail index. It keeps the main order's own item lines,
@@ -94,10 +94,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     var goodsName = subDataPrintInfo.FindIndex(x => x.Id == "detailList.goodsName");
                     var takeOutAddress1Index = subDataPrintInfo.FindIndex(x => x.Id == "takeOutAddress");
                     // This uses the same fallback as for the main order. Without an address entry,
-                    // the item range ends at the last "detailList" entry, which is left out.
+                    // the item range ends with the last "detailList" entry.
                     if (takeOutAddress1Index == -1)
                     {
-                        takeOutAddress1Index = subDataPrintInfo.FindLastIndex(x => x.Id != null && x.Id.Contains("detailList"));
+                        takeOutAddress1Index = subDataPrintInfo.FindLastIndex(x => x.Id != null && x.Id.Contains("detailList")) + 1;
                     }
 
                     // These are the entries from the sub receipt's first goods-name line up to,

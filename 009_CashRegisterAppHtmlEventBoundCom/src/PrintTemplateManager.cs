@@ -492,8 +492,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             {
                 // If the current type-3 template already matches the chosen model, the method
                 // returns early and skips seeding the built-in price tags. Otherwise currentTp_3
-                // is overwritten with that template's extraContent, which is a model key and not
-                // an id.
+                // moves to the template row of the chosen model.
                 var currentTp_3 = CacheData.getItem("currentTp_3");
                 if (!string.IsNullOrEmpty(currentTp_3))
                 {
@@ -505,7 +504,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                             return;
                         } else
                         {
-                            CacheData.setItem("currentTp_3", model.extraContent);
+                            LocalPrintTemplate.UsePriceModel(curUse);
                         }
                     }
                 }

@@ -246,9 +246,7 @@ namespace CashRegisterApp.Common.FileWatchEvent
                     if (expireMinute > 0)
                     {
                         DateTime dt = DateTime.Now;
-                        // The value is named in minutes but subtracted as seconds. For example,
-                        // expireTime "300" hides "05" orders older than 300 seconds.
-                        dt = dt.AddSeconds(0 - expireMinute);
+                        dt = dt.AddMinutes(0 - expireMinute);
                         string sCompareTime = dt.ToString("yyyy-MM-dd HH:mm:ss");
                         list2 = list2.Where(e => sCompareTime.CompareTo(e.updateTm) < 0).ToList();
                     }

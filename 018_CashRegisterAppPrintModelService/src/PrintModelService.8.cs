@@ -177,15 +177,12 @@ namespace CashRegisterApp.PrintModelService.Components
             // 赠送金额详细
             if (data.freeGoodsList != null)
             {
-                // Inserts a header row ("商品名称/数量/金额") ahead of the goods. The header sets
-                // goodsNumber and totalGoodsPrice, but the loop reads freeGoodsNumber and
-                // freeGoodsPrice, so those two header cells come from whatever defaults
-                // SaleGoodsInfo gives them.
+                // Inserts a header row ("商品名称/数量/金额") ahead of the goods.
                 data.freeGoodsList.Insert(0, new SaleGoodsInfo()
                 {
                     goodsName = "商品名称",
-                    goodsNumber = "数量",
-                    totalGoodsPrice = "金额"
+                    freeGoodsNumber = "数量",
+                    freeGoodsPrice = "金额"
                 });
                 ex.freeGoodsList = "";
                 foreach (var item in data.freeGoodsList)
@@ -200,13 +197,12 @@ namespace CashRegisterApp.PrintModelService.Components
             //退单详细
             if (data.backGoodsList != null)
             {
-                // Same header insertion as for free goods. The loop reads backGoodsNumber and
-                // backGoodsPrice, not the header's fields.
+                // Same header insertion as for free goods.
                 data.backGoodsList.Insert(0, new SaleGoodsInfo()
                 {
                     goodsName = "商品名称",
-                    goodsNumber = "数量",
-                    totalGoodsPrice = "金额"
+                    backGoodsNumber = "数量",
+                    backGoodsPrice = "金额"
                 });
                 ex.backGoodsList = "";
                 foreach (SaleGoodsInfo item in data.backGoodsList)

@@ -80,13 +80,15 @@ namespace Devices.Tests
         public void CallMealCodeServicePushesQueueAndCallsCompletedOrder()
         {
             SqliteAccess.Init();
-            CallMealCodeService.Initialize(2);
+            // Finished orders show for 5 minutes.
+            CallMealCodeService.Initialize(2, "{\"expireTime\":\"5\"}");
             string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             CallMealCodeService.CallMealMessage(JsonConvert.SerializeObject(new[]
             {
                 new NotifyOrderInfo { orderNo = "A1", mealCode = "101", status = "03", totalNumber = 3, updateTm = now },
                 new NotifyOrderInfo { orderNo = "A2", mealCode = "102", status = "03", totalNumber = 4, updateTm = now },
                 new NotifyOrderInfo { orderNo = "A3", mealCode = "103", status = "05", totalNumber = 1, updateTm = now },
+                new NotifyOrderInfo { orderNo = "A4", mealCode = "104", status = "05", totalNumber = 1, updateTm = DateTime.Now.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss") },
             }));
             using (var client = Connect(46969))
             {
@@ -96,7 +98,7 @@ namespace Devices.Tests
                 var snap = JObject.Load(reader);
                 Assert.Equal(2, (int)snap["workOrderCount"]);
                 Assert.Equal(14.0, (double)snap["waitTime"]);
-                Assert.Equal("103", (string)snap["getList"].Single()["mealCode"]);
+                Assert.Equal(new[] { "103", "104" }, snap["getList"].Select(o => (string)o["mealCode"]));
 
                 // The kitchen finishing A1 drops its order number in the queue folder.
                 File.WriteAllText(Path.Combine(CallMealCodeService.KdsCompleteQueueDir, Guid.NewGuid() + ".dat"), "A1");
@@ -104,7 +106,7 @@ namespace Devices.Tests
                 do { reader.Read(); call = JObject.Load(reader); } while (call["voiceCallInfo"].Type == JTokenType.Null);
                 Assert.Equal("A1", (string)call["voiceCallInfo"]["orderNo"]);
                 Assert.Equal(1, (int)call["workOrderCount"]);
-                Assert.Equal(2, call["getList"].Count());
+                Assert.Equal(3, call["getList"].Count());
             }
         }
     }

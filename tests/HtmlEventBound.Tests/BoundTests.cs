@@ -1,8 +1,14 @@
 using CashRegisterApp.Common.DataAccess;
+using CashRegisterApp.Common.Tools;
 using CashRegisterApp.HtmlEventBound.Components;
+using CashRegisterApp.HtmlMqttNotify.Components.TransData;
+using CashRegisterApp.PrintModelService.Components;
+using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -57,6 +63,66 @@ namespace HtmlEventBound.Tests
             bound.offLineOrderPush("TO202612130001", "{\"orderAmt\":\"12.50\"}", "0");
             Assert.Equal(new[] { "{\"orderAmt\":\"12.50\"}" }, bound.offLineOrderQuery("TO202612130001"));
             Assert.Equal(new[] { "" }, bound.offLineOrderQuery("TO-missing"));
+        }
+
+        /// <summary>
+        /// A stock push for a main spec item with stock conversion (4 to 1): the page is told to
+        /// refresh the spec child with the child's count.
+        /// </summary>
+        [Fact]
+        public void SetGoodsCountRefreshesTheSpecChild()
+        {
+            string goods = "{{\"goodsId\":{0},\"parentGoodsId\":1700,\"typeId\":\"T1\",\"isMainSpecGoods\":\"{1}\",\"confSpecGoods\":\"0\",\"hasSpecStockConvert\":1,\"specStockConvert\":4,\"warehouse\":[]}}";
+            bound.goodsDataCacheSet(1701, 0, "T1", "", "", "", "", false, false, 0, "0", string.Format(goods, 1701, 1));
+            bound.goodsDataCacheSet(1702, 0, "T1", "", "", "", "", false, false, 0, "0", string.Format(goods, 1702, 0));
+            var refresh = bound.setGoodsCount(new List<GoodsCountItem> { new GoodsCountItem { goodsId = 1701, goodsCount = 10 } });
+            Assert.Contains(refresh, r => r.goodsId == 1702 && r.goodsCount == 2.5 && r.parentGoodsId == 1700);
+        }
+
+        /// <summary>
+        /// The price tag last chosen (priceModelName) is the template row in use after the next
+        /// start's template step.
+        /// </summary>
+        [Fact]
+        public void PriceTagTemplateInUseSurvivesARestart()
+        {
+            new IniHelper(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "saas_cfg.ini")).WriteIniFile("saas", "termKey", "0123456789ABCDEFFEDCBA9876543210");
+            bound.setItem("cache_login", "{\"cashierId\":\"C01\",\"shopId\":\"S01\",\"mchntCd\":\"M01\"}");
+            PrintTemplateManager.Init();
+            bound.usePriceModel("priceModel_Sys1");
+            bound.setItem("priceModelName", "priceModel_Sys2");
+            PrintTemplateManager.Init();
+            Assert.Equal("priceModel_Sys2", LocalPrintTemplate.Get(bound.getItem("currentTp_3"))?.extraContent);
+        }
+
+        /// <summary>
+        /// A group order's receipt on a template without an address item, whose goods-name
+        /// heading names its field (as the template editor saves it): each guest's items, last
+        /// cell included, under that guest's heading.
+        /// </summary>
+        [Fact]
+        public void GroupReceiptHoldsEveryGuestsItems()
+        {
+            var models = JsonConvert.DeserializeObject<List<PrintModel>>(CacheData.GetModelJSON("1"));
+            models.First(m => m.ShowTxt == "品名").Id = "detailList.goodsName";
+            CacheData.SavePrintModel("1", "", models);
+            try
+            {
+                var guests = new[] { new[] { "珍珠奶茶", "2", "11.00" }, new[] { "芒果布丁", "3", "12.00" }, new[] { "椰果", "4", "13.00" } };
+                Func<string[], string> order = g => "{\"orderNo\":\"G1\",\"orderType\":\"01\",\"orderState\":\"02\",\"goodsNumbers\":\"1\",\"cashierDis\":[],\"detailList\":[{\"goodsName\":\""
+                    + g[0] + "\",\"goodsNumber\":\"" + g[1] + "\",\"cashierDisPrice\":\"" + g[2] + "\"}]";
+                string receipt = order(guests[0]) + ",\"subData\":[" + order(guests[1]) + "}," + order(guests[2]) + "}]}";
+                var lines = new PrintJobsCreate().receiptPrint("p", "1", 80, receipt, 1)[0].printInfos.Select(p => p.Content).ToList();
+                var heads = new[] { "1号拼友", "2号拼友", "3号拼友", "合计数量" }.Select(h => lines.FindIndex(l => l.Contains(h))).ToList();
+                for (int i = 0; i < 3; i++)
+                {
+                    foreach (string cell in guests[i]) Assert.InRange(lines.IndexOf(cell), heads[i], heads[i + 1]);
+                }
+            }
+            finally
+            {
+                CacheData.removeItem("printModelJSON_Receipt80");
+            }
         }
 
         /// <summary>

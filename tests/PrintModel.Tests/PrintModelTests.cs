@@ -112,6 +112,27 @@ namespace PrintModel.Tests
         }
 
         [Fact]
+        public void ShiftReportGiftAndReturnListsHaveHeaderCells()
+        {
+            string list = "{{\"Id\":\"{0}\",\"Show\":true,\"Y\":{1},\"MaxWidth\":299,\"FontSize\":9,\"SubModels\":["
+                + "{{\"Id\":\"{0}.goodsName\",\"ShowTxt\":\"[a]\",\"Show\":true,\"MaxWidth\":100,\"FontSize\":9}},"
+                + "{{\"Id\":\"{0}.goodsNumber\",\"ShowTxt\":\"[b]\",\"Show\":true,\"X\":100,\"MaxWidth\":100,\"FontSize\":9}},"
+                + "{{\"Id\":\"{0}.totalGoodsPrice\",\"ShowTxt\":\"[c]\",\"Show\":true,\"X\":200,\"MaxWidth\":99,\"FontSize\":9}}]}}";
+            string model = "[" + string.Format(list, "freeGoodsList", 0) + "," + string.Format(list, "backGoodsList", 60) + "]";
+            string data = JsonConvert.SerializeObject(new
+            {
+                title = "交班单",
+                freeGoodsList = new[] { new { goodsName = "可乐", freeGoodsNumber = "1", freeGoodsPrice = "3.00" } },
+                backGoodsList = new[] { new { goodsName = "雪碧", backGoodsNumber = "2", backGoodsPrice = "6.00" } },
+            });
+
+            List<string> lines = Lines(new PrintModelService().LogOutPrint("127.0.0.1", "1", 80, data, model)[0]);
+            // Each list's header row reads 商品名称/数量/金额.
+            Assert.Equal(2, lines.Count(l => l == "数量"));
+            Assert.Equal(2, lines.Count(l => l == "金额"));
+        }
+
+        [Fact]
         public void ReceiptPreviewRendersAtThePaperWidth()
         {
             PrintJob job = new PrintModelService().ReceiptPrint("127.0.0.1", "1", 80, Receipt(), 1)[0];
