@@ -242,7 +242,8 @@ namespace CashRegisterApp.PrintModelService.Components
 
         /// <summary>
         /// The kitchen slip is laid out by 009's PrintJobsCreate, which reads each element by Id
-        /// for its Show flag and font size.
+        /// for its Show flag and font size; each goods column shown takes its header from the
+        /// element Id + "Title" (the total price column from goodsAmtTitle).
         /// </summary>
         private static PrintModel[] KitchenModel(int w)
         {
@@ -253,9 +254,12 @@ namespace CashRegisterApp.PrintModelService.Components
                 Txt("mealCode", "取餐号：[取餐号]", 50, w, 12),
                 Txt("termName", "桌台：[桌台]", 75, w, 12),
                 Txt("cashierName", "收银员：[收银员]", 100, w),
-                Txt("goodsName", "[商品名称]", 120, w, 12),
-                Txt("goodsPractice", "[做法]", 145, w),
-                Txt("userMemo", "备注：[备注]", 165, w),
+                Txt("goodsNameTitle", "品名", 120, w / 2),
+                Txt("goodsNumberTitle", "数量", 120, w - w / 2, 9, PrintTextAlign.Right, w / 2),
+                Txt("goodsName", "[商品名称]", 140, w / 2, 12),
+                Txt("goodsNumber", "[数量]", 140, w - w / 2, 12, PrintTextAlign.Right, w / 2),
+                Txt("goodsPractice", "[做法]", 165, w),
+                Txt("userMemo", "备注：[备注]", 185, w),
             };
         }
 

@@ -117,8 +117,8 @@ namespace CashRegisterApp.Common.Drivers
 
         /// <summary>
         /// Called once per page. row (items already drawn) and index (pages already emitted) are
-        /// kept on the instance, so each call resumes where the previous page stopped. Neither is
-        /// reset, so one instance should print one document.
+        /// kept on the instance, so each call resumes where the previous page stopped. Both are
+        /// reset after the last page, so the instance can print again.
         /// </summary>
         private void Doc_PrintPage(object sender, PrintPageEventArgs e)
         {
@@ -188,9 +188,7 @@ namespace CashRegisterApp.Common.Drivers
                             }
                             else
                             {
-                                // Lines are drawn at their raw coordinates without the page
-                                // offset, so they only land correctly on the first page.
-                                g.DrawLine(pen, p.Start, p.End);
+                                g.DrawLine(pen, p.Start.X, p.Start.Y - index * PageBoundsHeight, p.End.X, p.End.Y - index * PageBoundsHeight);
                             }
                             break;
                         case PrintType.IMAGE:
@@ -216,6 +214,8 @@ namespace CashRegisterApp.Common.Drivers
                     }
                 }
                 e.HasMorePages = false;
+                index = 0;
+                row = 0;
             }
 
             Log.Write(LogType.DEVICE, PrinterName, "打印完成！共打印元素[" + (printInfos == null ? 0 : printInfos.Count).ToString() + "]项");
@@ -508,8 +508,8 @@ namespace CashRegisterApp.Common.Drivers
                                     }
                                 }
 
-                                // index stays 0 unless a printed page has run first on this
-                                // instance. After that, text is shifted up out of view.
+                                // index is 0 here: it is reset after a printed document's
+                                // last page.
                                 g.DrawString(p.Content, font, brush, p.StartF.X, p.StartF.Y - index * PageBoundsHeight);
                             }
 

@@ -14,7 +14,7 @@ namespace HtmlEventBound.Tests
     /// <summary>
     /// Calls the page's bound object as the page does, after the databases MainFrm opens at start.
     /// </summary>
-    public class BoundTests
+    public partial class BoundTests
     {
         static BoundTests()
         {
