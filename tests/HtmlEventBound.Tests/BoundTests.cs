@@ -24,7 +24,7 @@ namespace HtmlEventBound.Tests
     /// <summary>
     /// Calls the page's bound object as the page does, after the databases MainFrm opens at start.
     /// </summary>
-    public class BoundTests
+    public partial class BoundTests
     {
         const string Cloud = "http://127.0.0.1:18480/";
 
