@@ -368,10 +368,9 @@ namespace CashRegisterAppMealService
                     // packages. Any other value sends the whole order as a single slip.
                     if (printType == "01")
                     {
-                        // This loop walks data2.detailList, not the filtered printJson2, so in
-                        // per-dish mode dishes blocked by canPrint "0" are still printed. Only the
-                        // whole-order branch uses the filtered JSON.
-                        foreach (KitChenGoodsComplateBeans bean in data2.detailList)
+                        // This loop walks the filtered printJson2, so dishes blocked by canPrint
+                        // "0" are left off here too.
+                        foreach (KitChenGoodsComplateBeans bean in JsonConvert.DeserializeObject<KitChenGoodsComplatePrintData>(printJson2).detailList)
                         {
                             if (bean.pkgList != null && bean.pkgList.Length > 0)
                             {
@@ -486,7 +485,7 @@ namespace CashRegisterAppMealService
                         if (devicetype == "3")
                         {
                             // 设备类型3为本地打印，需直接调用打印接口。
-                            string tempRet = KdsPrint(appSn, order, data2);
+                            string tempRet = KdsPrint(appSn, order, JsonConvert.DeserializeObject<KitChenGoodsComplatePrintData>(printJson2));
                             if (!string.IsNullOrEmpty(tempRet))
                             {
                                 kdsPrintJsonList.Add(tempRet);
@@ -494,9 +493,7 @@ namespace CashRegisterAppMealService
                         }
                         else
                         {
-                            // The whole-order slip for a network or driver printer is the filtered
-                            // JSON. The local path at device type "3" passes data2, which is the
-                            // unfiltered object.
+                            // The whole-order slip, local or not, is the filtered JSON.
                             new HtmlEventBound().dishComplatePrint(deivce_no, devicetype, call_times, paper_width, printJson2, true);
                         }
                     }

@@ -150,9 +150,10 @@ namespace CashRegisterAppMealService
                         }
 
                         KDSOrderDetail detail = order.detailList[i].packageDetailList[j];
-                        // Package items do not get detailNo set here. A new entry with no detailNo
-                        // is then appended on every call and never matched again.
+                        // A new entry gets its detailNo here, as in the normal branch, so the next
+                        // call finds this item's earlier prints.
                         FinishOrderKdsDetail printDetail = GetValueFromKdsDetailData(printedData, ((!string.IsNullOrEmpty(detail.thirdDetailNo)) ? detail.thirdDetailNo : detail.detailNo.ToString()));
+                        printDetail.detailNo = ((!string.IsNullOrEmpty(detail.thirdDetailNo)) ? detail.thirdDetailNo : detail.detailNo.ToString());
                         printDetail.goodsUnit = detail.stockZhUnit;
                         // Already printed quantity is subtracted, so only the increase since the
                         // last slip is printed. Example: made 3, printed 2 gives 1 on this slip,
@@ -644,13 +645,11 @@ namespace CashRegisterAppMealService
                         if (overPlus <= d.dishWaitTranferCount)
                         {
                             dishWaitTranferCount = overPlus;
+                            overPlus = 0;
                         }
                         else
                         {
                             dishWaitTranferCount = d.dishWaitTranferCount;
-                            // overPlus is only reduced when it goes beyond a bucket. When it fits,
-                            // the bucket takes all of it but overPlus keeps its value, so the next
-                            // check can assign the same amount again.
                             overPlus -= d.dishWaitTranferCount;
                         }
                     }
@@ -659,6 +658,7 @@ namespace CashRegisterAppMealService
                         if (overPlus <= d.dishWaitMakeCount)
                         {
                             dishWaitMakeCount = overPlus;
+                            overPlus = 0;
                         }
                         else
                         {

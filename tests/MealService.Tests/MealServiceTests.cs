@@ -2,12 +2,14 @@ using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.NetWork;
 using CashRegisterApp.Common.Tools;
+using CashRegisterApp.Common.TransData.KDS.Models;
 using CashRegisterApp.HtmlEventBound.Components;
 using CashRegisterApp.MealService.Components;
 using CashRegisterAppMealService;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
@@ -54,6 +56,12 @@ namespace MealService.Tests
             MealCacheData.SetItemCache("tableJsonData", "");
 
             Assert.NotNull(Config.appSn); // the settings' static load (about 10 s under Mono) before the services
+            // The main program's windows have the X display open before a KDS slip is laid out
+            // (under Mono the first open can fail).
+            for (int i = 0; i < 10; i++)
+            {
+                try { System.Drawing.Graphics.FromHwnd(IntPtr.Zero).Dispose(); break; } catch (NotSupportedException) { Thread.Sleep(100); }
+            }
 
             MainAppServiceManger.OnOrder += Orders.Add;
             MainAppServiceManger.Init();
@@ -109,6 +117,77 @@ namespace MealService.Tests
         private static string NewId()
         {
             return "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        private static JObject Kds(string action, string request)
+        {
+            return JObject.Parse(HttpClientHelper.PostAsync(MealServiceHost.KdsUrl + action + ".action", request, 10000).Result);
+        }
+
+        /// <summary>A finished sale as the register syncs it to the KDS store; returns its number.</summary>
+        private static string SeedOrder(string details)
+        {
+            string no = "9" + (DateTime.Now.Ticks % 100000000000).ToString("D11"), now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            KdsCacheData.SaveSyncOrders(new List<FinishOrder> { new FinishOrder { orderNo = no, orderState = "03", src = "1", ver = "1", orderTm = now,
+                orderCxt = "{\"orderNo\":\"" + no + "\",\"orderAmt\":\"0\",\"orderDisAmt\":\"0\",\"payAmt\":\"0\",\"isMealOrder\":\"0\",\"finshTm\":\"" + now + "\",\"detailList\":[" + details.Replace("#", no) + "]}" } });
+            return no;
+        }
+
+        [Fact]
+        public void DishesMovedToATableKeepTheirKdsCountsOnce()
+        {
+            // 2 of 4 made, 2 waiting transfer; 2 of 5 made, 1 waiting transfer, 2 waiting to be made
+            string no = SeedOrder("{\"thirdDetailNo\":\"a#\",\"goodsNumber\":\"4\"},{\"thirdDetailNo\":\"b#\",\"goodsNumber\":\"5\"}");
+            Kds("updateKDSDishFinishState", "{\"appSn\":\"KDS01\",\"orderNo\":\"" + no + "\",\"dishOperateList\":[{\"thirdDetailNo\":\"a" + no + "\",\"dishCompleteCount\":2,\"dishWaitTranferCount\":2},"
+                + "{\"thirdDetailNo\":\"b" + no + "\",\"dishCompleteCount\":2,\"dishWaitTranferCount\":1,\"dishWaitMakeCount\":2}]}");
+            // 3 and 4 of them move to a table
+            string id = NewId();
+            SetTable(id, "{\"tableId\":\"" + id + "\",\"thirdOrderNo\":\"T" + no + "\",\"mealCode\":\"0000\",\"statusInfo\":{\"seatStatus\":\"03\"},\"orderlist\":["
+                + "{\"thirdDetailNo\":\"x" + no + "\",\"goodsId\":\"1\",\"goodsPrice\":\"0\",\"goodsNumber\":\"3\",\"sendThirdDetailNo\":\"a" + no + "\"},"
+                + "{\"thirdDetailNo\":\"y" + no + "\",\"goodsId\":\"2\",\"goodsPrice\":\"0\",\"goodsNumber\":\"4\",\"sendThirdDetailNo\":\"b" + no + "\"}]}");
+
+            // the screen's refresh stores the moved dishes' progress under the table's order
+            Kds("getKDSOrderList", "{\"appSn\":\"KDS01\"}");
+            var kept = JObject.Parse(KdsCacheData.GetFinishOrderWithNoneOrderCxtByNo("", "T" + no).res1)["KdsDetail2"];
+            Assert.Equal(new[] { 3.0, 4.0 }, kept.Select(d => (double)d["dishCompleteCount"] + (double)d["dishWaitTranferCount"] + (double)d["dishWaitMakeCount"] + (double)d["dishPeiCount"]));
+        }
+
+        [Fact]
+        public void SetMealItemsOnACompletionSlipPrintOnce()
+        {
+            // a KDS older than 2.0.0, printing to a network printer
+            CommCacheData.setItem("kitchenPrint_KDS02", "{\"_deviceType\":\"1\",\"_deviceIp\":\"127.0.0.2\",\"_deviceName\":\"\",\"_beepTimes\":\"\",\"_paperWidth\":\"80\"}");
+            Kds("getKDSOrderList", "{\"appSn\":\"KDS02\"}");
+            string no = SeedOrder("{\"detailNo\":\"1\",\"thirdDetailNo\":\"p#\",\"goodsName\":\"套餐\",\"isPackageGoods\":\"1\",\"packageDetailList\":[{\"detailNo\":\"2\",\"thirdDetailNo\":\"c#\",\"goodsName\":\"鸡腿\",\"goodsNumber\":\"2\"}]},"
+                + "{\"detailNo\":\"3\",\"thirdDetailNo\":\"n#\",\"goodsName\":\"面\",\"goodsNumber\":\"3\"}");
+            // the KDS finishes the order, set meal included; each later count change prints a slip
+            // again, and the set meal's item, printed in full once, has nothing more to print
+            Kds("completeKDSOrder", "{\"appSn\":\"KDS02\",\"orderNo\":\"" + no + "\"}");
+            PrinterCacheData.ClearPrinterJobByIp("127.0.0.2");
+            for (int made = 1; made <= 2; made++)
+            {
+                Kds("updateKDSDishFinishState", "{\"appSn\":\"KDS02\",\"orderNo\":\"" + no + "\",\"dishOperateList\":[{\"thirdDetailNo\":\"n" + no + "\",\"dishCompleteCount\":" + made + "}]}");
+                string jobs = string.Join("\n", PrinterCacheData.ReadPrinterJobByIp("127.0.0.2"));
+                PrinterCacheData.ClearPrinterJobByIp("127.0.0.2");
+                Assert.Equal(made == 1, jobs.Contains("鸡腿"));
+            }
+        }
+
+        [Fact]
+        public void DishesTheKdsMarksNotToPrintAreLeftOffTheSlip()
+        {
+            // a KDS of 2.0.0 printing on its own printer, a slip per dish ("01") or per order
+            CommCacheData.setItem("kitchenPrint_KDS03", "{\"_deviceType\":\"3\",\"_deviceIp\":\"\",\"_deviceName\":\"\",\"_beepTimes\":\"\",\"_paperWidth\":\"80\"}");
+            Kds("getKDSOrderList", "{\"appSn\":\"KDS03\",\"version\":\"2.0.0\"}");
+            foreach (string printType in new[] { "01", "00" })
+            {
+                string no = SeedOrder("{\"thirdDetailNo\":\"a#\",\"goodsName\":\"Noodles\"},{\"thirdDetailNo\":\"b#\",\"goodsName\":\"Rice\"}");
+                var rsp = Kds("updateKDSDishFinishState", "{\"appSn\":\"KDS03\",\"orderNo\":\"" + no + "\",\"printType\":\"" + printType + "\",\"dishOperateList\":["
+                    + "{\"thirdDetailNo\":\"a" + no + "\",\"dishCompleteCount\":1,\"canPrint\":\"1\"},{\"thirdDetailNo\":\"b" + no + "\",\"dishCompleteCount\":1,\"canPrint\":\"0\"}]}");
+                string slip = (string)rsp["data"]["printJson"];
+                Assert.Contains("Noodles", slip);
+                Assert.DoesNotContain("Rice", slip);
+            }
         }
 
         [Fact]
