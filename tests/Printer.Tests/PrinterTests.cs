@@ -2,6 +2,7 @@ using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.HtmlEventBound.Components;
 using CashRegisterApp.PrintModelService.Components;
 using CashRegisterAppPrinter;
+using HtmlEventBound.Tests;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -119,6 +120,29 @@ namespace Printer.Tests
                 Assert.Contains("单号：[单号]", texts);
                 Assert.Equal(PrintModel.MM2Inch(80), Get<Panel>(frm, "pnl_Model_Back").Width);
                 Assert.Equal("门店名称", Row(frm, "shopName").Model.Name);
+            }
+        }
+
+        /// <summary>
+        /// The test print, on the sample data the page's initTemplate caches from pts/preview.json,
+        /// goes to the receipt printer 127.0.0.1 over the network.
+        /// </summary>
+        [Fact]
+        public void TestPrintReachesTheNetworkReceiptPrinter()
+        {
+            string id = Store("1", "测试小票" + Guid.NewGuid().ToString("N"), Receipt());
+            var bound = new CashRegisterApp.HtmlEventBound.Components.HtmlEventBound();
+            bound.setItem(CacheData.receiptPrinter, "127.0.0.1");
+            bound.setItem(CacheData.receiptPrintType, "1");
+            bound.initTemplate();
+            Assert.True(NetPrinter.Eventually(() => bound.getItem("preview_1") != ""));
+            var order = Newtonsoft.Json.Linq.JObject.Parse(bound.getItem("preview_1"));
+            using (var printer = new NetPrinter())
+            using (PrintModelConfig frm = Open("1", "测试小票", id))
+            {
+                Call(frm, "btn_printTest_Click", frm, EventArgs.Empty);
+                Assert.True(NetPrinter.Eventually(() => printer.Text.Contains((string)order["orderNo"])));
+                Assert.Contains((string)order["detailList"][0]["goodsName"], printer.Text);
             }
         }
 
