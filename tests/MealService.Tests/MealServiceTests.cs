@@ -10,8 +10,8 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
@@ -63,7 +63,7 @@ namespace MealService.Tests
             // (under Mono the first open can fail).
             for (int i = 0; i < 10; i++)
             {
-                try { System.Drawing.Graphics.FromHwnd(IntPtr.Zero).Dispose(); break; } catch (NotSupportedException) { Thread.Sleep(100); }
+                try { Graphics.FromHwnd(IntPtr.Zero).Dispose(); break; } catch (NotSupportedException) { Thread.Sleep(100); }
             }
 
             MainAppServiceManger.OnOrder += Orders.Add;
