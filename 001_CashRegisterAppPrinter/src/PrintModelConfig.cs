@@ -107,6 +107,10 @@ namespace CashRegisterAppPrinter
             Log.OpenStatus(AppConfig.Config.logStatus);
             SqliteAccess.Init();
             GetPrinterName();
+            if (printModels == null)
+            {
+                return;
+            }
 
 
             LoadUnitAndFisrtModels();
@@ -825,7 +829,7 @@ namespace CashRegisterAppPrinter
                 // The image is reloaded only for an editable user image whose placeholder is still
                 // visible or whose path has changed, which avoids reading the file again on every
                 // selection.
-                if (!model.UnEdit && model.ImageType == PrintModelImageType.User && !string.IsNullOrWhiteSpace(model.Context) && curModelControl.Controls.Count > 0 && !curModelControl.Controls[0].Visible && curModelControl.Controls[0].Text != model.Context)
+                if (!model.UnEdit && model.ImageType == PrintModelImageType.User && !string.IsNullOrWhiteSpace(model.Context) && curModelControl.Controls.Count > 0 && (curModelControl.Controls[0].Visible || curModelControl.Controls[0].Text != model.Context))
                 {
                     try
                     {
