@@ -68,7 +68,20 @@ namespace CashRegisterAppPrinter
                 if (process.Id != current.Id)
                 {
                     //Make sure that the process is running from the exe file. 
-                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
+                    string fileName;
+                    try
+                    {
+                        fileName = process.MainModule.FileName;
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        continue;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        continue;
+                    }
+                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == fileName)
                     {
                         //Return the other process instance.  
                         return process;
