@@ -295,6 +295,7 @@ namespace CashRegisterAppPrinter
             //选择Logo图片
             OpenFileDialog openFileFrm = new OpenFileDialog();
             openFileFrm.Filter = Config.zh("图片|*.jpg;*.jpeg;*.bmp;*.png;");
+            openFileFrm.RestoreDirectory = true;
             if (openFileFrm.ShowDialog() != DialogResult.OK)
             {
                 return;
