@@ -137,7 +137,7 @@ namespace CashRegisterApp.Common.Tools
             }
             catch
             {
-                return new byte[1024];
+                throw;
             }
         }
 
