@@ -22,7 +22,7 @@ namespace CashRegisterApp.Common.Tools
             var tmpFile = md5Code + ".tmp";
             try
             {
-                fs = new FileStream(Path.GetDirectoryName(fileName) + tmpFile, FileMode.OpenOrCreate);
+                fs = new FileStream(Path.Combine(Path.GetDirectoryName(fileName), tmpFile), FileMode.OpenOrCreate);
                 var objReq = (HttpWebRequest)WebRequest.Create(url);
                 //设置续传数据大小（如果是续传，请使用objReq.AddRange(cacheFileSize，cacheFileSize+100);）
                 var needReadSize = (fs.Length > cacheFileSize) ? (int)fs.Length - cacheFileSize : 0;
@@ -50,7 +50,7 @@ namespace CashRegisterApp.Common.Tools
                 try
                 {
                     File.Delete(fileName);
-                    File.Move(Path.GetDirectoryName(fileName) + tmpFile, fileName);
+                    File.Move(Path.Combine(Path.GetDirectoryName(fileName), tmpFile), fileName);
                     bDownloadSuccess = true;
                 }
                 catch
@@ -221,6 +221,7 @@ namespace CashRegisterApp.Common.Tools
                         bytesRead = responseStream.Read(buffer, 0, buffer.Length);
                     }
 
+                    memStream.Position = 0;
                     return ZipImage(memStream, maxSize, fileName);
                 }
                 else//直接保存原文件
@@ -360,8 +361,7 @@ namespace CashRegisterApp.Common.Tools
                     }
                     rate = midRate;
                 }
-                srcImage = Image.FromStream(ms);
-                srcImage.Save(fileName);
+                File.WriteAllBytes(fileName, ms.ToArray());
 
                 return true;
             }
