@@ -95,7 +95,7 @@ namespace CashRegisterApp.Common.Tools
                 {
                     string name = Path.GetFileName(file);
                     string dest = Path.Combine(destFolder, name);
-                    File.Copy(file, dest);//复制文件
+                    File.Copy(file, dest, true);//复制文件
                 }
                 //得到原文件根目录下的所有文件夹
                 string[] folders = Directory.GetDirectories(sourceFolder);
