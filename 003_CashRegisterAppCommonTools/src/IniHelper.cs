@@ -24,7 +24,7 @@ namespace CashRegisterApp.Common.Tools
 
             // 确保目录存在
             string directory = Path.GetDirectoryName(_strFilePath);
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }
