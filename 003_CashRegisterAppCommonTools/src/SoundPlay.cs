@@ -294,11 +294,19 @@ namespace CashRegisterApp.Common.Tools
                 if (CheckPlayerMedia())
                 {
                     // PlaySync blocks the queue thread, so clips play strictly in order.
-                    SoundPlayer sound = new SoundPlayer();
-                    sound.SoundLocation = filePath;
-                    sound.Load();
-                    sound.PlaySync();
-                    sound.Dispose();
+                    try
+                    {
+                        using (SoundPlayer sound = new SoundPlayer())
+                        {
+                            sound.SoundLocation = filePath;
+                            sound.Load();
+                            sound.PlaySync();
+                        }
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // A clip that is not a valid wave file is skipped like a missing one.
+                    }
                 }
                 else
                 {
