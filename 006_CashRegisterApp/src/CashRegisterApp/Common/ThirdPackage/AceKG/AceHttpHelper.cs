@@ -108,7 +108,7 @@ namespace CashRegisterApp.Common.ThirdPackage.AceKG
         {
             // Returns the data part only when the reply code is 0; otherwise null.
             var result = Post("http://localhost:3000/api/ace-kg/autoDetect", "");
-            AceHttpResponse<AutoDetectResult> data = JsonConvert.DeserializeObject<AceHttpResponse<AutoDetectResult>>(result);
+            AceHttpResponse<AutoDetectResult> data = result == null ? null : JsonConvert.DeserializeObject<AceHttpResponse<AutoDetectResult>>(result);
             if (data != null && data.IsSuccess)
             {
                 return data.data;
@@ -124,7 +124,7 @@ namespace CashRegisterApp.Common.ThirdPackage.AceKG
             var setData = new SetFeedBackInput() { sessionId = sessionId, code = goodsId, productName = goodsName, hit = true };
             var input = JsonConvert.SerializeObject(setData);
             var result = Post("http://localhost:3000/api/ace-kg/setFeedBack", input);
-            AceHttpResponse<object> data = JsonConvert.DeserializeObject<AceHttpResponse<object>>(result);
+            AceHttpResponse<object> data = result == null ? null : JsonConvert.DeserializeObject<AceHttpResponse<object>>(result);
             if (data != null && data.IsSuccess)
             {
                 return true;
