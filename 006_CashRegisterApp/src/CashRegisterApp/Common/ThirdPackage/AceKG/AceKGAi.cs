@@ -101,7 +101,7 @@ namespace CashRegisterApp.Common.ThirdPackage.AceKG
                 log.Info($"识别成功：sessionId【{data.sessionId}】productcode【{data.productcode}】");
                 var pluList = new List<PluInfo>();
                 // Codes are split on commas and empty entries dropped, e.g. "B,,A" yields B and A.
-                if (data.productcode.IndexOf(",") > -1)
+                if (!string.IsNullOrEmpty(data.productcode))
                 {
                     foreach (var p in data.productcode.Split(','))
                     {
