@@ -48,6 +48,7 @@ namespace CashRegisterApp.Common.ThirdPackage
         /// </summary>
         public static bool sdkRunning = false;
         public static bool sdkInitSuccess = false;
+        private static int sdkStarting = 0;
 
         public static event GetGoodsTableHandler OnGetGoodsTable;
         public static event DeviceActiveHandler OnDeviceActive;
@@ -70,7 +71,6 @@ namespace CashRegisterApp.Common.ThirdPackage
                         // message in result for OnDeviceActive.
                         sdkInitSuccess = Init(ref result);
                         if (!string.IsNullOrEmpty(result)) OnDeviceActive?.Invoke(data, result);
-                        OnDeviceActive?.Invoke(data, result);
                     }
 
                     PluSync();
@@ -82,6 +82,7 @@ namespace CashRegisterApp.Common.ThirdPackage
             }
             else
             {
+                if (Interlocked.CompareExchange(ref sdkStarting, 1, 0) != 0) return;
                 Task.Factory.StartNew(delegate
                 {
                     try
@@ -133,6 +134,10 @@ namespace CashRegisterApp.Common.ThirdPackage
                     catch (Exception ex)
                     {
                         log.Error(ex.Message);
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref sdkStarting, 0);
                     }
                 });
             }
