@@ -256,6 +256,8 @@ namespace CashRegisterApp.Common.ThirdPackage
             }
 
             // 1. 加载 SDK
+            lock (_sdkLock)
+            {
             try
             {
                 // This must run before the first engine call, because that call is what loads the
@@ -382,6 +384,7 @@ namespace CashRegisterApp.Common.ThirdPackage
                 sdkInitSuccess = false;
                 Log.Write(LogType.Error, "FoodAiHelper.Init", "元芒餐饮AI识别初始化异常：" + e.Message + e.StackTrace);
                 return "元芒餐饮AI识别初始化异常：" + e.Message;
+            }
             }
         }
 
