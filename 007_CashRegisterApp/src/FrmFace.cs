@@ -64,6 +64,7 @@ namespace CashRegisterApp
         // 图像保存目录
         private string saveDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "localimgs");
         private readonly object frameLock = new object();
+        private readonly object detectorLock = new object();
         public FrmFace()
         {
             InitializeComponent();
@@ -170,8 +171,9 @@ namespace CashRegisterApp
                 _lastRecognizedTime = DateTime.MinValue;
             }
             // 启动摄像头
+            bool cameraRunning = videoSource != null && videoSource.IsRunning;
             StartCamera();
-            ScanFace();
+            if (cameraRunning) ScanFace();
         }
         public void HideForm()
         {
@@ -445,7 +447,11 @@ namespace CashRegisterApp
                             if (detectFrame.Width > 0 && detectFrame.Height > 0)
                             {
                                 LogManager.Log.Write(LogManager.LogType.Camera, "Camera Face", $"开始检测人脸, 图像尺寸: {detectFrame.Width}x{detectFrame.Height}");
-                                var faces = faceDetector.Detect(detectFrame);
+                                FaceInfo[] faces;
+                                lock (detectorLock)
+                                {
+                                    faces = faceDetector?.Detect(detectFrame) ?? new FaceInfo[0];
+                                }
                                 LogManager.Log.Write(LogManager.LogType.Camera, "Camera Face", $"检测到人脸数量: {faces.Length}");
 
                                 // Only frames with exactly one face go to recognition. Zero faces
@@ -652,10 +658,13 @@ namespace CashRegisterApp
                 }
                 // The detector is disposed here, and the next ShowForm creates it again through
                 // ScanFace.
-                if (faceDetector != null)
+                lock (detectorLock)
                 {
-                    faceDetector.Dispose();
-                    faceDetector = null;
+                    if (faceDetector != null)
+                    {
+                        faceDetector.Dispose();
+                        faceDetector = null;
+                    }
                 }
             }
             catch (Exception ex)
