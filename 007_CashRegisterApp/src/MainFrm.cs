@@ -1390,7 +1390,7 @@ namespace CashRegisterApp
             // with a matching name, so at most one instance is killed per call.
             for (int i = pArray.Length - 1; i > -1; i--)
             {
-                if ((pArray[i].ProcessName.ToLower().Equals("cashregisterapp")))
+                if ((pArray[i].ProcessName.ToLower().Equals("cashregisterapp")) && pArray[i].Id == Process.GetCurrentProcess().Id)
                 {
                     bool blStatusEx = false;
                     string processName = pArray[i].ProcessName;
