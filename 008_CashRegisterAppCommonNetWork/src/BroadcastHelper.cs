@@ -118,13 +118,13 @@ namespace CashRegisterApp.Common.NetWork
                 // 短超时：让 Receive 不会永久阻塞，便于自然结束
                 client.Client.ReceiveTimeout = RECEIVE_PER_PACKET_TIMEOUT_MS;
 
-                // Environment.TickCount wraps after about 24.9 days of uptime; the deadline is
-                // held in a long, so if the wrap lands in this window the loop can end early.
-                long deadline = Environment.TickCount + RECEIVE_TIMEOUT_MS;
+                // Environment.TickCount wraps after about 24.9 days of uptime; the elapsed time is
+                // taken as a wrapping difference, so the window stays the same across the wrap.
+                int start = Environment.TickCount;
                 // The window is 3000 ms in total with an 800 ms timeout per Receive, so a quiet
                 // network gives about four timeouts, and the last Receive can run up to 800 ms
                 // past the deadline.
-                while (Environment.TickCount < deadline)
+                while (unchecked(Environment.TickCount - start) < RECEIVE_TIMEOUT_MS)
                 {
                     IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
                     byte[] data;
