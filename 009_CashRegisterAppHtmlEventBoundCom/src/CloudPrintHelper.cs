@@ -225,7 +225,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 appSnList = new List<String>() { CashRegisterApp.Common.AppConfig.Config.appSn },
                 list = items,
                 printCount = 1,
-                printTime = (DateTime.Now.Ticks / 10000000L).ToString(),
+                printTime = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString(),
                 ticketType = ticketType,
                 ticketWidth = ticketWidth,
                 appTerimList = appTermList,
