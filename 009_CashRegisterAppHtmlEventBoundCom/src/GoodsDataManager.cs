@@ -412,12 +412,13 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 {
                     // With spec stock conversion, the first child sets the count and limit, and
                     // any later child with isMainSpecGoods "1" overwrites them. The continue skips
-                    // the summing below, so maxCount stays 0 and ends as -1.
+                    // the summing below, so maxCount holds that child's limit.
                     if (i == 0 || jOther["isMainSpecGoods"].ToString() == "1")
                     {
                         goodsInfo["goodsCount"] = jOther["goodsCount"];
                         double.TryParse(GetValueFromJToken(jOther, "goodsCount", "0"), out totalGoodsCount);
                         goodsInfo["saleCopiesLimit"] = jOther["saleCopiesLimit"];
+                        double.TryParse(GetValueFromJToken(jOther, "saleCopiesLimit", "0"), out maxCount);
                     }
                     continue;
                 }
@@ -494,14 +495,18 @@ namespace CashRegisterApp.HtmlEventBound.Components
             arrs.Add(goodsList);
             if (zipRes.totalPages > 1)
             {
-                // Pages 2 onward are fetched one at a time. A failed page stops the loop, the
-                // pages already read are still loaded, and lastUpdTimeStr is still saved.
+                // Pages 2 onward are fetched one at a time. A failed page ends the reload with
+                // its error, and nothing is written to the cache.
                 for (int i = 2; i <= zipRes.totalPages; i++)
                 {
                     GoodsInfoListByZipRes res = await GetGoodsInfoListByZip(i, false);
                     if (res.resultCode != "000000")
                     {
-                        break;
+                        return new GoodsUpdateRes()
+                        {
+                            resultCode = res.resultCode,
+                            resultMsg = res.resultMsg
+                        };
                     }
                     JArray goodsList1 = JToken.Parse(res.res).Value<JToken>("data").Value<JArray>("goodsList");
                     arrs.Add(goodsList1);
@@ -685,6 +690,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
             }
             Log.Write(LogType.SYS, "更新全部商品", "开始解析数据");
             GoodsUpdateRes updateRes = await ExecGoodsByZip(goods);
+            if (updateRes.resultCode != "000000")
+            {
+                return updateRes;
+            }
 
             JToken jres = JToken.Parse(goods[1]);
 
