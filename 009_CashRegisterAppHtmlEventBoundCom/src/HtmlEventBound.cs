@@ -3430,6 +3430,13 @@ namespace CashRegisterApp.HtmlEventBound.Components
         // 特殊情况，允许动态打开指定链接
         public void openByWebBrowser(string url)
         {
+            if (string.IsNullOrWhiteSpace(url) ||
+                (!url.Trim().StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
+                 !url.Trim().StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
+            {
+                Log.Write(LogType.E, "openByWebBrowser", "已拦截非 http(s) 链接：" + url);
+                return;
+            }
             Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });
         }
         #endregion
