@@ -1174,7 +1174,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 currentEvmemexId = Newtonsoft.Json.JsonConvert.DeserializeObject<LoginInfo>(CommCacheData.getItem("cache_login")).termId;
             }
             // The begin time is compared as fixed-format text against crtm.
-            string sql = "select * from t_saas_call_meal_record where (orderstate in ('03','04','05') and crtm >= '" + EscapeSql(beginTime) + "') or (orderstate = '99' and payamt != refundAmt)";
+            string sql = "select * from t_saas_call_meal_record where ((orderstate in ('03','04','05') and crtm >= '" + EscapeSql(beginTime) + "') or (orderstate = '99' and payamt != refundAmt))";
             if (tab == "0")// 0未取，1已取
             {
                 sql += " and mealstate <> '2'";
