@@ -394,9 +394,9 @@ namespace CashRegisterApp.HtmlEventBound.Components
             {
                 paddingLen = 0;
             }
-            // Pads the left side by the width the bitmap leaves unused on the paper. An image
-            // wider than paperMaxWidth gets no padding.
-            int xLen = paddingLen + x;
+            // Pads the left side by half the width the bitmap leaves unused on the paper, which
+            // centres it. An image wider than paperMaxWidth gets no padding.
+            int xLen = paddingLen / 2 + x;
             // The horizontal offset is sent as a 16-bit value. The names are swapped relative to
             // their use: lH holds the remainder (low byte) and ll the quotient (high byte). For
             // xLen 300, lH is 44 and ll is 1.
@@ -475,6 +475,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
             labelStr.Append("BITMAP ").Append(x).Append(",").Append(y).Append(",").Append(nBytesPerLine).Append(",").Append(nHeight).Append(",");
 
             byte[] data = BitmapToMonoBytes(bitmap, nWidth, nHeight, nBytesPerLine);
+            for (int i = 0; i < data.Length; i++)
+            {
+                data[i] = (byte)~data[i];
+            }
 
             //如果宽度不是8的整数倍，需要将数组中最后一个字节的补全8位
             int subDot = nWidth % 8;
@@ -892,17 +896,19 @@ namespace CashRegisterApp.HtmlEventBound.Components
         /// <param name="angle">旋转角度</param>
         private static Bitmap RotateBitmap(Bitmap src, float angle)
         {
-            Bitmap dest = new Bitmap(src.Width, src.Height, src.PixelFormat);
+            bool swap = angle == 90 || angle == 270;
+            int destWidth = swap ? src.Height : src.Width;
+            int destHeight = swap ? src.Width : src.Height;
+            Bitmap dest = new Bitmap(destWidth, destHeight, src.PixelFormat);
             dest.SetResolution(src.HorizontalResolution, src.VerticalResolution);
 
             using (Graphics g = Graphics.FromImage(dest))
             {
-                g.TranslateTransform(src.Width / 2f, src.Height / 2f);
+                g.TranslateTransform(destWidth / 2f, destHeight / 2f);
                 g.RotateTransform(angle);
                 g.TranslateTransform(-src.Width / 2f, -src.Height / 2f);
-                // Rotation is about the centre on a canvas of the same size. For 90 or 270 degrees
-                // on a non-square image, the corners are clipped and the uncovered areas stay
-                // transparent.
+                // Rotation is about the centre. For 90 or 270 degrees the canvas swaps width and
+                // height, so the whole image fits.
                 g.DrawImage(src, 0, 0);
             }
             return dest;
