@@ -489,7 +489,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 // The extraContent of the price-tag template in use becomes the model name. With
                 // no current template, the default "priceModel_Sys1" is used.
                 var modelName = SqliteAccess.ExecuteScalar("select extraContent from t_saas_print_template where templateId = '" + EscapeSql(nowTemplateId) + "'");
-                CacheData.setItem("priceModelName", modelName.ToString());
+                if (modelName != null)
+                {
+                    CacheData.setItem("priceModelName", modelName.ToString());
+                }
             }
             else
             {
