@@ -360,12 +360,15 @@ namespace CashRegisterApp.HtmlEventBound.Components
             }
             else
             {
-                // The reply is parsed once per job, only to log the result message next to each
-                // job's printer name and content.
+                // The reply is parsed once, only to log the result message next to each job's
+                // printer name and content; a reply that cannot be parsed is logged as it is.
                 string rspStr = HttpClientHelper.PostMessage(GetMainUri(), reqStr, 5000);
+                string rspMsg;
+                try { rspMsg = JsonConvert.DeserializeObject<RspBase>(rspStr).resultMsg; }
+                catch (Exception) { rspMsg = rspStr; }
                 foreach (NetPrintDataReqData printData in printLst)
                 {
-                    Log.Write(LogType.Info, RenriTecConfig.zh("重餐后厨打印，转发") + JsonConvert.DeserializeObject<RspBase>(rspStr).resultMsg, RenriTecConfig.zh("【") + printData.pName + "】" + printData.dataStr);
+                    Log.Write(LogType.Info, RenriTecConfig.zh("重餐后厨打印，转发") + rspMsg, RenriTecConfig.zh("【") + printData.pName + "】" + printData.dataStr);
                 }
             }
         }
