@@ -433,10 +433,10 @@ namespace CashRegisterApp.HtmlEventBound.Components
 
                 List<Entry> list2;
                 if (!_dict.TryGetValue(k, out list2)) continue;
-                for (int j = 0; j < list2.Count && list.Count < limit; j++)
+                for (int j = 0; j < list2.Count; j++)
                     list.Add(MakeCandidate(list2[j], k));
 
-                if (list.Count >= limit) break;
+                if (list.Count >= limit * 2) list = TrimRaw(list, limit, preferShort);
             }
 
             return TrimRaw(list, limit, preferShort);
