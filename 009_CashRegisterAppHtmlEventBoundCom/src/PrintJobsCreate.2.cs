@@ -104,10 +104,9 @@ namespace CashRegisterApp.HtmlEventBound.Components
             if (!string.IsNullOrEmpty(data.printDesc))
             {
                 // When the description ends with the notice-sheet word, the entry is forced
-                // visible at size 24. There is no null check here, so this needs a printDesc entry
-                // in the template.
+                // visible at size 24. This applies only when the template has a printDesc entry.
                 pl = GetPrintCfg(printModel, "printDesc");
-                if (data.printDesc.EndsWith(RenriTecConfig.zh("通知单")))
+                if (pl != null && data.printDesc.EndsWith(RenriTecConfig.zh("通知单")))
                 {
                     pl.FontSize = 24;
                     pl.Show = true;
@@ -323,19 +322,19 @@ namespace CashRegisterApp.HtmlEventBound.Components
                         string titleFirst = RenriTecConfig.zh("牌号：#");
                         // ShowTxt acts as a pattern. Text before "[" replaces the prefix and text
                         // after "]" becomes a suffix. For example "No.[code] pick up" with code 12
-                        // prints "No.12 pick up". pl is read without a null check, so this path
-                        // needs a mealCode entry in the template.
-                        int nameIndex = pl.ShowTxt.IndexOf("[");
+                        // prints "No.12 pick up". Without a mealCode entry the default prefix is
+                        // used with no suffix.
+                        int nameIndex = pl != null ? pl.ShowTxt.IndexOf("[") : -1;
                         if (nameIndex > -1)
                         {
                             titleFirst = pl.ShowTxt.Substring(0, nameIndex);
                         }
-                        int secondndex = pl.ShowTxt.IndexOf("]");
+                        int secondndex = pl != null ? pl.ShowTxt.IndexOf("]") : -1;
                         // The test is "> 0", not "> -1", so a "]" at position 0 gives no suffix.
                         string titleSecond = secondndex > 0 ? pl.ShowTxt.Substring(secondndex + 1) : "";
                         fontSize = pl != null ? pl.FontSize : 16;
                         //为打印左边合并Y坐标不能为0
-                        if (pl.TextAlign == PrintTextAlign.left)
+                        if (pl == null || pl.TextAlign == PrintTextAlign.left)
                         {
                             List<PrintInfo> plL = AddPrintInfo.GetLeftPrint(p, width_p, titleFirst + mealcode + titleSecond, fontSize, false, ref printHeight);
                             foreach (var item in plL)
@@ -460,9 +459,8 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 {
                     string titleFirst = RenriTecConfig.zh("桌台：");
                     // Only the text before "[" is used as the label; unlike the meal code there is
-                    // no suffix after "]". pl is dereferenced, so a template with no termName
-                    // entry while a table name exists will throw.
-                    if (pl.ShowTxt.Contains("["))
+                    // no suffix after "]". Without a termName entry the default label is used.
+                    if (pl != null && pl.ShowTxt.Contains("["))
                     {
                         titleFirst = pl.ShowTxt.Split('[')[0];
                     }
@@ -482,7 +480,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     else
                     {
                         //为打印左边合并Y坐标不能为0
-                        if (pl.TextAlign == PrintTextAlign.left)
+                        if (pl == null || pl.TextAlign == PrintTextAlign.left)
                         {
                             foreach (var item in AddPrintInfo.GetLeftPrint(p, width_p, titleFirst + data.termName, fontSize, false, ref printHeight))
                             {
@@ -656,7 +654,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 {
                     // With a mealTm the label depends on the title: delivery expected for takeout,
                     // pickup time otherwise. A non-empty mealTmEx then replaces the whole line.
-                    mealTmStr = (data.title.Contains(RenriTecConfig.zh("外卖")) ? RenriTecConfig.zh("期望送达：") : RenriTecConfig.zh("自取时间：")) + data.mealTm;
+                    mealTmStr = (data.title != null && data.title.Contains(RenriTecConfig.zh("外卖")) ? RenriTecConfig.zh("期望送达：") : RenriTecConfig.zh("自取时间：")) + data.mealTm;
                 }
                 if (!string.IsNullOrEmpty(data.mealTmEx))
                 {
@@ -684,15 +682,16 @@ namespace CashRegisterApp.HtmlEventBound.Components
             if (data.goodsInfo == null)
             {
                 // Without a single dish, the goods section is turned off when there are no
-                // categories or the first category has no dishes. This writes to pl, so the
-                // template must contain a goodsName entry; the Show test below reads pl as well.
+                // categories or the first category has no dishes. This writes to pl, adding an
+                // entry when the template has none; the Show test below reads pl as well.
                 if (data.goodsTypes == null || data.goodsTypes.Length == 0 || data.goodsTypes[0].goods.Length == 0)
                 {
+                    pl = pl ?? new PrintModel();
                     pl.Show = false;
                 }
             }
             int goodNameFontSize = pl != null ? pl.FontSize : 16;
-            if (pl.Show)
+            if (pl == null || pl.Show)
             {
                 //1.收集各列配置
                 List<string> goodTitleLis = new List<string> { "goodsName", "goodsPrice", "goodsTotalPrice", "goodsNumber" };
