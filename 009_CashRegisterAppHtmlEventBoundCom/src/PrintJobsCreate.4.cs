@@ -591,7 +591,8 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 {
                     // The shop name is placed relative to the lowest Y of any entry, not the last
                     // one in the list.
-                    var height = printJob.printInfos.Max(x => x.Start.Y);
+                    var lowest = printJob.printInfos.OrderBy(x => x.Start.Y).Last();
+                    var height = lowest.Start.Y + (AddPrintInfo.fontSizeHeight(lowest.Size) + AddPrintInfo.lineSpace);
                     printJob.printInfos.Add(AddPrintInfo.GetCenterPrint(width_p,
                             RenriTecConfig.zh("门店名称：") + data.shopName, 8, false,
                             ref height));
