@@ -213,7 +213,14 @@ namespace CashRegisterApp.HtmlEventBound.Components
                         Log.Write(LogType.ErrorLog, "网络打印机", "【" + ex.Message + "】" + cxt);
                         RemoveItem(id);
                         dataSet = ReadItem(netPrintIp);
-                        UpdatePrinterLogState(id, cxt, "5", ex.Message);
+                        try
+                        {
+                            UpdatePrinterLogState(id, cxt, "5", ex.Message);
+                        }
+                        catch (Exception logEx)
+                        {
+                            Log.Write(LogType.ErrorLog, "网络打印机", logEx.Message);
+                        }
                     }
                     Thread.Sleep(100);
                 }
@@ -394,6 +401,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                                     SqliteAccessPrinterLog.UpdateLog(log1);
                                     RemoveItem(id);
                                 }
+                                if (jobs.Count == 0) RemoveItem(id);
                                 dataSet = ReadItem(netPrintIp);
                                 continue;
                             }
@@ -489,7 +497,14 @@ namespace CashRegisterApp.HtmlEventBound.Components
                         Log.Write(LogType.ErrorLog, "网络打印机", "【" + ex.Message + "】" + cxt);
                         RemoveItem(id);
                         dataSet = ReadItem(netPrintIp);
-                        UpdatePrinterLogState(id, cxt, "5", ex.Message);
+                        try
+                        {
+                            UpdatePrinterLogState(id, cxt, "5", ex.Message);
+                        }
+                        catch (Exception logEx)
+                        {
+                            Log.Write(LogType.ErrorLog, "网络打印机", logEx.Message);
+                        }
                         printerSize = 0;
                     }
                     Thread.Sleep(100);
