@@ -184,7 +184,10 @@ namespace CashRegisterAppMealService
 
         private void InitDevices()
         {
+            Control[] oldControls = this.pnl_Devices.Controls.Cast<Control>().ToArray();
             this.pnl_Devices.Controls.Clear();
+            foreach (Control oldControl in oldControls)
+                oldControl.Dispose();
             // Goes through the list from last to first because each control docks Top, which puts
             // the first IP at the top of the panel.
             for (int i = DeviceMng.devices.ips.Count - 1; i > -1; i--)
