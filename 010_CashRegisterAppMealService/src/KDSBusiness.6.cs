@@ -666,25 +666,38 @@ namespace CashRegisterAppMealService
 
         private static void StartDishComplatePrint()
         {
-            // Only one worker is queued at a time. Entries added while it runs are left for a
-            // later trigger.
-            if (_started)
+            // Only one worker is queued at a time. Entries added while it runs are printed by the
+            // same worker before it stops.
+            lock (_locker)
             {
-                return;
+                if (_started)
+                {
+                    return;
+                }
+                _started = true;
             }
-            _started = true;
 
 
             // Printing runs on a thread-pool thread so the socket handler returns without waiting
             // for the printer.
             ThreadPool.QueueUserWorkItem((obj) =>
             {
-                //加打印
-                DishComplatePrint();
-                _printTm = DateTime.Now;
-                // The flag is cleared only after the whole batch is printed, so the next call can
-                // start a new worker.
-                _started = false;
+                while (true)
+                {
+                    //加打印
+                    DishComplatePrint();
+                    _printTm = DateTime.Now;
+                    // The flag is cleared only once the queue is empty, so the next call can
+                    // start a new worker.
+                    lock (_locker)
+                    {
+                        if (needPrints.Count == 0)
+                        {
+                            _started = false;
+                            break;
+                        }
+                    }
+                }
             });
 
         }
