@@ -76,7 +76,7 @@ namespace CashRegisterAppMealService
             // A line is dropped if either its goodsName or its specGoodsName is in UnKdsGoodsName.
             // It is also dropped if it belongs to a different third-party order. Lines with no
             // thirdOrderNo are kept.
-            List<TableOrder> torderList = table.orderlist.Where(e => !UnKdsGoodsName.Contains(e.goodsName) && !UnKdsGoodsName.Contains(e.specGoodsName)&&(string.IsNullOrEmpty(e.thirdOrderNo) || e.thirdOrderNo==table.thirdOrderNo)).ToList();
+            List<TableOrder> torderList = (table.orderlist ?? new TableOrder[0]).Where(e => !UnKdsGoodsName.Contains(e.goodsName) && !UnKdsGoodsName.Contains(e.specGoodsName)&&(string.IsNullOrEmpty(e.thirdOrderNo) || e.thirdOrderNo==table.thirdOrderNo)).ToList();
             if (isBarModelTable)
             {
                 // For a bar-model table, only lines with detailPayState "1" are sent.
@@ -312,7 +312,7 @@ namespace CashRegisterAppMealService
                             }
                             // The component's option specs are matched by the same index ii as
                             // _pkgdeltaillst.
-                            packageDetail.specTxt = GetTableSpecTxtByList(tmp.pkgOptionGoodsList[ii].optionSpecList, kdsGoodsInfo.specList);
+                            packageDetail.specTxt = (tmp.pkgOptionGoodsList != null && ii < tmp.pkgOptionGoodsList.Length) ? GetTableSpecTxtByList(tmp.pkgOptionGoodsList[ii].optionSpecList, kdsGoodsInfo.specList) : "";
                             //赋值规格计量单位名称
                             packageDetail.stockZhUnit = kdsGoodsInfo.stockZhUnit;
                             //填充制作配件区分规格数据
