@@ -517,7 +517,7 @@ namespace CashRegisterAppMealService
                             List<JToken> practiceObjects = detailJsonItem.Value<JToken>("goodsPracticeList").ToList();
                             foreach (JToken item2 in practiceObjects)
                             {
-                                kdsItem.goodsPracticeList.Add(item2.Value<CashRegisterApp.MealClusterService.Components.TransData.GoodsPractice>());
+                                kdsItem.goodsPracticeList.Add(item2.ToObject<CashRegisterApp.MealClusterService.Components.TransData.GoodsPractice>());
                             }
                         }
                     }
