@@ -146,10 +146,13 @@ namespace CashRegisterAppMealService
                             if(float.Parse(pkgBean.complateCount) > 0)
                             {
                                 pkgItems.Add(pkgBean);
-                                // In this package branch syncDetail.detailNo is never set. A fresh
-                                // detail is then stored with an empty key, and the lookup in
-                                // GetValueFromKdsDetailData will not match it on the next print.
+                                // A fresh detail gets its key here, so the lookup in
+                                // GetValueFromKdsDetailData matches it on the next print.
                                 syncDetail.printedCount = (float.Parse(pkgBean.complateCount) + printedCount).ToString();
+                                if (string.IsNullOrEmpty(syncDetail.detailNo))
+                                {
+                                    syncDetail.detailNo = string.IsNullOrEmpty(orderDetail.thirdDetailNo) ? orderDetail.detailNo.ToString() : orderDetail.thirdDetailNo;
+                                }
                                 syncData.Add(syncDetail);
                             }
                         }
