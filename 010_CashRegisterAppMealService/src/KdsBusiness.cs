@@ -84,10 +84,9 @@ namespace CashRegisterAppMealService
                     // is replaced per table.
                     for (int j = kdsOrderList.Count - 1; j > -1; j--)
                     {
-                        // A match on either number is enough. If both orders carry a null or equal
-                        // empty thirdOrderNo, the second test also matches, so entries can pair up
-                        // on that field alone.
-                        if (kdsOrderList[j].orderNo == kdsOrder.orderNo || kdsOrderList[j].thirdOrderNo == kdsOrder.thirdOrderNo)
+                        // A match on either number is enough. The thirdOrderNo test counts only
+                        // when the table order carries a non-empty thirdOrderNo.
+                        if (kdsOrderList[j].orderNo == kdsOrder.orderNo || (!string.IsNullOrEmpty(kdsOrder.thirdOrderNo) && kdsOrderList[j].thirdOrderNo == kdsOrder.thirdOrderNo))
                         {
                             FinishOrder finish = KdsCacheData.GetFinishOrderWithDetailByNo(kdsOrder.orderNo.ToString(), kdsOrder.thirdOrderNo);
                             if (finish != null)
