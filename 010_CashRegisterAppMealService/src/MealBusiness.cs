@@ -390,6 +390,8 @@ namespace CashRegisterAppMealService
                 }
                 catch (Exception e)
                 {
+                    rsp.resultCode = "9998";
+                    rsp.resultMsg = "数据同步失败，请稍后再试";
                     Log.Write(LogType.Error, "SyncOneTableDataExec", e.Message);
                 }
 
@@ -1258,7 +1260,7 @@ namespace CashRegisterAppMealService
                             if (!addToTableFlag)
                             {
                                 Log.Write(LogType.Log, "押金已下单", "桌台[" + m.tableTermName + "]，订单号[" + orderNoTemp + "]，本地订单号[" + m.thirdOrderNo + "]");
-                                MealCacheData.AddNeedUptOrderNo(orderNoTemp);
+                                MealCacheData.AddNeedUptOrderNo(m.orderNo);
                             }
                         }
 
