@@ -33,7 +33,7 @@ namespace CashRegisterAppMealService
             foreach (Process process in processes)
             {
                 if (process.Id != currentProcess.Id &&
-                    Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == currentProcess.MainModule.FileName)
+                    Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
                 {
                     return process;
                 }
