@@ -90,7 +90,7 @@ namespace CashRegisterAppMealService
                         CheckNetPrinterExec();
                     }
                 }
-                // The check repeats every 30 s, and each pass starts every matching file again.
+                // The check repeats every 30 s, and each pass starts any matching program that is not running.
                 System.Threading.Thread.Sleep(30000);
             }
         }
@@ -101,11 +101,15 @@ namespace CashRegisterAppMealService
             {
                 string path = AppDomain.CurrentDomain.BaseDirectory;
                 string prefix = "CashRegisterAppNP_";
-                // Only the top level of the app folder is searched. Files with any extension that
-                // start with the prefix are launched.
-                string[] files = System.IO.Directory.GetFiles(path, prefix + "*.*", System.IO.SearchOption.TopDirectoryOnly);
+                // Only the top level of the app folder is searched. Executables that start with the
+                // prefix are launched when they are not already running.
+                string[] files = System.IO.Directory.GetFiles(path, prefix + "*.exe", System.IO.SearchOption.TopDirectoryOnly);
                 foreach (string file in files)
                 {
+                    if (!string.Equals(System.IO.Path.GetExtension(file), ".exe", StringComparison.OrdinalIgnoreCase))
+                        continue;
+                    if (System.Diagnostics.Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(file)).Length > 0)
+                        continue;
                     System.Diagnostics.Process.Start(file);
                 }
             }
