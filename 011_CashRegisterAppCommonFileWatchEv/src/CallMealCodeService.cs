@@ -31,6 +31,7 @@ namespace CashRegisterApp.Common.FileWatchEvent
         private static int _productTimePerOrder = 1;
         private static NotifyOrderBean _params = null;
         private static readonly object _locker = new object();
+        private static readonly object _sendLocker = new object();
 
         public static readonly string KdsCompleteQueueDir = AppDomain.CurrentDomain.BaseDirectory + "kds_complete_queue";
 
@@ -142,9 +143,12 @@ namespace CashRegisterApp.Common.FileWatchEvent
                     // Blocks until a screen connects. The new client gets a full snapshot at once
                     // instead of waiting up to 8 seconds for the next periodic send.
                     Socket client = serverSocket.Accept();
-                    if (!clientSocketList.Contains(client))
+                    lock (_sendLocker)
                     {
-                        clientSocketList.Add(client);
+                        if (!clientSocketList.Contains(client))
+                        {
+                            clientSocketList.Add(client);
+                        }
                     }
                     IPEndPoint remoteendpoint = (IPEndPoint)client.RemoteEndPoint;
                     Log.Write(LogType.INFO, "叫号宝", "[" + remoteendpoint.Address.ToString() + "] Connected");
@@ -176,46 +180,49 @@ namespace CashRegisterApp.Common.FileWatchEvent
             {
                 return;
             }
-            if (orderBean == null)
+            lock (_sendLocker)
             {
-                orderBean = new NotifyOrderBean
+                if (orderBean == null)
                 {
-                    workList = new List<NotifyOrderInfoBean>(),
-                    getList = new List<NotifyOrderInfoBean>(),
-                    jhbAdvertList = new List<AdvertInfo>(),
-                };
-            }
-            orderBean = SetCallMealMessage();
-            // Periodic snapshots carry no call-out, so screens do not repeat the spoken
-            // announcement every cycle.
-            orderBean.voiceCallInfo = null;
-            string message = JsonConvert.SerializeObject(orderBean);
-
-            // Iterates backwards so RemoveAt does not skip the next element.
-            for (int i = clientSocketList.Count - 1; i > -1; i--)
-            {
-                try
-                {
-                    // Connected only reflects the last I/O, so a dead peer is usually removed one
-                    // cycle after a Send fails.
-                    if (!clientSocketList[i].Connected)
+                    orderBean = new NotifyOrderBean
                     {
-                        clientSocketList[i].Shutdown(SocketShutdown.Both);
-                        clientSocketList[i].Close();
-                        clientSocketList[i].Dispose();
-                        clientSocketList.RemoveAt(i);
-                        continue;
-                    }
-                    Log.Write(LogType.INFO, "_CallMealMessage", message);
-                    if (string.IsNullOrEmpty(message)) continue;
-                    // ASCII turns any non-ASCII text in titles or meal codes into '?'. Messages
-                    // have no delimiter, so screens must split the JSON stream themselves.
-                    byte[] data = Encoding.ASCII.GetBytes(message);
-                    clientSocketList[i].Send(data, data.Length, SocketFlags.None);
+                        workList = new List<NotifyOrderInfoBean>(),
+                        getList = new List<NotifyOrderInfoBean>(),
+                        jhbAdvertList = new List<AdvertInfo>(),
+                    };
                 }
-                catch (Exception ex)
+                orderBean = SetCallMealMessage();
+                // Periodic snapshots carry no call-out, so screens do not repeat the spoken
+                // announcement every cycle.
+                orderBean.voiceCallInfo = null;
+                string message = JsonConvert.SerializeObject(orderBean);
+
+                // Iterates backwards so RemoveAt does not skip the next element.
+                for (int i = clientSocketList.Count - 1; i > -1; i--)
                 {
-                    Log.Write(LogType.INFO, "Exception", ex.Message);
+                    try
+                    {
+                        // Connected only reflects the last I/O, so a dead peer is usually removed one
+                        // cycle after a Send fails.
+                        if (!clientSocketList[i].Connected)
+                        {
+                            clientSocketList[i].Shutdown(SocketShutdown.Both);
+                            clientSocketList[i].Close();
+                            clientSocketList[i].Dispose();
+                            clientSocketList.RemoveAt(i);
+                            continue;
+                        }
+                        Log.Write(LogType.INFO, "_CallMealMessage", message);
+                        if (string.IsNullOrEmpty(message)) continue;
+                        // ASCII turns any non-ASCII text in titles or meal codes into '?'. Messages
+                        // have no delimiter, so screens must split the JSON stream themselves.
+                        byte[] data = Encoding.ASCII.GetBytes(message);
+                        clientSocketList[i].Send(data, data.Length, SocketFlags.None);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(LogType.INFO, "Exception", ex.Message);
+                    }
                 }
             }
         }
@@ -348,44 +355,47 @@ namespace CashRegisterApp.Common.FileWatchEvent
                 existOrder.status = order.status;
             }
 
-            orderBean = SetCallMealMessage();
-            // Overrides the autoCallMsg and callVoiceType taken from _params with the till's local
-            // cache settings.
-            orderBean.autoCallMsg = SetAutoCallMsg();
-            orderBean.callVoiceType = SetCallVoiceType();
-            string palyAudioNumStr = GetCacheData("palyAudioNum");
-            if (!string.IsNullOrEmpty(palyAudioNumStr))
+            lock (_sendLocker)
             {
-                int num = 1;
-                if (int.TryParse(palyAudioNumStr, out num))
+                orderBean = SetCallMealMessage();
+                // Overrides the autoCallMsg and callVoiceType taken from _params with the till's local
+                // cache settings.
+                orderBean.autoCallMsg = SetAutoCallMsg();
+                orderBean.callVoiceType = SetCallVoiceType();
+                string palyAudioNumStr = GetCacheData("palyAudioNum");
+                if (!string.IsNullOrEmpty(palyAudioNumStr))
                 {
-                    orderBean.palyAudioNum = num;
-                }
-            }
-            orderBean.voiceCallInfo = order;
-            string message2 = JsonConvert.SerializeObject(orderBean);
-
-            for (int i = clientSocketList.Count - 1; i > -1; i--)
-            {
-                try
-                {
-                    if (!clientSocketList[i].Connected)
+                    int num = 1;
+                    if (int.TryParse(palyAudioNumStr, out num))
                     {
-                        clientSocketList[i].Shutdown(SocketShutdown.Both);
-                        clientSocketList[i].Close();
-                        clientSocketList[i].Dispose();
-                        clientSocketList.RemoveAt(i);
-                        continue;
+                        orderBean.palyAudioNum = num;
                     }
-                    if (string.IsNullOrEmpty(message2)) continue;
-                    byte[] data = Encoding.ASCII.GetBytes(message2);
-                    Log.Write(LogType.INFO, "呼叫取餐", "推送呼叫取餐：" + message2);
-                    clientSocketList[i].Send(data, data.Length, SocketFlags.None);
-                    Log.Write(LogType.INFO, "呼叫取餐", "已推送呼叫取餐：" + order.mealCode);
                 }
-                catch (Exception ex)
+                orderBean.voiceCallInfo = order;
+                string message2 = JsonConvert.SerializeObject(orderBean);
+
+                for (int i = clientSocketList.Count - 1; i > -1; i--)
                 {
-                    Log.Write(LogType.INFO, "呼叫取餐", ex.Message);
+                    try
+                    {
+                        if (!clientSocketList[i].Connected)
+                        {
+                            clientSocketList[i].Shutdown(SocketShutdown.Both);
+                            clientSocketList[i].Close();
+                            clientSocketList[i].Dispose();
+                            clientSocketList.RemoveAt(i);
+                            continue;
+                        }
+                        if (string.IsNullOrEmpty(message2)) continue;
+                        byte[] data = Encoding.ASCII.GetBytes(message2);
+                        Log.Write(LogType.INFO, "呼叫取餐", "推送呼叫取餐：" + message2);
+                        clientSocketList[i].Send(data, data.Length, SocketFlags.None);
+                        Log.Write(LogType.INFO, "呼叫取餐", "已推送呼叫取餐：" + order.mealCode);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(LogType.INFO, "呼叫取餐", ex.Message);
+                    }
                 }
             }
         }
@@ -515,8 +525,8 @@ namespace CashRegisterApp.Common.FileWatchEvent
         private static void ProcessQueueFile(string filePath)
         {
             string content = null;
-            // The writer may still hold the file. IOException is retried up to 5 times, 50 ms
-            // apart; any other error stops retrying.
+            // The writer may still hold the file. IOException or empty content is retried up to
+            // 5 times, 50 ms apart; any other error stops retrying.
             for (int retry = 0; retry < 5; retry++)
             {
                 try
@@ -535,6 +545,11 @@ namespace CashRegisterApp.Common.FileWatchEvent
                     if (content != null)
                     {
                         content = content.Trim();
+                    }
+                    if (string.IsNullOrEmpty(content))
+                    {
+                        Thread.Sleep(50);
+                        continue;
                     }
                 }
                 catch (IOException)
