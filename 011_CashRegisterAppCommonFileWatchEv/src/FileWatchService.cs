@@ -32,6 +32,8 @@ namespace CashRegisterApp.Common.FileWatchEvent
         {
             while (true)
             {
+                try
+                {
                 ErrorModel eModel = new ErrorModel();
                 SqliteAccessPrinterLog.UpdateNetLog();
                 var errors = SqliteAccessPrinterLog.GetErrorList();
@@ -54,6 +56,10 @@ namespace CashRegisterApp.Common.FileWatchEvent
                     }
                 }
                 UpdatePing();
+                }
+                catch (Exception)
+                {
+                }
 
                 Thread.Sleep(15000);
             }
@@ -137,12 +143,12 @@ namespace CashRegisterApp.Common.FileWatchEvent
                 printer.desc = "后厨单、桌台单";
                 // newType digits 0 and 2 mean kitchen tickets; 1, 3 and 4 mean table tickets. For
                 // example, "02" gives "后厨单" and "13" gives "桌台单". A mix keeps the combined label.
-                if (printer.newType.IndexOf('0') != -1 || printer.newType.IndexOf('2') != -1)
+                if (printer.newType != null && (printer.newType.IndexOf('0') != -1 || printer.newType.IndexOf('2') != -1))
                 {
                     if (printer.newType.IndexOf('1') == -1 && printer.newType.IndexOf('3') == -1 && printer.newType.IndexOf('4') == -1)
                         printer.desc = "后厨单";
                 }
-                if (printer.newType.IndexOf('0') == -1 && printer.newType.IndexOf('2') == -1)
+                if (printer.newType != null && printer.newType.IndexOf('0') == -1 && printer.newType.IndexOf('2') == -1)
                 {
                     if (printer.newType.IndexOf('1') != -1 || printer.newType.IndexOf('3') != -1 || printer.newType.IndexOf('4') != -1)
                         printer.desc = "桌台单";
