@@ -69,10 +69,22 @@ namespace CashRegisterApp.Common.FileWatchEvent
             }
             Log.Write(LogType.FILE, "电子秤服务", "大华电子秤服务已开启，port=[" + port + "]");
             //建立Socket通信
-            IPEndPoint ip = new IPEndPoint(IPAddress.Any, Convert.ToInt32(port));
-            ServerSocket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            ServerSocket.Bind(ip);
-            ServerSocket.Listen(10);//允许排队请求的最大长度
+            try
+            {
+                IPEndPoint ip = new IPEndPoint(IPAddress.Any, Convert.ToInt32(port));
+                ServerSocket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                ServerSocket.Bind(ip);
+                ServerSocket.Listen(10);//允许排队请求的最大长度
+            }
+            catch (Exception ex)
+            {
+                Log.Write(LogType.FILE, "电子秤服务", "电子秤服务启动失败，port=[" + port + "]，" + ex.Message);
+                if (ServerSocket != null)
+                    ServerSocket.Close();
+                ServerSocket = null;
+                Inited = false;
+                return;
+            }
 
             while (Flag_Listen)
             {
@@ -155,25 +167,29 @@ namespace CashRegisterApp.Common.FileWatchEvent
                     //解析协议
                     byte[] rByte = new byte[recvLen];
                     Array.Copy(recBytes, rByte, recvLen);
-                    byte[] analysisByte = null;
+                    List<byte[]> frames = new List<byte[]>();
                     lock (mySession.m_Buffer)
                     {
                         mySession.AddQueue(rByte); 
                         var eofIndex = mySession.ReadBuf();
-                        if (eofIndex > -1)
+                        while (eofIndex > -1)
                         {
-                            analysisByte = mySession.GetBuffer(0, eofIndex + 3);
+                            frames.Add(mySession.GetBuffer(0, eofIndex + 3));
+                            eofIndex = mySession.ReadBuf();
                         }
-                        else if (mySession.m_Buffer.Count > recBytes.Length)
+                        if (frames.Count == 0 && mySession.m_Buffer.Count > recBytes.Length)
                         {
                             //未找到终止符且超过接收缓冲区长度，丢弃
                             mySession.ClearQueue();
                         }
                     }
                     //相关协议处理
-                    if (analysisByte != null && analysisByte.Length > 3)
+                    foreach (var analysisByte in frames)
                     {
-                        mySession.AnalysisBytes(analysisByte);
+                        if (analysisByte != null && analysisByte.Length > 3)
+                        {
+                            mySession.AnalysisBytes(analysisByte);
+                        }
                     }
 
                 }
