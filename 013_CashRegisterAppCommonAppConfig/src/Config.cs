@@ -676,9 +676,9 @@ namespace CashRegisterApp.Common.AppConfig
                 ini.WriteIniFile("saas", "appSn", appSn);
                 ini.WriteIniFile("saas", "termKey", termKey);
 
-                deccaPayUrl = ini.ReadIniFile("saas", "deccaPayUrl");
+                ini.WriteIniFile("saas", "deccaPayUrl", deccaPayUrl);
 
-                offlinePayUrl = ini.ReadIniFile("saas", "offlinePayUrl");
+                ini.WriteIniFile("saas", "offlinePayUrl", offlinePayUrl);
             }
         }
 
