@@ -80,7 +80,7 @@ namespace CashRegisterApp.Common.AppConfig
 
         public static string GetFormatString(float value)
         {
-            return GetFormatString((double)value);
+            return GetFormatString(double.Parse(value.ToString("R", System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public static string GetFormatString(double value)
