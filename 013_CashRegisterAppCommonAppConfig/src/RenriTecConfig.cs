@@ -350,9 +350,8 @@ namespace CashRegisterApp.Common.AppConfig
                 node = "config";
             }
 
-            // This writes skin.ini in the base directory, while getSkinConfig reads skin\skin.ini,
-            // so values set here are not read back by getSkinConfig.
-            IniHelper skin = new IniHelper(AppDomain.CurrentDomain.BaseDirectory + "\\" + "skin.ini");
+            // This writes skin\skin.ini, the same file that getSkinConfig reads.
+            IniHelper skin = new IniHelper(AppDomain.CurrentDomain.BaseDirectory + "\\skin\\" + "skin.ini");
             skin.WriteIniFile(node, key, value);
         }
 
