@@ -222,10 +222,11 @@ namespace CashRegisterApp.Common.DataAccess
         /// <param name="command"></param>
         private static void FixHistoryData(SQLiteCommand command)
         {
+            SQLiteDataReader em = null;
             try
             {
                 command.CommandText = "select * from t_saas_call_meal_record";
-                var em = command.ExecuteReader();
+                em = command.ExecuteReader();
                 // Updates are collected first and applied after the reader closes, because the
                 // same command cannot run an UPDATE while its reader is open.
                 List<SQLiteParameter[]> parameterList = new List<SQLiteParameter[]>();
@@ -292,6 +293,7 @@ namespace CashRegisterApp.Common.DataAccess
             }
             catch (Exception ex)
             {
+                if (em != null) em.Close();
                 Log.Write(LogType.FiscalPrinter, "FixHistoryData", ex.Message);
             }
         }
@@ -503,12 +505,13 @@ namespace CashRegisterApp.Common.DataAccess
         }
 
         /// <summary>
-        /// There is no lock and no open here, so Conn must already be open. The caller owns the
+        /// There is no lock here; Conn is opened if it is not already open. The caller owns the
         /// returned reader and must close it.
         /// </summary>
         public static IDataReader ExecuteDataReader(string commandText)
         {
             SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
+            OpenConnection();
             return cmd.ExecuteReader();
         }
 
@@ -809,6 +812,7 @@ namespace CashRegisterApp.Common.DataAccess
         public static IDataReader ExecuteDataReader(string commandText)
         {
             SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
+            OpenConnection();
             return cmd.ExecuteReader();
         }
 
