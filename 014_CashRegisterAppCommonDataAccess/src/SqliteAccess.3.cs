@@ -228,10 +228,20 @@ namespace CashRegisterApp.Common.DataAccess
         /// <returns></returns>
         public static IDataReader ExecuteDataReader(string commandText)
         {
-            // Runs without the lock and does not open Conn; the caller must have the connection
-            // open and must dispose the reader.
-            SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
-            return cmd.ExecuteReader();
+            // Runs on its own pooled connection, opened here and closed when the caller disposes
+            // the reader.
+            SQLiteConnection readerConn = new SQLiteConnection(string.Format("Data Source={0};Pooling=True;", dbpath));
+            try
+            {
+                SQLiteCommand cmd = new SQLiteCommand(commandText, readerConn);
+                readerConn.Open();
+                return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                readerConn.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
