@@ -201,14 +201,16 @@ namespace CashRegisterApp.Common.DataAccess
             }
         }
         /// <summary>
-        /// Takes no lock and does not open Conn, so the shared connection must already be open. The
-        /// caller owns the returned reader.
+        /// Takes no lock and opens its own connection, which closes when the returned reader is
+        /// closed. The caller owns the returned reader.
         /// </summary>
         public static IDataReader ExecuteDataReader(string commandText)
         {
-            SQLiteCommand sqlCommand = new SQLiteCommand(commandText, Conn);
+            SQLiteConnection readerConn = new SQLiteConnection(string.Format("Data Source={0};Pooling=True;", dbpath));
+            readerConn.Open();
+            SQLiteCommand sqlCommand = new SQLiteCommand(commandText, readerConn);
 
-            return sqlCommand.ExecuteReader();
+            return sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
         }
         /// <summary>
         /// Returns null both on error and when the query yields no row, so callers cannot tell the
