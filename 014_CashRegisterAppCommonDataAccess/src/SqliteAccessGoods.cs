@@ -161,6 +161,7 @@ namespace CashRegisterApp.Common.DataAccess
         public static System.Data.IDataReader ExecuteDataReader(string commandText)
         {
             SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
+            OpenConnection();
             System.Data.IDataReader dataReader = cmd.ExecuteReader();
             return dataReader;
         }
