@@ -191,13 +191,13 @@ namespace CashRegisterApp.Common.DataAccess
             }
         }
         /// <summary>
-        /// Takes no lock and does not open Conn, so the connection must already be open. The caller
-        /// owns the reader.
+        /// Takes no lock and opens Conn if it is not already open. The caller owns the reader.
         /// </summary>
         public static IDataReader ExecuteDataReader(string commandText)
         {
             SQLiteCommand sqlCommand = new SQLiteCommand(commandText, Conn);
 
+            OpenConnection();
             return sqlCommand.ExecuteReader();
         }
         /// <summary>
