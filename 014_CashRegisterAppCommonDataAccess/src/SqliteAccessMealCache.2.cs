@@ -149,9 +149,19 @@ namespace CashRegisterApp.Common.DataAccess
         /// <returns>SQLiteDataReader结果集</returns>
         public static IDataReader ExecuteDataReader(string commandText)
         {
-            SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
-            SQLiteDataReader reader = cmd.ExecuteReader();
-            return reader;
+            SQLiteConnection conn = new SQLiteConnection(Conn.ConnectionString);
+            try
+            {
+                conn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(commandText, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                return reader;
+            }
+            catch
+            {
+                conn.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
