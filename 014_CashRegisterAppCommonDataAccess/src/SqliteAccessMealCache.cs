@@ -135,8 +135,21 @@ namespace CashRegisterApp.Common.DataAccess
 
         public static System.Data.IDataReader ExecuteDataReader(string commandText)
         {
-            SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
-            return cmd.ExecuteReader();
+            lock (dbLock)
+            {
+                SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
+                DataTable table = new DataTable();
+                try
+                {
+                    OpenConnection();
+                    new SQLiteDataAdapter(cmd).Fill(table);
+                }
+                finally
+                {
+                    CloseConnection();
+                }
+                return table.CreateDataReader();
+            }
         }
         /// <summary>
         /// 但不适合写模式。使用写模式线程是不安全的。
