@@ -143,13 +143,14 @@ namespace CashRegisterApp.Common.DataAccess
 		/// </summary>
 		private static void FixHistoryData(SQLiteCommand command)
 		{
+			SQLiteDataReader sQLiteDataReader = null;
 			try
 			{
 				// All updates are collected first and run only after the reader closes, because
 				// the same command and connection cannot run an update while a reader is still
 				// open on them.
 				command.CommandText = "select * from t_saas_call_meal_record";
-				SQLiteDataReader sQLiteDataReader = command.ExecuteReader();
+				sQLiteDataReader = command.ExecuteReader();
 				List<SQLiteParameter[]> list = new List<SQLiteParameter[]>();
 				while (sQLiteDataReader.Read())
 				{
@@ -202,6 +203,10 @@ namespace CashRegisterApp.Common.DataAccess
 			{
 				// Any failure is logged at WARN and stops the backfill. Updates already executed
 				// stay, since they run without a transaction, and later rows keep empty columns.
+				if (sQLiteDataReader != null && !sQLiteDataReader.IsClosed)
+				{
+					sQLiteDataReader.Close();
+				}
 				Log.Write(LogType.WARN, "FixHistoryData", ex.Message);
 			}
 		}
@@ -336,9 +341,11 @@ namespace CashRegisterApp.Common.DataAccess
 
 		public static IDataReader ExecuteDataReader(string commandText)
 		{
-			// Takes no lock and does not open Conn, so the caller has to ensure the connection is
-			// open and must dispose the returned reader.
-			return new SQLiteCommand(commandText, Conn).ExecuteReader();
+			// Runs on its own connection built from Conn's connection string, so it needs no lock;
+			// the caller must dispose the returned reader, which also closes that connection.
+			SQLiteConnection sQLiteConnection = new SQLiteConnection(Conn.ConnectionString);
+			sQLiteConnection.Open();
+			return new SQLiteCommand(commandText, sQLiteConnection).ExecuteReader(CommandBehavior.CloseConnection);
 		}
 
 		public static object ExecuteScalar(string commandText)
