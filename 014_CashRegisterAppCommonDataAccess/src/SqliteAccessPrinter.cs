@@ -153,9 +153,19 @@ namespace CashRegisterApp.Common.DataAccess
 
 		public static IDataReader ExecuteDataReader(string commandText)
 		{
-			// Takes no lock and does not open Conn, so the caller must have the connection open
-			// and must dispose the reader.
-			return new SQLiteCommand(commandText, Conn).ExecuteReader();
+			// Takes no lock and works on its own connection, which is closed when the caller
+			// disposes the reader, so the caller must dispose the reader.
+			SQLiteConnection sQLiteConnection = new SQLiteConnection(string.Format("Data Source={0};Pooling=True;", dbpath));
+			try
+			{
+				sQLiteConnection.Open();
+				return new SQLiteCommand(commandText, sQLiteConnection).ExecuteReader(CommandBehavior.CloseConnection);
+			}
+			catch
+			{
+				sQLiteConnection.Dispose();
+				throw;
+			}
 		}
 
 		/// <summary>
