@@ -173,9 +173,19 @@ namespace CashRegisterApp.Common.DataAccess
 
         public static System.Data.IDataReader ExecuteDataReader(string commandText)
         {
-            SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
-            System.Data.IDataReader dataReader = cmd.ExecuteReader();
-            return dataReader;
+            SQLiteConnection readerConn = new SQLiteConnection(string.Format("Data Source={0};Pooling=True;", dbpath));
+            try
+            {
+                readerConn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(commandText, readerConn);
+                System.Data.IDataReader dataReader = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                return dataReader;
+            }
+            catch
+            {
+                readerConn.Dispose();
+                throw;
+            }
         }
         /// <summary>
         /// 但不适合写模式。使用写模式线程是不安全的。
