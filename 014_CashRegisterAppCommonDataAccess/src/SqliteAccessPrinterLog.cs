@@ -542,6 +542,7 @@ namespace CashRegisterApp.Common.DataAccess
             }
             printerLog.errorMsg = msg;
             printerLog.state = "2";
+            printerLog.updTm = null;
             UpdateLog(printerLog);
         }
 
