@@ -129,9 +129,10 @@ namespace CashRegisterApp.HtmlMqttNotify.Components
                 _userName = mqttConfig.userName;
                 _passWord = mqttConfig.passWord;
                 _topicName = mqttConfig.topicName;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         #region 时间修正
