@@ -538,6 +538,7 @@ namespace CashRegisterAppMealService
                             objDishLst[i]["dishFinishTm"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         }
                         objDishLst[i]["_goodsok"] = true;
+                        isNeedSaveDetailJson = true;
                         // A finished dish has its partial served count reset to 0.
                         objDishLst[i]["completeCount"] = 0;
                         // When a set meal is finished, every sub-dish is finished with it, using
@@ -585,6 +586,7 @@ namespace CashRegisterAppMealService
 
                                     detailList[k]["_goodsok"] = true;
                                     detailList[k]["completeCount"] = 0;
+                                    isNeedSaveDetailJson = true;
                                 }
                                 //判断划菜是否设置退菜状态
                                 if (upDetailNoList.Contains(detailList[k]["thirdDetailNo"].ToString()) && detailList[k]["sendThirdDetailNo"] != null
@@ -599,8 +601,8 @@ namespace CashRegisterAppMealService
                 }
             }
 
-            // The JSON is written back and t is returned only when a refund mark was cleared. In
-            // every other case the method returns null and t.detailJson is not reassigned.
+            // The JSON is written back and t is returned only when a dish was finished or a refund
+            // mark was cleared. In every other case the method returns null and t.detailJson is not reassigned.
             if (isNeedSaveDetailJson)
             {
                 t.detailJson = JsonConvert.SerializeObject(objOrderInfo);
