@@ -61,13 +61,13 @@ namespace CashRegisterAppMealService
             kdsOrder.tableEvmemexId = GetValueFromJToken(token, "tableEvmemexId", ""); // ---餐桌Id
             kdsOrder.termName = GetValueFromJToken(token, "termName", ""); // ---终端名
             // orderAmt is read as an integer in cents and shown with two decimals, e.g. 1250
-            // becomes "12.50". The empty default makes Convert.ToInt32 return 0, so a missing
+            // becomes "12.50". The "0" default makes Convert.ToInt32 return 0, so a missing
             // amount shows "0.00".
-            kdsOrder.orderAmt = (Convert.ToInt32(GetValueFromJToken(token, "orderAmt", "")) / 100.00f).ToString("0.00"); // ---订单金额
+            kdsOrder.orderAmt = (Convert.ToInt32(GetValueFromJToken(token, "orderAmt", "0")) / 100.00f).ToString("0.00"); // ---订单金额
             kdsOrder.orderType = GetValueFromJToken(token, "orderType", ""); // ---外卖/内用
-            // payAmt stays in cents as a long; an absent value converts from the empty default to
+            // payAmt stays in cents as a long; an absent value converts from the "0" default to
             // 0.
-            kdsOrder.payAmt = Convert.ToInt64(GetValueFromJToken(token, "payAmt", "")); // -----实付金额
+            kdsOrder.payAmt = Convert.ToInt64(GetValueFromJToken(token, "payAmt", "0")); // -----实付金额
             kdsOrder.guestsCount = Convert.ToInt32(GetValueFromJToken(token, "guestsCount", "1")); // -----就餐人数
             kdsOrder.outUserId = GetValueFromJToken(token, "outUserId", ""); // -----第三方流水号
             kdsOrder.userMemo = GetValueFromJToken(token, "userMemo", ""); // -----备注
@@ -395,7 +395,7 @@ namespace CashRegisterAppMealService
                         var itemList = item.Value<JToken>("goodsPracticeList").ToList();
                         foreach (var itemPrac in itemList)
                         {
-                            orderDetail.goodsPracticeList.Add(itemPrac.Value<CashRegisterApp.MealClusterService.Components.TransData.GoodsPractice>());
+                            orderDetail.goodsPracticeList.Add(itemPrac.ToObject<CashRegisterApp.MealClusterService.Components.TransData.GoodsPractice>());
                         }
                     }
                 }
