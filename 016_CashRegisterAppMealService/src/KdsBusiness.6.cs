@@ -172,10 +172,13 @@ namespace CashRegisterAppMealService
                     if (order.detailList[i].isPackageGoods == "1") {
                         for (int k = 0; k < order.detailList[i].packageDetailList.Count; k++) {
                             FinishOrderKdsDetail detail2 = new FinishOrderKdsDetail();
-                            // Here a child with both numbers is keyed by detailNo, while the
-                            // per-dish finish path keys it by thirdDetailNo. The merge below
-                            // matches it only against entries stored under the same key.
+                            // A child with both numbers is keyed by thirdDetailNo, as in the
+                            // per-dish finish path. The merge below matches it only against
+                            // entries stored under the same key.
                             string str = (order.detailList[i].packageDetailList[k].detailNo > 0L) ? order.detailList[i].packageDetailList[k].detailNo.ToString() : order.detailList[i].packageDetailList[k].thirdDetailNo;
+                            if (!string.IsNullOrEmpty(order.detailList[i].packageDetailList[k].thirdDetailNo)) {
+                                str = order.detailList[i].packageDetailList[k].thirdDetailNo;
+                            }
                             detail2.detailNo = str;
                             detail2.dishHasFinish = "1";
                             detail2.completeCount = "0";
