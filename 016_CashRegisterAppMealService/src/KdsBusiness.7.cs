@@ -465,7 +465,7 @@ namespace CashRegisterAppMealService
                 for (int i = 0; i < orderList.Count; i++)
                 {
                     string thirdDetailNo = GetValueFromJToken(orderList[i], "thirdDetailNo", "");
-                    KDSOrderDetail kdsDetail = GetKDSDetailByThirdDetailNo(order, thirdDetailNo);
+                    KDSOrderDetail kdsDetail = string.IsNullOrEmpty(thirdDetailNo) ? null : GetKDSDetailByThirdDetailNo(order, thirdDetailNo);
                     if (kdsDetail != null)
                     {
                         if (kdsDetail.isPackageGoods == "1" && orderList[i]["_pkgdeltaillst"] != null)
@@ -475,7 +475,7 @@ namespace CashRegisterAppMealService
                             for (int j = 0; j < pkgDetailList.Count; j++)
                             {
                                 string pkgThirdDetailNo = GetValueFromJToken(pkgDetailList[j], "thirdDetailNo", "");
-                                KDSOrderDetail kdsPkgDetail = GetKDSPkgDetailByThirdDetailNo(kdsDetail, pkgThirdDetailNo);
+                                KDSOrderDetail kdsPkgDetail = string.IsNullOrEmpty(pkgThirdDetailNo) ? null : GetKDSPkgDetailByThirdDetailNo(kdsDetail, pkgThirdDetailNo);
                                 if (kdsPkgDetail != null)
                                 {
                                     // goodsNumber is text and double.Parse throws on a non-number;
@@ -496,11 +496,10 @@ namespace CashRegisterAppMealService
                                         flag = true;
                                     }
                                     pkgDetailList[j]["_goodsok"] = pkgIsCompleteBool;
-                                    if (pkgIsCompleteBool)
+                                    if (pkgIsCompleteBool && !pkgIsCompleteValue)
                                     {
-                                        // The served time is reset on every call while the item
-                                        // stays complete, though it only gets saved when flag is
-                                        // set.
+                                        // The served time is set only when the item becomes
+                                        // complete.
                                         pkgDetailList[j]["dishServedTm"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                     }
                                     pkgDetailList[j]["completeCount"] = pkgCompleteCount;
@@ -540,7 +539,7 @@ namespace CashRegisterAppMealService
                                 flag = true;
                             }
                             orderList[i]["_goodsok"] = isComplete;
-                            if (isComplete)
+                            if (isComplete && !isCompleteValue)
                             {
                                 orderList[i]["dishServedTm"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                             }
