@@ -310,7 +310,7 @@ namespace CashRegisterAppMealService
                     if (devicetype == "3")
                     {
                         // 设备类型3为本地打印，需直接调用打印接口。
-                        string tempRet = KdsPrint(appSn, order, data2);
+                        string tempRet = KdsPrint(appSn, order, printData1);
                         if (!string.IsNullOrEmpty(tempRet))
                         {
                             kdsPrintJsonList.Add(tempRet);
