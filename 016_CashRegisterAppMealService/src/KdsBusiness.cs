@@ -70,10 +70,11 @@ namespace CashRegisterAppMealService
                         }
                     }
 
-                    if (DateTime.TryParse(kOrder.crtTm, out orderCrtTime))
+                    if (orderCrtTime <= DateTime.Now && DateTime.TryParse(kOrder.crtTm, out orderCrtTime))
                     {
                         // Finished sales older than 720 minutes, 12 hours, are left off the screen
-                        // when crtTm parses; an unparsable crtTm keeps the order.
+                        // when crtTm parses and no future meal time applies; an unparsable crtTm
+                        // keeps the order.
                         if (DateTime.Now.Subtract(orderCrtTime).TotalMinutes > 720)
                         {
                             continue;
@@ -495,6 +496,8 @@ namespace CashRegisterAppMealService
         /// <returns></returns>
         public KDSOrder ChangeCompleteNum(KDSCompleteNumReqData req)
         {
+            lock (GetOrderLock(req.orderNo, req.thirdOrderNo))
+            {
             KDSOrder kOrder = new KDSOrder();
             string[] goodIds = GetGoodsIdsBySN(req.appSn);
             var goodsDetails = new List<KDSOrderPrintOperateDetailNo>();
@@ -564,6 +567,7 @@ namespace CashRegisterAppMealService
             KDSOrderStateChange(req.appSn, kOrder, "", "", null, "");
             KDSNotifyBySockets(GetIpAddressBySN(req.appSn));
             return kOrder;
+            }
         }
 
         /// <summary>
@@ -629,6 +633,8 @@ namespace CashRegisterAppMealService
         /// <returns></returns>
         public KDSOrder CancelKDSDishStatus(CancelKDSDishReqData req)
         {
+            lock (GetOrderLock(req.orderNo, req.thirdOrderNo))
+            {
             KDSOrder kOrder = new KDSOrder();
             string[] goodIds = GetGoodsIdsBySN(req.appSn);
 
@@ -693,6 +699,7 @@ namespace CashRegisterAppMealService
             KDSOrderStateChange(req.appSn, kOrder, "", "", null, "");
 
             return kOrder;
+            }
         }
 
 
