@@ -70,8 +70,9 @@ namespace CashRegisterAppMealService
                     host.Faulted += host_Faulted;
 
                     host.Open();
-                    // The message handler is attached only after Open succeeds; each successful
-                    // start after StopHost attaches it again, so a restart can add it twice.
+                    // The message handler is attached only after Open succeeds; it is detached
+                    // first so a restart after StopHost keeps a single subscription.
+                    CashRegisterApp.Common.NetWork.Contract.OnExecMessage -= Contract_OnExecMessage;
                     CashRegisterApp.Common.NetWork.Contract.OnExecMessage += Contract_OnExecMessage;
                     break; // 成功，退出重试循环
                 }
