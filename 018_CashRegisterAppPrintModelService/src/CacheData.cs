@@ -773,9 +773,9 @@ namespace CashRegisterApp.PrintModelService.Components
                 case "13": return printModel_GoodsDetail80.Value;
                 //商品小票售后查询详情 -纸张 58 MM
                 case "14": return printModel_GoodsDetail58.Value;
-                // Code "15" here returns the printModel_MealKitchen default, while GetModelJSON
-                // uses the MealKitchen05 key for the same code.
-                case "15": return printModel_MealKitchen.Value;
+                // Code "15" here returns the printModel_MealKitchen05 default, matching the
+                // MealKitchen05 key that GetModelJSON uses for the same code.
+                case "15": return printModel_MealKitchen05.Value;
                 //后付费方式结账单 -纸张 80MM
                 case "16": return printModel_Logout80_V4.Value;
                 //后付费方式结账单 -纸张 58MM
