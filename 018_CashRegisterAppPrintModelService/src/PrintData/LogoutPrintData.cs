@@ -237,7 +237,7 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
                     esult.AddRange(this.extraFeeExcludeIncomeList);
 
                     // 在这个列表的开头插入分类
-                    esult.Insert(0, new ExtraFeeIncludeIncomeItem { amt = this.extraFeeExcludeIncomeTotalAmt, name = "附加费(不计实收)" });
+                    esult.Insert(esult.Count - this.extraFeeExcludeIncomeList.Count, new ExtraFeeIncludeIncomeItem { amt = this.extraFeeExcludeIncomeTotalAmt, name = "附加费(不计实收)" });
 
                     // 在结尾加个防伪字符，避免与下一分类的内容重合
                     esult.Add(new ExtraFeeIncludeIncomeItem { amt = "0", name = " " });
