@@ -470,11 +470,11 @@ namespace CashRegisterApp.PrintModelService.Components
                     {
                         gridGraphics.DrawString(this.ShowTxt, font, new SolidBrush(Color.Black), (float)((width - StrWidth(this.ShowTxt, this.FontSize, this.FontType)) / 2), (float)((int)(0.3 * titleHeight)));
                     }
-                    for (int i = 0; i <= (cols + 1); i++)
+                    for (int i = 0; i <= rows; i++)
                     {
                         gridGraphics.DrawLine(new System.Drawing.Pen(Color.Black, 1f), 0, (i * cellHeight) + titleHeight, width, (i * cellHeight) + titleHeight);
                     }
-                    for (int j = 0; j <= (rows + 1); j++)
+                    for (int j = 0; j <= cols; j++)
                     {
                         gridGraphics.DrawLine(new System.Drawing.Pen(Color.Black, 1f), j * cellWidth, titleHeight, j * cellWidth, height + titleHeight);
                     }
