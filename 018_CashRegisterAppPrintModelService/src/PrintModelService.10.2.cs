@@ -121,10 +121,9 @@ namespace CashRegisterApp.PrintModelService.Components
                         if (showGoodsIdx)
                         {
                             index++;
-                            // When numbering is on, the name is rebuilt from goodsName, so the
-                            // gift and package prefixes added above do not appear on numbered
-                            // rows.
-                            goodsNameEx = index + "." + things.goodsName;
+                            // When numbering is on, the index is put in front of the name,
+                            // keeping the gift and package prefixes added above.
+                            goodsNameEx = index + "." + goodsNameEx;
                         }
 
                         if (things.pkgList != null && !String.IsNullOrEmpty(things.pkgName))
