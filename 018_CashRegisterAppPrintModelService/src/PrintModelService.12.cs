@@ -66,7 +66,7 @@ namespace CashRegisterApp.PrintModelService.Components
                 pInfo.FileName = ExePath;
                 // Double quotes are escaped so addInfo reaches the printer program as given. The
                 // trailing "0 0" fills the name and id arguments.
-                pInfo.Arguments = addInfo.Replace("\"", "\\\"") + " 0 0";
+                pInfo.Arguments = "\"" + addInfo.Replace("\"", "\\\"") + "\" 0 0";
                 pInfo.WindowStyle = ProcessWindowStyle.Normal;
                 Process.Start(pInfo);
             }
