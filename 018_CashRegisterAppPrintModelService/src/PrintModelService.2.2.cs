@@ -573,7 +573,7 @@ namespace CashRegisterApp.PrintModelService.Components
             // Applies to type "01" orders. The whole user info is replaced by the contact mobile
             // with characters 3–6 masked; for example, "12345678901" becomes "123****8901". Both
             // strings must be longer than 7 characters, or Substring(7) could not be applied.
-            if (!string.IsNullOrEmpty(data.contactMobile) && data.contactMobile.Length > 7 && data.orderType == "01" && result.takeOutUserInfo.Length > 7)
+            if (!string.IsNullOrEmpty(data.contactMobile) && data.contactMobile.Length > 7 && data.orderType == "01" && !string.IsNullOrEmpty(result.takeOutUserInfo) && result.takeOutUserInfo.Length > 7)
             {
                 if (printModels.Where(e => e.Id == "takeOutUserInfo" && e.PhoneHide == 1).Count() > 0)
                 {
