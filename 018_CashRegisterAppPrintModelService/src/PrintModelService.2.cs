@@ -326,7 +326,7 @@ namespace CashRegisterApp.PrintModelService.Components
                             {
                                 printData.servicesGoodsList += "servicesGoodsList.overMins\x1F" + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.overMins") + "：" + GetTimeFeeDescFromMins(item.detailDurationData.overMins) + "\x1E\x1D";
                             }
-                            printData.servicesGoodsList += "servicesGoodsList.totalAmt\x1F" + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.totalAmt") + "：" + FenToYuan(Convert.ToInt64(item.detailDurationData.cashierDisAmt)) + "\x1E\x1D";
+                            printData.servicesGoodsList += "servicesGoodsList.totalAmt\x1F" + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.totalAmt") + "：" + FenToYuan(Convert.ToInt64(item.detailDurationData.totalAmt)) + "\x1E\x1D";
                             if (item.detailDurationData.chargeType != "01" && item.detailDurationData.overAmt > 0)
                             {
                                 // Amounts are in fen. For example, totalAmt 5000 and overAmt 1000
@@ -343,7 +343,7 @@ namespace CashRegisterApp.PrintModelService.Components
                                 printData.servicesGoodsList += "servicesGoodsList.discountAmt\x1F" + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.discountAmt") + "：" + FenToYuan(-discountAmt) + "\x1E\x1D";
                                 printData.servicesGoodsList += "servicesGoodsList.cashierDisAmt\x1F" + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.cashierDisAmt") + "：" + FenToYuan(item.detailDurationData.cashierDisAmt) + "\x1E\x1D";
                             }
-                            cashierDisTotalAmt += item.detailDurationData.totalAmt;
+                            cashierDisTotalAmt += item.detailDurationData.cashierDisAmt;
                             totalAmt += item.detailDurationData.totalAmt;
                         }
                         if (item.detailServeData != null)
@@ -533,7 +533,7 @@ namespace CashRegisterApp.PrintModelService.Components
                 printData.takeOutAddress = data.takeOutAddress;
                 printData.takeOutUserInfo = data.takeOutUserInfo;
 
-                if (!string.IsNullOrEmpty(data.contactMobile) && data.contactMobile.Length > 7 && data.orderType == "01" && printData.takeOutUserInfo.Length > 7)
+                if (!string.IsNullOrEmpty(data.contactMobile) && data.contactMobile.Length > 7 && data.orderType == "01" && !string.IsNullOrEmpty(printData.takeOutUserInfo) && printData.takeOutUserInfo.Length > 7)
                 {
                     if (printModels.Where(e => e.Id == "takeOutUserInfo" && e.PhoneHide == 1).Count() > 0)
                     {
@@ -550,7 +550,8 @@ namespace CashRegisterApp.PrintModelService.Components
                     if (printModels.Where(e => e.Id == "takeOutUserInfo" && e.PhoneHide == 1).Count() > 0)
                     {
                         // Only the last space-separated token is treated as the phone and masked.
-                        // The rebuilt text keeps just the first token and that phone.
+                        // The rebuilt text keeps just the first token, when there is more than
+                        // one, and that phone.
                         string[] takeInfo = printData.takeOutUserInfo.Split(' ');
                         string phoneNo = takeInfo.LastOrDefault();
                         if (!string.IsNullOrEmpty(phoneNo) && phoneNo.Length > 7)
@@ -558,7 +559,7 @@ namespace CashRegisterApp.PrintModelService.Components
                             phoneNo = phoneNo.Substring(0, 3) + "****" + phoneNo.Substring(7);
                         }
 
-                        printData.takeOutUserInfo = takeInfo[0] + " " + phoneNo;
+                        printData.takeOutUserInfo = takeInfo.Length > 1 ? takeInfo[0] + " " + phoneNo : phoneNo;
                     }
                 }
 
