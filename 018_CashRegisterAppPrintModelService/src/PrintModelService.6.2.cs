@@ -95,8 +95,8 @@ namespace CashRegisterApp.PrintModelService.Components
             bool hidenFloat = hidenFloatModel != null && hidenFloatModel.Show;
             var priceAndUnitModel = models.FirstOrDefault(x => x.Id == "priceAndUnit");
             bool priceAndUnit = priceAndUnitModel != null && priceAndUnitModel.Show;
-            // The same models list is passed to ImplantationData for every item. Context and
-            // sub-model state written for one item stay in place for the next one.
+            // Each item gets its own fresh copy of the template models, so Context, Show and
+            // sub-model state written for one item do not carry over to the next one.
             foreach (var data in datas)
             {
                 if (hidenFloat)
@@ -193,7 +193,7 @@ namespace CashRegisterApp.PrintModelService.Components
                 // The printed name always comes from mainGoodsName, whatever goodsName held on
                 // arrival.
                 data.goodsName = data.mainGoodsName;
-                var Prints = this.ImplantationData(models, data);
+                var Prints = this.ImplantationData(JsonConvert.DeserializeObject<PrintModel[]>(modelStr).ToList(), data);
 
                 //主打印机打印
                 PrintJob singleJob = new PrintJob();
@@ -511,7 +511,7 @@ namespace CashRegisterApp.PrintModelService.Components
             for (int i = 0; i < models.Count; i++)
             {
                 // A JSON round-trip copy, so the font clamping below does not change the shared
-                // models. In PricePrint those models are reused for later items.
+                // models.
                 var pm = JsonConvert.DeserializeObject<PrintModel>(JsonConvert.SerializeObject(models[i]));
 
                 //若为8倍数，则兼容8/16
