@@ -178,7 +178,7 @@ namespace CashRegisterApp.PrintModelService.Components
                 // Templates read goodsName, so it is replaced by mainGoodsName before filling.
                 goodsPrintData.goodsName = goodsPrintData.mainGoodsName;
 
-                List<PrintInfo> printInfos = ImplantationData(models, goodsPrintData);
+                List<PrintInfo> printInfos = ImplantationData(JsonConvert.DeserializeObject<PrintModel[]>(modelJson).ToList(), goodsPrintData);
 
                 var printJob = new PrintJob();
                 printJob.PrinterName = pName;
