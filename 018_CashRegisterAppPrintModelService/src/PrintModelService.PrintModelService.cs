@@ -617,11 +617,11 @@ namespace CashRegisterApp.PrintModelService.Components
             {
                 var depPrint = printModels.FirstOrDefault(x => x.Id == "deposit");
 
-                if (!string.IsNullOrEmpty(depPrint.Context))
+                if (depPrint != null && !string.IsNullOrEmpty(depPrint.Context))
                 {
                     depPrint.Context = depPrint.Context.Replace("押金金额", "退款金额");
                 }
-                if (!string.IsNullOrEmpty(depPrint.ShowTxt))
+                if (depPrint != null && !string.IsNullOrEmpty(depPrint.ShowTxt))
                 {
                     depPrint.ShowTxt = depPrint.ShowTxt.Replace("押金金额", "退款金额");
                 }
