@@ -262,7 +262,7 @@ namespace CashRegisterApp.Common.Drivers
             }
             BaseRequestOutput output = Newtonsoft.Json.JsonConvert.DeserializeObject<BaseRequestOutput>(result);
             // Success needs resultCode "000000" and non-empty data.
-            if (!output.resultCode.Equals("000000") || output.data == null || string.IsNullOrEmpty(output.data.ToString()))
+            if (output == null || !output.resultCode.Equals("000000") || output.data == null || string.IsNullOrEmpty(output.data.ToString()))
             {
                 return false;
             }
