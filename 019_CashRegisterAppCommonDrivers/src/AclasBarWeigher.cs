@@ -351,6 +351,7 @@ namespace CashRegisterApp.Common.Drivers
                 // WaitForTask blocks the calling thread until the download ends.
                 AclasSDK_WaitForTask(AclasSDK_ExecTaskA(DevInfo.Addr, DevInfo.Port, DevInfo.ProtocolType,
                         ASSDK_ProcType_Down, ASSDK_DataType_PLU, prnPath, pOnProgressEvent, null));
+                GC.KeepAlive(pOnProgressEvent);
 
                 // True means only that a device answered and the task ran. Per-task failures show
                 // up only in the log, through OnProgressEvent.
