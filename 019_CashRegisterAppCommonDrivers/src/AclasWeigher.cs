@@ -82,7 +82,7 @@ namespace CashRegisterApp.Common.Drivers
                     return -1;
                 // Drops one leading zero before a digit, e.g. "01.234" becomes "1.234"; a "0."
                 // stays as it is.
-                if (w.Substring(0, 1) == "0" && w.Substring(1, 1) != ".")
+                if (w.Length > 1 && w.Substring(0, 1) == "0" && w.Substring(1, 1) != ".")
                     w = w.Substring(1, w.Length - 1);
                 double num = -1;
                 // A failed parse leaves 0, so unreadable text yields a zero weight rather than -1.
