@@ -26,6 +26,10 @@ namespace CashRegisterApp.Common.Drivers
             {
                 weigh = analysisWeigher02(bytes);
             }
+            else
+            {
+                cacheBytes = bytes;
+            }
             return weigh;
         }
 
