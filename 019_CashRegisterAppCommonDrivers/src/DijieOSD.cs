@@ -205,10 +205,10 @@ namespace CashRegisterApp.Common.Drivers
                     foreach (var txt in text)
                     {
                         var txtc = txt;
-                        // The parameter packet is resent before every entry and carries the list
-                        // count, not the line count set by SetSetting; its own reply is never
+                        // The parameter packet is resent before every entry and carries the line
+                        // count set by SetSetting or Init; its own reply is never
                         // read.
-                        SendOSDParam(_startX, _startY, text.Count);
+                        SendOSDParam(_startX, _startY, _lines);
                     
                         if (txtc == null) txtc = "";
                         string textFinal = SplitTextSafe(txtc);
