@@ -22,7 +22,7 @@ namespace CashRegisterApp.Common.Drivers
 
         /// <summary>
         /// Broadcasts the discovery probe from the given local address and collects replies until a
-        /// receive times out or four loop passes have run.
+        /// receive times out or several loop passes run without listing a new printer.
         /// </summary>
         public List<PrinterModel> GetPrinters(string localIp)
         {
@@ -209,6 +209,7 @@ namespace CashRegisterApp.Common.Drivers
                             printerModel.model = "佳博";
                             printerModel.PrintType = ChangePrintType.Gp;
                             printerModels.Add(printerModel);
+                            t = 0;
                         }
                     }
                     catch (SocketException socketEx)
@@ -219,8 +220,8 @@ namespace CashRegisterApp.Common.Drivers
                         }
                     }
                     t++;
-                    // At most four datagrams are handled per scan, so a fifth printer is not
-                    // listed even before the timeout.
+                    // The pass count restarts whenever a new printer is listed, so the scan only
+                    // ends early after several passes in a row bring no new printer.
                     if (t > 3)
                     {
                         break;
