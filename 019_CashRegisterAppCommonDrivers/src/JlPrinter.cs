@@ -144,6 +144,7 @@ namespace CashRegisterApp.Common.Drivers
                                 printerModel.model = "巨隆";
                                 printerModel.PrintType = ChangePrintType.Jl;
                                 printerModels.Add(printerModel);
+                                continue;
                             }
                             catch (SocketException socketEx)
                             {
