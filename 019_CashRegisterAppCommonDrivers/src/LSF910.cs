@@ -153,6 +153,7 @@ namespace CashRegisterApp.Common.Drivers
                     }
                     else if (ResultCode == 0x06)
                     {
+                        ResultCode = 0xff;
                         Log.Write(LogType.刷脸支付, "FacePay", "[发送数据][开启刷脸]" + bytesToHexString(bytes, false));
                         serialPort.Write(bytes, 0, bytes.Length);
                     }
