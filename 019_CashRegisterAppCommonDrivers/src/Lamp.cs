@@ -1145,15 +1145,25 @@ namespace CashRegisterApp.Common.Drivers
             while (true)
             {
                 // Keys are copied so entries can be removed while looping.
-                List<int> ls = lampCloseLst.Keys.ToList();
+                List<int> ls;
+                lock (_locker)
+                {
+                    ls = lampCloseLst.Keys.ToList();
+                }
                 for (int i = ls.Count - 1; i > -1; i--)
                 {
-                    if (lampCloseLst[ls[i]].CompareTo(DateTime.Now) <= 0)
+                    bool due = false;
+                    lock (_locker)
                     {
-                        lock (_locker)
+                        DateTime tm;
+                        if (lampCloseLst.TryGetValue(ls[i], out tm) && tm.CompareTo(DateTime.Now) <= 0)
                         {
                             lampCloseLst.Remove(ls[i]);
+                            due = true;
                         }
+                    }
+                    if (due)
+                    {
                         LampDelayCloseExec(ls[i]);
                     }
                 }
