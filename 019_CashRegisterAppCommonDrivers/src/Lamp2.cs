@@ -28,6 +28,8 @@ namespace CashRegisterApp.Common.Drivers
 
         private static object _locker = new object();
 
+        private static readonly object _portLocker = new object();
+
         /// <summary>
         /// 所选灯光
         /// </summary>
@@ -198,6 +200,7 @@ namespace CashRegisterApp.Common.Drivers
         /// <param name="all"></param>
         private static void LampExec(int channel, int openState, bool all,string voice)
         {
+            lock (_portLocker)
             try
             {
                 // The 4G and smart vendors go over the network and never touch the serial port.
@@ -571,6 +574,7 @@ namespace CashRegisterApp.Common.Drivers
             {
                 return;
             }
+            lock (_portLocker)
             try
             {
                 if (_vendor != "evmemex4g" && _vendor != "zhineng" && !serialPort.IsOpen)
@@ -767,7 +771,7 @@ namespace CashRegisterApp.Common.Drivers
             //指令格式 11 05 00 XX Y1 Y2 CRC CRC   XX=通道(00-F7)-1   Y1=FF打开 00关闭 Y2=保留   CRC=CRC校验
             byte[] send = new byte[] { Convert.ToByte("11", 16),
                 Convert.ToByte("05", 16), Convert.ToByte("00", 16),
-                Convert.ToByte((channel - 1).ToString(), 16),
+                (byte)(channel - 1),
                 (openState == 1) ? Convert.ToByte("FF", 16):Convert.ToByte("00", 16) ,Convert.ToByte("00", 16),0,0};
             byte[] CRC = GetCRC16(send, 6);
             send[6] = CRC[0];
