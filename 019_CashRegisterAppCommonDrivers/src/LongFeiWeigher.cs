@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
+using System.Globalization;
 using System.Threading;
 using CashRegisterApp.Common.LogManager;
 
@@ -72,9 +73,9 @@ namespace CashRegisterApp.Common.Drivers
                             // parsed.
                             weigherStr = weigherStr.Split('P')[0];
                         }
-                        // double.Parse uses the current culture, and bytes after the number can
+                        // double.Parse uses the invariant culture, and bytes after the number can
                         // make it throw. That lands in the catch below and reports -1.
-                        OnWeigher.Invoke(double.Parse(weigherStr));
+                        OnWeigher.Invoke(double.Parse(weigherStr, CultureInfo.InvariantCulture));
                     }
                 }
                 catch
