@@ -52,6 +52,8 @@ namespace CashRegisterApp.Common.Drivers
         {
             // This reads from the current directory while the watch is on the base directory. The
             // two match only when the app starts in its own folder.
+            try
+            {
             var config = new IniHelper(Environment.CurrentDirectory + "\\changefile.dat");
             var data = config.ReadIniFile("info", "data");
             // A save can raise several Changed events, and an event can come while the file is
@@ -61,6 +63,11 @@ namespace CashRegisterApp.Common.Drivers
             {
                 driverNoDoc = new Dictionary<string, int>();
                 driverEndLines = new Dictionary<string, int>();
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Write(LogType.小票, "ERROR", "changefile.dat读取失败：" + ex.Message);
             }
         }
 
