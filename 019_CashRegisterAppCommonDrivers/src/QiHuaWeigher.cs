@@ -87,12 +87,12 @@ namespace CashRegisterApp.Common.Drivers
                 return -1;
             }
             int index1 = strData.IndexOf(",+");
-            int index2 = strData.IndexOf("kg");
+            int index2 = strData.IndexOf("kg", index1 + 2);
             if (index1 < 0 || index2 < 0)
             {
                 return -1;
             }
-            // The weight is the trimmed text between the first ",+" and the first "kg", so "=,+
+            // The weight is the trimmed text between the first ",+" and the next "kg", so "=,+
             // 1.250kg" gives 1.25. A reading with ",-" returns -1, text that does not parse
             // returns 0, and parsing uses the current culture.
             string wight = strData.Substring(index1 + 2, index2 - index1 - 2).Trim();
