@@ -46,16 +46,16 @@ namespace CashRegisterApp.Common.Drivers
             }
 
             //获取信息(前面有一位状态位)
-            if (cacheBytes.Length < startIndex + 7)
+            if (cacheBytes.Length < startIndex + 8)
             {
                 return -1;
             }
-            var strWeight = Encoding.Default.GetString(cacheBytes, startIndex + 1, 6);
-            if (cacheBytes.Length > startIndex + 7)
+            var strWeight = Encoding.Default.GetString(cacheBytes, startIndex + 2, 6);
+            if (cacheBytes.Length > startIndex + 8)
             {
                 // Drops everything up to the end of this frame. Any later frames remain for the
                 // next call.
-                cacheBytes = cacheBytes.Skip(startIndex + 7).ToArray();
+                cacheBytes = cacheBytes.Skip(startIndex + 8).ToArray();
             }
             else
             {
