@@ -40,6 +40,7 @@ namespace CashRegisterApp.Common.Drivers
             TcpClient myTcpClient = null;
             NetworkStream stream = null;
 
+            Monitor.Enter(sendLock);
             try
             {
                 myTcpClient = new TcpClient();
@@ -78,6 +79,7 @@ namespace CashRegisterApp.Common.Drivers
 
                 // Cleared in finally so a failed batch never leaves later batches blocked.
                 isSending = false;
+                Monitor.Exit(sendLock);
             }
         }
         /// <summary>
@@ -85,6 +87,7 @@ namespace CashRegisterApp.Common.Drivers
         /// batch runs at a time in the process.
         /// </summary>
         private static bool isSending = false;
+        private static readonly object sendLock = new object();
 
         /// <summary>
         /// Sends the first command synchronously as a reachability check, then queues the whole
@@ -96,10 +99,10 @@ namespace CashRegisterApp.Common.Drivers
             bool flag = SendCommand(commandsLst[0]);
             if (flag)
             {
-                // If another batch is still running, this list is dropped after its first command,
-                // yet true is still returned.
+                // If another batch is still running, this list is queued and waits for it to finish.
                 if (isSending)
                 {
+                    ThreadPool.QueueUserWorkItem(sendTcpCommandTh, commandsLst);
                     return true;
                 }
                 else
