@@ -72,11 +72,11 @@ namespace CashRegisterApp.Common.Drivers
                 dataByteList.AddRange(newByteIp);
                 dataByteList.AddRange(newByteGateway);
                 dataByteList.AddRange(newByteMask);
-                // The port is written low byte first and only one byte of it is kept: 9100 is
-                // 0x238C, so 0x8C is written, then a fixed 0x00.
+                // The port is written low byte first: 9100 is
+                // 0x238C, so 0x8C is written, then 0x23.
                 int tcpPort = 9100;
                 dataByteList.Add((byte)tcpPort);
-                dataByteList.Add(Convert.ToByte(0));
+                dataByteList.Add((byte)(tcpPort >> 8));
                 SendCommandToPrinter(dataByteList.ToArray(), localIp, XP_PORT);
                 return true;
             }
@@ -144,8 +144,8 @@ namespace CashRegisterApp.Common.Drivers
                         {
                             break;
                         }
+                        t++;
                     }
-                    t++;
                     if (t > 3)
                     {
                         break;
