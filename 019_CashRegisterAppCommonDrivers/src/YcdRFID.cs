@@ -208,6 +208,8 @@ namespace CashRegisterApp.Common.Drivers
         /// </summary>
         public static bool SetData(List<string> uids, long value)
         {
+            lock (_locker)
+            {
             RFData rf = new RFData();
 
             if (!PC_OpenDevice(ref rf))
@@ -235,6 +237,7 @@ namespace CashRegisterApp.Common.Drivers
                 }
             }
             return result;
+            }
         }
 
         public static void Close()
