@@ -80,7 +80,7 @@ namespace CashRegisterApp.Common.Drivers.打印机
             //如果有旧数据，做清除操作
             if (data.Count(x => x.mac == mac && x.newIp != currentIp) > 0)
             {
-                SqliteAccessPrinter.ExecuteNonQuery("DELETE FROM printer_mac WHERE mac='" + EscapeSql(mac) + "' and newIp!='" + EscapeSql(currentIp) + "'");
+                SqliteAccessPrinter.ExecuteNonQuery("DELETE FROM printer_mac WHERE mac='" + EscapeSql(mac) + "' and newIp!='" + EscapeSql(currentIp) + "' and ip=''");
             }
             // The newest row with this ip and no MAC yet gets the MAC, since records come back
             // newest first.
@@ -88,6 +88,10 @@ namespace CashRegisterApp.Common.Drivers.打印机
             if (o != null)
             { 
                 return SqliteAccessPrinter.ExecuteNonQuery($"UPDATE printer_mac SET mac='{EscapeSql(mac)}',newIp='{EscapeSql(currentIp)}',createtime='{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' WHERE  id={o.id}") > 0;
+            }
+            if (data.Any(x => x.mac == mac && x.newIp == currentIp))
+            {
+                return true;
             }
             // With no matching row, a MAC-only row with an empty ip is inserted; Add can later
             // claim it through HasPrintForNewIp.
