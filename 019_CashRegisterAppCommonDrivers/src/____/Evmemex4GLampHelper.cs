@@ -120,7 +120,7 @@ namespace CashRegisterApp.Common.Drivers.灯光控制
                     // 灯光
                     foreach (var model in tableLampConfig.Where(x => !string.IsNullOrEmpty(x.deviceName)))
                     {
-                        LampExec1(openState, lampName, voice);
+                        LampExec1(openState, model.deviceName, voice);
                     }
                 }
                 else
