@@ -2173,6 +2173,7 @@ namespace CashRegisterAppPrinter
             sfd.DefaultExt = "pt";
             sfd.AddExtension = true;
             sfd.InitialDirectory = path;
+            sfd.RestoreDirectory = true;
 
             if (sfd.ShowDialog() != DialogResult.OK)
             {
@@ -2221,6 +2222,7 @@ namespace CashRegisterAppPrinter
             OpenFileDialog ofd = new OpenFileDialog();
             ofd.Filter = AppConfig.Config.zh("pt文件(*.pt)|*.pt");
             ofd.InitialDirectory = InitialDirectory;
+            ofd.RestoreDirectory = true;
             if (ofd.ShowDialog() != DialogResult.OK)
             {
                 return;
