@@ -32,10 +32,19 @@ namespace CashRegisterAppMealService
             Process[] processes = Process.GetProcessesByName(currentProcess.ProcessName);
             foreach (Process process in processes)
             {
-                if (process.Id != currentProcess.Id &&
-                    Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
+                try
                 {
-                    return process;
+                    if (process.Id != currentProcess.Id &&
+                        Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
+                    {
+                        return process;
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
             return null;
