@@ -4,6 +4,7 @@ using CashRegisterApp.Common.NetWork;
 using CashRegisterApp.Common.Tools;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -63,6 +64,29 @@ namespace CashRegisterApp.Tests
             string r = new Request().Post("http://127.0.0.1:" + port + "/x.action", "{}", 3000);
             Assert.Contains("System.Net.WebException:", r);
             Assert.Contains("System.Net.WebException:", HttpClientHelper.PostMessage("http://127.0.0.1:" + port + "/Foundation/SendMessage/", "{}", 3000));
+        }
+
+        [Fact]
+        public void CopyFolderReplacesExistingFilesAndCopiesTheRest()
+        {
+            string src = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string dest = src + "_copy";
+            Directory.CreateDirectory(Path.Combine(src, "sub"));
+            File.WriteAllText(Path.Combine(src, "a.txt"), "new");
+            File.WriteAllText(Path.Combine(src, "sub", "b.txt"), "b");
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(dest, "a.txt"), "old");
+            try
+            {
+                FileHelper.CopyFolder(src, dest);
+                Assert.Equal("new", File.ReadAllText(Path.Combine(dest, "a.txt")));
+                Assert.Equal("b", File.ReadAllText(Path.Combine(dest, "sub", "b.txt")));
+            }
+            finally
+            {
+                Directory.Delete(src, true);
+                Directory.Delete(dest, true);
+            }
         }
     }
 }
