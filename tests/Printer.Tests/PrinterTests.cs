@@ -244,6 +244,15 @@ namespace Printer.Tests
         }
 
         [Fact]
+        public void AnUnknownTemplateTypeEndsTheLoadWithoutAnError()
+        {
+            using (PrintModelConfig frm = Open("99", "测试小票", "manual-receipt-80"))
+            {
+                Assert.Empty(PaperTexts(frm));
+            }
+        }
+
+        [Fact]
         public void PriceTemplateShowsItsLabelBackground()
         {
             string id = Store("3", "priceModel_Sys1", CacheData.GetModel("3", "priceModel_Sys1"));
