@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -26,6 +27,19 @@ namespace HtmlEventBound.Tests
                 Assert.True(NetPrinter.Eventually(() => Regex.IsMatch(printer.Text, "鱼香肉丝 +2")));
                 Assert.Equal(1, printer.Count("宫保鸡丁"));
             }
+        }
+
+        /// <summary>
+        /// A kitchen ticket with a pickup time and no title, on the built-in kitchen template,
+        /// which has no pickup time item: the ticket is laid out with the pickup time.
+        /// </summary>
+        [Fact]
+        public void KitchenTicketWithPickupTimeAndNoTitle()
+        {
+            string order = "{\"mealTm\":\"12:30\",\"orderNo\":\"K20261213002\",\"goodsTypes\":[{\"typeName\":\"热菜\",\"goods\":[{\"goodsName\":\"宫保鸡丁\",\"goodsNumber\":\"1\"}]}]}";
+            var lines = new PrintJobsCreate().kitchenPrint("p", "1", 0, "00", 80, order)[0].printInfos.Select(i => i.Content).ToList();
+            Assert.Contains("自取时间：12:30", lines);
+            Assert.Contains(lines, l => l != null && l.Contains("宫保鸡丁"));
         }
 
         /// <summary>
