@@ -315,6 +315,58 @@ namespace HtmlEventBound.Tests
         }
 
         /// <summary>
+        /// A full goods update by zip whose spec list request fails: the goods are not loaded, so
+        /// no sync time is kept and the next update is a full one again.
+        /// </summary>
+        [Fact]
+        public void GoodsZipUpdateWithFailedSpecsKeepsNoSyncTime()
+        {
+            var zip = new MemoryStream();
+            using (var a = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                var pages = new[] { "info", "{\"startTime\":\"2026-02-01 00:00:00\"}",
+                    "1", "[{\"goodsId\":1101,\"goodsName\":\"奶茶\",\"typeId\":\"T1\",\"sellState\":\"01\",\"hasSpecRelate\":true}]" };
+                for (int i = 0; i < pages.Length; i += 2)
+                    using (var w = new StreamWriter(a.CreateEntry(pages[i] + ".txt").Open())) w.Write(pages[i + 1]);
+            }
+            var l = new HttpListener();
+            l.Prefixes.Add(Cloud);
+            l.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var ctx = l.GetContext();
+                        string path = ctx.Request.Url.AbsolutePath;
+                        byte[] b = path == "/goods.zip" ? zip.ToArray() : Encoding.UTF8.GetBytes(path.EndsWith("getGoodsSpecList.action")
+                            ? "{\"resultCode\":\"FFFFFF\",\"resultMsg\":\"busy\"}"
+                            : "{\"resultCode\":\"000000\",\"totalPages\":1,\"data\":{\"useZipDownload\":true,\"zipUrl\":\"" + Cloud + "goods.zip\"}}");
+                        ctx.Response.ContentLength64 = b.Length;
+                        ctx.Response.OutputStream.Write(b, 0, b.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                bound.setItem("cache_login", "{\"cashierId\":\"C01\",\"shopId\":\"S01\",\"mchntCd\":\"M01\"}");
+                bound.setItem("lastUpdTimeStr", "");
+                var cb = new Callback();
+                bound.updateGoodsAction(cb, true, false);
+                Assert.True(cb.Result.Task.Wait(60000));
+                Assert.Contains("\"resultCode\":\"FFFFFF\"", cb.Result.Task.Result);
+            }
+            finally
+            {
+                l.Close();
+            }
+            Assert.Equal("", bound.getItem("lastUpdTimeStr"));
+        }
+
+        /// <summary>
         /// netPrint "0": the job goes to the system print queue, here the CUPS queue POS-80C that
         /// .ci/run sets up; its device keeps the last job it completed in /tmp/POS-80C.ps.
         /// </summary>
