@@ -369,9 +369,8 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 if (!string.IsNullOrEmpty(data.mealCode))
                 {
                     // Takeout meal code prints only for takeout orders, detected by a title
-                    // containing the takeout word or by order type "02". A null title will throw
-                    // here.
-                    if (data.title.Contains(RenriTecConfig.zh("外卖")) || data.orderType == "02")
+                    // containing the takeout word or by order type "02".
+                    if (data.title != null && data.title.Contains(RenriTecConfig.zh("外卖")) || data.orderType == "02")
                     {
                         string mealcode = data.mealCode;
                         if (mealcode.StartsWith("#"))
@@ -1380,7 +1379,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
             kitchenPrintCustomTxt(p, printJob, printTxt, pl, ref printHeight);
             if (pl != null && pl.Show && !string.IsNullOrEmpty(data.mealCode))
             {
-                if (data.title.Contains(RenriTecConfig.zh("外卖")) || data.orderType == "02")
+                if (data.title != null && data.title.Contains(RenriTecConfig.zh("外卖")) || data.orderType == "02")
                 {
                     string mealcode = data.mealCode;
                     if (mealcode.StartsWith("#"))
