@@ -76,6 +76,37 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public void WeigherServiceHandlesEveryFrameOfOneReceive()
+        {
+            var plus = new BlockingCollection<string>();
+            WeigherService.OnRecivePlu += p => plus.Add(p);
+            WeigherService.Initialize();
+            using (var client = Connect(4002))
+            {
+                var s = client.GetStream();
+                s.ReadTimeout = 5000;
+                Assert.Equal("!0MA\r\n", ReadFrame(s));
+                // Two weighings arrive in one packet; both are acknowledged and raised.
+                Send(s, "0j21a0005,0.50B1\r\n\x03" + "0j22a0006,0.75B2\r\n\x03");
+                Assert.Equal("!0J21A\r\n", ReadFrame(s));
+                Assert.Equal("!0J22A\r\n", ReadFrame(s));
+            }
+            Assert.True(plus.TryTake(out string p1, 3000));
+            Assert.True(plus.TryTake(out string p2, 3000));
+            Assert.Equal("0005,0.50", p1);
+            Assert.Equal("0006,0.75", p2);
+        }
+
+        [Fact]
+        public void PrinterStatusListsAKitchenPrinterWithoutType()
+        {
+            SqliteAccess.Init();
+            SqliteAccess.ExecuteNonQuery("INSERT OR REPLACE INTO t_saas_cache(k, v) VALUES('kitchenPrintCfg', '[{\"deviceType\":\"01\",\"printIp\":\"127.0.0.9\",\"tmNameCn\":\"后厨\"}]')");
+            var status = JObject.Parse(FileWatchService.InitData());
+            Assert.Equal("后厨单、桌台单", (string)status["NetPrintList"].Single(p => (string)p["printIp"] == "127.0.0.9")["desc"]);
+        }
+
+        [Fact]
         public void CallMealCodeServicePushesQueueAndCallsCompletedOrder()
         {
             SqliteAccess.Init();
