@@ -299,6 +299,16 @@ namespace MealService.Tests
         }
 
         [Fact]
+        public void TableSyncCheckReportsAFailedUpload()
+        {
+            // The table's detail has no statusInfo, so its upload fails inside the sync.
+            string id = NewId();
+            SetTable(id, "{\"tableId\":\"" + id + "\",\"orderlist\":[{\"thirdDetailNo\":\"d1\"}]}");
+            var rsp = JObject.Parse(Send("{\"action\":\"checkTableSync\",\"mainFlag\":true,\"data\":{\"tableId\":\"" + id + "\"}}"));
+            Assert.Equal("9998", (string)rsp["resultCode"]);
+        }
+
+        [Fact]
         public void WritesWaitForTheMainRegisterToBeSignedIn()
         {
             string id = NewId();
