@@ -186,10 +186,10 @@ namespace CashRegisterApp.Common.DataAccess
         /// <returns>SQLiteDataReader结果集</returns>
         public static IDataReader ExecuteDataReader(string commandText)
         {
-            // This takes no lock and does not open Conn, so it only works while Conn is already
-            // open, and another caller's CloseConnection can close it mid-read. The caller owns
-            // the reader and must dispose it.
+            // This takes no lock and opens Conn if it is not already open, so another caller's
+            // CloseConnection can close it mid-read. The caller owns the reader and must dispose it.
             SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
+            OpenConnection();
             SQLiteDataReader reader = cmd.ExecuteReader();
             return reader;
         }
