@@ -213,9 +213,10 @@ namespace CashRegisterApp.Common.DataAccess
         /// <returns></returns>
         public static IDataReader ExecuteDataReader(string commandText)
         {
-            // Runs without the lock and does not open Conn; the caller must have the connection
-            // open and dispose the reader.
+            // Runs without the lock and opens Conn if it is not already open; the caller must
+            // dispose the reader.
             SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
+            OpenConnection();
             return cmd.ExecuteReader();
         }
 
