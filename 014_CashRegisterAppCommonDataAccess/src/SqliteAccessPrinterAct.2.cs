@@ -157,11 +157,21 @@ namespace CashRegisterApp.Common.DataAccess
         /// <returns>SQLiteDataReader结果集</returns>
         public static IDataReader ExecuteDataReader(string commandText)
         {
-            // This needs Conn to be open already, and it takes no lock. The caller disposes the
-            // reader.
-            SQLiteCommand cmd = new SQLiteCommand(commandText, Conn);
-            SQLiteDataReader reader = cmd.ExecuteReader();
-            return reader;
+            // This runs on its own connection, so it needs no lock. The caller disposes the
+            // reader, which also closes that connection.
+            SQLiteConnection conn = new SQLiteConnection(Conn.ConnectionString);
+            try
+            {
+                conn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(commandText, conn);
+                SQLiteDataReader reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                return reader;
+            }
+            catch
+            {
+                conn.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
