@@ -26,6 +26,35 @@ namespace CashRegisterApp.Tests
         }
 
         [Fact]
+        public void OrderStoreUpgradesPastAnIncompletePickupRecord()
+        {
+            SqliteAccessOrder.Init();
+            string db = string.Format("Data Source={0};Pooling=True;", System.AppDomain.CurrentDomain.BaseDirectory + "\\sqlite\\order.db");
+            using (var c = new SQLiteConnection(db))
+            {
+                c.Open();
+                new SQLiteCommand("DROP TABLE t_saas_call_meal_record; CREATE TABLE t_saas_call_meal_record (id INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, orderstate VARCHAR, orderno VARCHAR, count INTEGER, crtm VARCHAR, mealstate VARCHAR, ordercxt TEXT);" +
+                    " INSERT INTO t_saas_call_meal_record (orderno, ordercxt) VALUES ('upgrade-1', '{\"orderAmt\":100,\"payAmt\":100}')", c).ExecuteNonQuery();
+            }
+            SqliteAccessOrder.Init();
+            Assert.Equal(1L, SqliteAccessOrder.ExecuteScalar("select count(*) from t_saas_call_meal_record where orderno = 'upgrade-1' and mealCode = ''"));
+            SqliteAccessOrder.ExecuteNonQuery("delete from t_saas_call_meal_record where orderno = 'upgrade-1'");
+        }
+
+        [Fact]
+        public void CloudFailureMovesPrintLogUpdateTime()
+        {
+            SqliteAccessPrinter.Init();
+            var log = new PrinterLog { jobId = "cloud-fail-1", dataStr = "", updTm = "2000-01-01 00:00:00,000", state = "0" };
+            SqliteAccessPrinter.ExecuteNonQuery(SqliteAccessPrinterLog.CreateLogSql(log));
+            SqliteAccessPrinterLog.UpdateCloudLog(log.jobId, "offline");
+            PrinterLog after = SqliteAccessPrinterLog.GetPrinterLog(log.jobId);
+            SqliteAccessPrinter.ExecuteNonQuery(SqliteAccessPrinterLog.CreateLogDeleteSql(log));
+            Assert.Equal("2", after.state);
+            Assert.NotEqual("2000-01-01 00:00:00,000", after.updTm);
+        }
+
+        [Fact]
         public void TripleDesRoundTripsAndMacIsStable()
         {
             string key = "0123456789ABCDEFGHIJKLMN";
