@@ -339,9 +339,8 @@ namespace CashRegisterApp.PrintModelService.Components
                         }
 
 
-                        // The total line here prints cashierDisAmt converted with Convert.ToInt64,
-                        // not totalAmt as the time-fee section does.
-                        result.servicesGoodsList += "servicesGoodsList.totalAmt" + RenriTecConfig.split1_ascii31 + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.totalAmt") + "：" + FenToYuan(Convert.ToInt64(item.detailDurationData.cashierDisAmt)) + RenriTecConfig.split_ascii30;
+                        // The total line prints the list amount totalAmt, as the time-fee section does.
+                        result.servicesGoodsList += "servicesGoodsList.totalAmt" + RenriTecConfig.split1_ascii31 + GetServicesGoodsTilteFromModels(printModels, "servicesGoodsList.totalAmt") + "：" + FenToYuan(Convert.ToInt64(item.detailDurationData.totalAmt)) + RenriTecConfig.split_ascii30;
                         result.servicesGoodsList += RenriTecConfig.split_ascii29;
                         if (item.detailDurationData.chargeType != "01" && item.detailDurationData.overAmt > 0)
                         {
@@ -366,9 +365,9 @@ namespace CashRegisterApp.PrintModelService.Components
                             result.servicesGoodsList += RenriTecConfig.split_ascii29;
                         }
 
-                        // The consumed total adds totalAmt for duration data and cashierDisAmt for
-                        // serve data. bonusPoint adds the list amounts.
-                        dataCousumAmount += item.detailDurationData.totalAmt;
+                        // The consumed total adds cashierDisAmt for both duration and serve data.
+                        // bonusPoint adds the list amounts.
+                        dataCousumAmount += item.detailDurationData.cashierDisAmt;
                         bonusPoint += item.detailDurationData.totalAmt;
                     }
 
@@ -594,7 +593,7 @@ namespace CashRegisterApp.PrintModelService.Components
                     {
                         mobile = mobile.Substring(0, 3) + "****" + mobile.Substring(7);
                     }
-                    result.takeOutUserInfo = takeOutUserInfoDetail[0] + " " + mobile;
+                    result.takeOutUserInfo = takeOutUserInfoDetail.Length > 1 ? takeOutUserInfoDetail[0] + " " + mobile : mobile;
                 }
             }
 
