@@ -71,7 +71,7 @@ namespace CashRegisterApp.PrintModelService.Components
                 // Embedded double quotes are backslash-escaped so the print program receives them
                 // instead of losing them to command-line parsing; the trailing "0 0" fills the two
                 // positions the three-argument overload uses for mName and ptId.
-                info.Arguments = addInfo.Replace("\"", "\\\"") + " 0 0";
+                info.Arguments = "\"" + addInfo.Replace("\"", "\\\"") + "\" 0 0";
                 info.WindowStyle = ProcessWindowStyle.Normal;
                 Process.Start(info);
             }
