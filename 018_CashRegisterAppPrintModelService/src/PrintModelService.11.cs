@@ -79,14 +79,12 @@ namespace CashRegisterApp.PrintModelService.Components
             // template's captions.
             if (!string.IsNullOrEmpty(data.refundTm))
             {
-                // No null check on the deposit element: a template without an element with Id
-                // "deposit" throws here on refunds.
                 var depositModel = printModels.FirstOrDefault(x => x.Id == "deposit");
-                if (!string.IsNullOrEmpty(depositModel.Context))
+                if (depositModel != null && !string.IsNullOrEmpty(depositModel.Context))
                 {
                     depositModel.Context = depositModel.Context.Replace(RenriTecConfig.zh("押金金额"), RenriTecConfig.zh("退款金额"));
                 }
-                if (!string.IsNullOrEmpty(depositModel.ShowTxt))
+                if (depositModel != null && !string.IsNullOrEmpty(depositModel.ShowTxt))
                 {
                     depositModel.ShowTxt = depositModel.ShowTxt.Replace(RenriTecConfig.zh("押金金额"), RenriTecConfig.zh("退款金额"));
                 }
