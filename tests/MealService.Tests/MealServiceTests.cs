@@ -194,6 +194,22 @@ namespace MealService.Tests
         }
 
         [Fact]
+        public void DishFinishedOnTheKdsIsMarkedDoneOnTheTable()
+        {
+            // a dish of the order open on a table is finished on the KDS
+            string id = NewId(), no = "T" + NewId();
+            SetTable(id, "{\"tableId\":\"" + id + "\",\"thirdOrderNo\":\"" + no + "\",\"mealCode\":\"0000\",\"statusInfo\":{\"seatStatus\":\"03\"},\"orderlist\":["
+                + "{\"thirdDetailNo\":\"d" + no + "\",\"goodsId\":\"1\",\"goodsName\":\"面\",\"goodsPrice\":\"0\",\"goodsNumber\":\"1\"}]}");
+
+            Kds("updateKDSDishFinishState", "{\"appSn\":\"KDS04\",\"thirdOrderNo\":\"" + no + "\",\"tableEvmemexId\":\"" + id + "\",\"finishThirdDetailList\":[\"d" + no + "\"],"
+                + "\"dishOperateList\":[{\"thirdDetailNo\":\"d" + no + "\",\"dishCompleteCount\":1}]}");
+
+            var dish = JObject.Parse((string)GetTable(id)["data"]["detailJson"])["orderlist"][0];
+            Assert.True((bool)dish["_goodsok"]);
+            Assert.NotNull(dish["dishFinishTm"]);
+        }
+
+        [Fact]
         public void TableSetOverHttpIsReturnedByDetailAndAllStatus()
         {
             string id = NewId();
