@@ -2,6 +2,7 @@ using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.PrintModelService.Components;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -208,6 +209,29 @@ namespace PrintModel.Tests
                 Assert.Equal(120, qr.image.Width);
                 Assert.Equal("http://127.0.0.1/invoice?no=1", new ZXing.BarcodeReader().Decode(qr.image)?.Text);
             }
+        }
+
+        [Fact]
+        public void TimedServiceChargePrintsTheDiscountedAmount()
+        {
+            // One timed session of 50.00 charged 40.00 after a discount; the default receipt has no
+            // service section, so a "计费金额" row is added to the goods rows.
+            JObject data = JObject.Parse(Receipt());
+            data["servicesGoodsList"] = JArray.FromObject(new[] { new { detailDurationData = new { ruleName = "包厢", beginTime = "2024-01-05 10:00:00", endTime = "2024-01-05 12:00:00", totalMins = 120, totalAmt = 5000, cashierDisAmt = 4000 } } });
+
+            List<string> lines = Lines(new PrintModelService().ReceiptPrint("p", "1", 80, data.ToString(), 1)[0]);
+            // The charged amount, 40 (not the list 50), stands in the row's amount column.
+            Assert.Equal("40", lines[lines.IndexOf("计费金额") + 1]);
+        }
+
+        [Fact]
+        public void RefundSlipPrintsWithATemplateWithoutADepositRow()
+        {
+            string model = "[{\"Id\":\"shopName\",\"Name\":\"门店名称\",\"ShowTxt\":\"[门店名称]\",\"Show\":true,\"Y\":0,\"MaxWidth\":299,\"FontSize\":12}]";
+            string data = JsonConvert.SerializeObject(new { shopName = "小满奶茶店", refundTm = "2024-01-05 13:00:00" });
+
+            PrintJob job = Assert.Single(new PrintModelService().DepositPrint("p", "1", 80, data, model));
+            Assert.Contains("小满奶茶店", Lines(job));
         }
     }
 }
