@@ -19,7 +19,10 @@ namespace CashRegisterApp.Common.Drivers
             if (bytes.Length > 32)
                 return -1;
             if (bytes[0] == 0x1 && bytes[1] == 0x02)
+            {
+                cacheBytes = bytes;
                 return _analysisWeigher(bytes);
+            }
             else
             {
                 // A chunk not starting at a frame header is joined with the previous chunk to find
