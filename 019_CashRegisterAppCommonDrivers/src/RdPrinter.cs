@@ -121,6 +121,7 @@ namespace CashRegisterApp.Common.Drivers
                         printerModel.model = "容大";
                         printerModel.PrintType = ChangePrintType.Rd;
                         printerModels.Add(printerModel);
+                        continue;
                     }
 
                     catch (SocketException socketEx)
