@@ -99,8 +99,7 @@ namespace CashRegisterApp.Common.Drivers
             {
                 //设置超时时间为1.5秒
                 int t = 0;
-                // Each Receive waits up to 1.5 s; a timeout, or four handled datagrams, ends the
-                // scan.
+                // Each Receive waits up to 1.5 s; a timeout ends the scan.
                 client.Client.ReceiveTimeout = 1500;
                 while (true)
                 {
@@ -128,6 +127,7 @@ namespace CashRegisterApp.Common.Drivers
                         printerModel.model = "美恒通";
                         printerModel.PrintType = ChangePrintType.Mht;
                         printerModels.Add(printerModel);
+                        continue;
                     }
                     catch (SocketException socketEx)
                     {
