@@ -176,5 +176,18 @@ namespace Drivers.Tests
             Assert.Equal(-1, CasWeigher.analysisWeigher(Encoding.ASCII.GetBytes("  2.5")));
             Assert.Equal(2.534, CasWeigher.analysisWeigher(Encoding.ASCII.GetBytes("34kg\r\n")));
         }
+
+        /// <summary>Hands each read in turn to the serial parser of one scale brand.</summary>
+        static double[] Weigh(string parser, params string[] reads)
+        {
+            var analyse = typeof(CasWeigher).Assembly.GetType("CashRegisterApp.Common.Drivers." + parser).GetMethod("analysisWeigher");
+            return reads.Select(r => (double)analyse.Invoke(null, new object[] { Encoding.ASCII.GetBytes(r) })).ToArray();
+        }
+
+        [Fact]
+        public void AclasWeigherReadsZeroAndBlankWeight()
+        {
+            Assert.Equal(new[] { 0.0, 0.0 }, Weigh("AclasWeigher", "\u0001\u0002S      0kg\r\n\u0003\u0004", "\u0001\u0002S       kg\r\n\u0003\u0004"));
+        }
     }
 }
