@@ -189,5 +189,11 @@ namespace Drivers.Tests
         {
             Assert.Equal(new[] { 0.0, 0.0 }, Weigh("AclasWeigher", "\u0001\u0002S      0kg\r\n\u0003\u0004", "\u0001\u0002S       kg\r\n\u0003\u0004"));
         }
+
+        [Fact]
+        public void DahuaWeigherJoinsOnlyAdjacentReads()
+        {
+            Assert.Equal(new[] { -1, 1.0, 1.0 }, Weigh("DahuaWeigher", "\n\r 12", "\n\r 1000", "34"));
+        }
     }
 }
