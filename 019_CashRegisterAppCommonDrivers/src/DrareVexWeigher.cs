@@ -65,7 +65,7 @@ namespace CashRegisterApp.Common.Drivers
                         }
                         // Text that is not a number, including trailing NUL bytes after the value,
                         // throws here and is reported as -1 by the catch.
-                        OnWeigher.Invoke(double.Parse(weigherStr));
+                        OnWeigher.Invoke(double.Parse(weigherStr, System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
                 catch
