@@ -94,10 +94,10 @@ namespace CashRegisterApp.Common.Drivers
             }
             // The weight is the trimmed text between the first ",+" and the next "kg", so "=,+
             // 1.250kg" gives 1.25. A reading with ",-" returns -1, text that does not parse
-            // returns 0, and parsing uses the current culture.
+            // returns 0, and parsing uses the invariant culture.
             string wight = strData.Substring(index1 + 2, index2 - index1 - 2).Trim();
             double sd;
-            double.TryParse(wight, out sd);
+            double.TryParse(wight, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out sd);
             return sd;
         }
     }
