@@ -84,7 +84,7 @@ namespace CashRegisterApp.Common.Drivers
             // This assumes the frame has three decimal places.
             str = str.Insert(3, ".");
             double wig = -1;
-            if (double.TryParse(str, out wig))
+            if (double.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out wig))
             {
                 return wig;
             }
