@@ -133,7 +133,7 @@ namespace CashRegisterApp.Common.Drivers
                 return -1;
             }
             double wig = -1;
-            if (double.TryParse(str, out wig))
+            if (double.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out wig))
             {
                 return wig;
             }
