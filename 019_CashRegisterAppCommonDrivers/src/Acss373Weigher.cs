@@ -106,7 +106,7 @@ namespace CashRegisterApp.Common.Drivers
             }
 
             double w = -1;
-            if (double.TryParse(str, out w))
+            if (double.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out w))
             {
                 return w;
             }
