@@ -1,6 +1,7 @@
 using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Drivers;
+using CashRegisterApp.Common.Drivers.打印机;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -9,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -194,6 +196,21 @@ namespace Drivers.Tests
         public void DahuaWeigherJoinsOnlyAdjacentReads()
         {
             Assert.Equal(new[] { -1, 1.0, 1.0 }, Weigh("DahuaWeigher", "\n\r 12", "\n\r 1000", "34"));
+        }
+
+        [Fact]
+        public void NetPrinterMacRowsSurviveRepeatedPollsAndANewIp()
+        {
+            SqliteAccessPrinter.Init();
+            NetPrintManager.ClearPrintMacList();
+            Assert.True(NetPrintManager.Add("192.168.1.100"));
+            NetPrintManager.Update("192.168.1.100", "AABBCCDDEEFF");
+            NetPrintManager.Update("192.168.1.100", "AABBCCDDEEFF");
+            Assert.Single(NetPrintManager.GetPrinterMACRecords());
+            // createtime has whole seconds: the new address must be the newer row
+            Thread.Sleep(1100);
+            NetPrintManager.Update("192.168.1.200", "AABBCCDDEEFF");
+            Assert.Equal("192.168.1.200", NetPrintManager.GetPrintNewIp("192.168.1.100"));
         }
     }
 }
