@@ -222,12 +222,11 @@ namespace CashRegisterAppMealService
             kdsOrder.tableTermName = GetValueFromJToken(jsonOrderObject, "tableTermName", "");
             kdsOrder.tableEvmemexId = GetValueFromJToken(jsonOrderObject, "tableEvmemexId", "");
             kdsOrder.termName = GetValueFromJToken(jsonOrderObject, "termName", "");
-            // orderAmt is stored in cents, so 1250 becomes "12.50". The empty default makes
-            // Convert.ToInt32 throw when the field is missing, and the same applies to payAmt
-            // below.
-            kdsOrder.orderAmt = (Convert.ToInt32(GetValueFromJToken(jsonOrderObject, "orderAmt", "")) / 100f).ToString("0.00");
+            // orderAmt is stored in cents, so 1250 becomes "12.50". The "0" default gives 0 when
+            // the field is missing, and the same applies to payAmt below.
+            kdsOrder.orderAmt = (Convert.ToInt32(GetValueFromJToken(jsonOrderObject, "orderAmt", "0")) / 100f).ToString("0.00");
             kdsOrder.orderType = GetValueFromJToken(jsonOrderObject, "orderType", "");
-            kdsOrder.payAmt = Convert.ToInt64(GetValueFromJToken(jsonOrderObject, "payAmt", ""));
+            kdsOrder.payAmt = Convert.ToInt64(GetValueFromJToken(jsonOrderObject, "payAmt", "0"));
             kdsOrder.guestsCount = Convert.ToInt32(GetValueFromJToken(jsonOrderObject, "guestsCount", "1"));
             kdsOrder.outUserId = GetValueFromJToken(jsonOrderObject, "outUserId", "");
             kdsOrder.userMemo = GetValueFromJToken(jsonOrderObject, "userMemo", ""); // 订单备注
