@@ -409,12 +409,15 @@ namespace CashRegisterAppMealService
                         {
                             FinishOrderKdsDetail detailitemchild = new FinishOrderKdsDetail();
 
-                            // Unlike the partial-finish path, a third-party parent's child is
-                            // keyed by its positive detailNo first. It falls back to thirdDetailNo
-                            // only when detailNo is zero or less.
+                            // As in the partial-finish path, a child with a thirdDetailNo is
+                            // keyed by it; otherwise by its positive detailNo.
                             string detailno = order.detailList[i].packageDetailList[j].detailNo > 0
                                 ? order.detailList[i].packageDetailList[j].detailNo.ToString()
                                 : order.detailList[i].packageDetailList[j].thirdDetailNo;
+                            if (!string.IsNullOrEmpty(order.detailList[i].packageDetailList[j].thirdDetailNo))
+                            {
+                                detailno = order.detailList[i].packageDetailList[j].thirdDetailNo;
+                            }
 
                             detailitemchild.detailNo = detailno;
                             detailitemchild.dishHasFinish = "1";
