@@ -59,8 +59,9 @@ namespace CashRegisterAppMealService {
 
 				host.Open();
 
-				// Subscribed only after Open succeeds; each successful start adds another
+				// Subscribed only after Open succeeds, detached first so a restart keeps a single
 				// subscription.
+				Contract.OnExecMessage -= Contract_OnExecMessage;
 				Contract.OnExecMessage += Contract_OnExecMessage;
 
 			}
