@@ -293,7 +293,7 @@ namespace CashRegisterAppMealService
             kds.detailList = new List<KDSOrderDetail>();
             // Lines that belong to another third-party order are left out. Lines with no
             // third-party number always stay with the table.
-            List<TableOrder> orderList = table.orderlist.Where(e => !UnKdsGoodsName.Contains(e.goodsName) && !UnKdsGoodsName.Contains(e.specGoodsName) && (string.IsNullOrEmpty(e.thirdOrderNo) || e.thirdOrderNo == table.thirdOrderNo)).ToList();
+            List<TableOrder> orderList = (table.orderlist ?? new TableOrder[0]).Where(e => !UnKdsGoodsName.Contains(e.goodsName) && !UnKdsGoodsName.Contains(e.specGoodsName) && (string.IsNullOrEmpty(e.thirdOrderNo) || e.thirdOrderNo == table.thirdOrderNo)).ToList();
             //餐台餐码，只需要已付款的，快销零售，则全部
             if (isFastFood)
             {
