@@ -158,7 +158,7 @@ namespace CashRegisterAppMealService
                         // still to be checked; at most one match is replaced because of the break.
                         for (var i = orderList.Count - 1; i > -1; i--)
                         {
-                            if (orderList[i].orderNo == torder.orderNo || orderList[i].thirdOrderNo == torder.thirdOrderNo)
+                            if (orderList[i].orderNo == torder.orderNo || (!string.IsNullOrEmpty(torder.thirdOrderNo) && orderList[i].thirdOrderNo == torder.thirdOrderNo))
                             {
                                 // When the table order also exists as a finished sale, the
                                 // finished-dish states are copied onto the table detail, the table
