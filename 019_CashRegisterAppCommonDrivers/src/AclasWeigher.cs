@@ -89,7 +89,7 @@ namespace CashRegisterApp.Common.Drivers
                     w = w.Substring(1, w.Length - 1);
                 double num = -1;
                 // A failed parse leaves 0, so unreadable text yields a zero weight rather than -1.
-                double.TryParse(w, out num);
+                double.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out num);
                 // Readings up to 0.0025 are treated as zero to hide scale noise.
                 if (num <= 0.0025 && num > 0)
                     return 0;
@@ -108,7 +108,7 @@ namespace CashRegisterApp.Common.Drivers
                 if (w.Substring(0, 1) == "0" && w.Substring(1, 1) != ".")
                     w = w.Substring(1, w.Length - 1);
                 double num = -1;
-                double.TryParse(w, out num);
+                double.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out num);
                 if (num <= 0.0025 && num > 0)
                     return 0;
                 else
