@@ -26,6 +26,8 @@ namespace CashRegisterApp.Common.Drivers
         /// Guards _vendor and port setup in InitLamp and every change to lampCloseLst.
         /// </summary>
         private static object _locker = new object();
+
+        private static readonly object _portLocker = new object();
         /// <summary>
         /// 所选灯光（evmemex4g）与桌台灯配置，InitLamp设置
         /// </summary>
@@ -296,6 +298,7 @@ namespace CashRegisterApp.Common.Drivers
         /// </summary>
         private static void LampExec(int channel, int openState, bool all, string voice)
         {
+            lock (_portLocker)
             try
             {
                 // Several branches close the port after writing, so it is reopened here on each
@@ -587,6 +590,7 @@ namespace CashRegisterApp.Common.Drivers
             {
                 return;
             }
+            lock (_portLocker)
             try
             {
                 if (_vendor != "evmemex4g" && _vendor != "zhineng" && !serialPort.IsOpen)
