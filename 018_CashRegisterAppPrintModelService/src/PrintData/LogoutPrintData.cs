@@ -202,7 +202,7 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
             // so Count can be read unless the payload sets them to null.
             get
             {
-                List<ExtraFeeIncludeIncomeItem> esult = new List<ExtraFeeIncludeIncomeItem>();
+                List<ExtraFeeIncludeIncomeItem> result = new List<ExtraFeeIncludeIncomeItem>();
 
                 // 计实收附加费
                 if (this.extraFeeIncludeIncomeList.Count > 0)
@@ -217,13 +217,13 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
 
                     // The same item objects are added. A header row with the section total goes
                     // first, and a blank " " row with amount "0" closes the section.
-                    esult.AddRange(this.extraFeeIncludeIncomeList);
+                    result.AddRange(this.extraFeeIncludeIncomeList);
 
                     // 在这个列表的开头插入分类
-                    esult.Insert(0, new ExtraFeeIncludeIncomeItem { amt = this.extraFeeIncludeIncomeTotalAmt, name = "附加费(计实收)" } );
+                    result.Insert(0, new ExtraFeeIncludeIncomeItem { amt = this.extraFeeIncludeIncomeTotalAmt, name = "附加费(计实收)" } );
 
                     // 在结尾加个防伪字符，避免与下一分类的内容重合
-                    esult.Add(new ExtraFeeIncludeIncomeItem { amt = "0", name = " " });
+                    result.Add(new ExtraFeeIncludeIncomeItem { amt = "0", name = " " });
                 }
 
                 // 不计实收附加费
@@ -234,25 +234,25 @@ namespace CashRegisterApp.PrintModelService.Components.PrintData
                     {
                         item.name = "  " + item.name;
                     }
-                    esult.AddRange(this.extraFeeExcludeIncomeList);
+                    result.AddRange(this.extraFeeExcludeIncomeList);
 
                     // 在这个列表的开头插入分类
-                    esult.Insert(esult.Count - this.extraFeeExcludeIncomeList.Count, new ExtraFeeIncludeIncomeItem { amt = this.extraFeeExcludeIncomeTotalAmt, name = "附加费(不计实收)" });
+                    result.Insert(result.Count - this.extraFeeExcludeIncomeList.Count, new ExtraFeeIncludeIncomeItem { amt = this.extraFeeExcludeIncomeTotalAmt, name = "附加费(不计实收)" });
 
                     // 在结尾加个防伪字符，避免与下一分类的内容重合
-                    esult.Add(new ExtraFeeIncludeIncomeItem { amt = "0", name = " " });
+                    result.Add(new ExtraFeeIncludeIncomeItem { amt = "0", name = " " });
                 }
                 
                 // 合计
-                if(esult.Count > 0 && !string.IsNullOrEmpty(this.extraFeeTotalAmt))
+                if(result.Count > 0 && !string.IsNullOrEmpty(this.extraFeeTotalAmt))
                 {
                     // The total row appears only when at least one section produced rows and a
                     // total is supplied.
-                    esult.Add(new ExtraFeeIncludeIncomeItem { name = "附加费合计", amt = this.extraFeeTotalAmt });
+                    result.Add(new ExtraFeeIncludeIncomeItem { name = "附加费合计", amt = this.extraFeeTotalAmt });
                 }
 
                 // Empty when both source lists are empty.
-                return esult;
+                return result;
             }
         }
 
