@@ -627,15 +627,15 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     // whatever order it was left in.
                     goodsTypeInfos.Sort((a, b) =>
                     {
-                        int aa = string.IsNullOrEmpty(a.reserve1) ? -1 : int.Parse(a.reserve1);
-                        int bb = string.IsNullOrEmpty(b.reserve1) ? -1 : int.Parse(b.reserve1);
-                        if (aa == bb)
+                        int weightA = string.IsNullOrEmpty(a.reserve1) ? -1 : int.Parse(a.reserve1);
+                        int weightB = string.IsNullOrEmpty(b.reserve1) ? -1 : int.Parse(b.reserve1);
+                        if (weightA == weightB)
                         {
                             return a.typeId - b.typeId;
                         }
                         else
                         {
-                            return aa - bb;
+                            return weightA - weightB;
                         }
                     });
                 }

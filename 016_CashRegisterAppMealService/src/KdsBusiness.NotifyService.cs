@@ -80,14 +80,14 @@ namespace CashRegisterAppMealService
                 }
             }
 
-            string temp1 = CommCacheData.getItem("cache_login");
+            string loginJson = CommCacheData.getItem("cache_login");
             // Without a cached login there is no cashier, merchant or shop to sign with, so the
             // binding is skipped silently.
-            if (string.IsNullOrEmpty(temp1))
+            if (string.IsNullOrEmpty(loginJson))
             {
                 return;
             }
-            var login = JsonConvert.DeserializeObject<LoginInfo>(temp1);
+            var login = JsonConvert.DeserializeObject<LoginInfo>(loginJson);
 
             var req = new KdsBinding()
             {

@@ -54,12 +54,12 @@ namespace CashRegisterApp.Common.Drivers
             {
                 try
                 {
-                    byte[] bbb = new byte[32];
-                    var result = LongFeiWeigher.read_standard_stdcall(bbb);
+                    byte[] buffer = new byte[32];
+                    var result = LongFeiWeigher.read_standard_stdcall(buffer);
                     // Byte 0 of the buffer is skipped, so only the 31 bytes after it are decoded
                     // and logged.
-                    var aa = Encoding.Default.GetString(bbb, 1, bbb.Length - 1);
-                    Log.Write(LogType.电子秤, "电子秤返回数据:", aa);
+                    var reply = Encoding.Default.GetString(buffer, 1, buffer.Length - 1);
+                    Log.Write(LogType.电子秤, "电子秤返回数据:", reply);
 
                     if (OnWeigher != null)
                     {
@@ -68,7 +68,7 @@ namespace CashRegisterApp.Common.Drivers
                         // subscribers treat -1 as "no usable weight".
                         if (result == 0xf0) //0xf1是不稳定的反馈，0xf0是稳定的反馈
                         {
-                            weigherStr = Encoding.Default.GetString(bbb, 1, bbb.Length - 1);  //由于byte数据第一位会自动多出一位，于是减1，以免获取计算错误数据
+                            weigherStr = Encoding.Default.GetString(buffer, 1, buffer.Length - 1);  //由于byte数据第一位会自动多出一位，于是减1，以免获取计算错误数据
                             // Text from 'P' onward is dropped, so with "1.234P..." only "1.234" is
                             // parsed.
                             weigherStr = weigherStr.Split('P')[0];
