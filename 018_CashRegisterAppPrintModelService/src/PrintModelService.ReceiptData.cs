@@ -519,8 +519,7 @@ namespace CashRegisterApp.PrintModelService.Components
 
                 // Only the presence of an orderDisAmt entry matters, not its Show flag, when
                 // choosing the newer pay-info layout.
-                var isShowNewOrderDisAmt = printModels.Where(e => e.Id == "orderDisAmt").Count();
-                if (isShowNewOrderDisAmt > 0)
+                if (printModels.Any(e => e.Id == "orderDisAmt"))
                 {
                     ReceiptPrintSetPayInfoListNew(data, width_p, printModels, printData);
                 }
