@@ -364,70 +364,70 @@ namespace CashRegisterApp.PrintModelService.Components
                     {
                         return -1;
                     }
-                    int num = -1;
+                    int sortIdA = -1;
                     if (!string.IsNullOrEmpty(a.typeInfo.sId))
                     {
-                        int.TryParse(a.typeInfo.sId, out num);
+                        int.TryParse(a.typeInfo.sId, out sortIdA);
                     }
                     // A missing, unparsable or negative sort id becomes int.MaxValue, so such
                     // categories sort last. Subtracting two values that are both int.MaxValue
                     // gives 0.
-                    if (num < 0)
+                    if (sortIdA < 0)
                     {
-                        num = int.MaxValue;
+                        sortIdA = int.MaxValue;
                     }
-                    int value = -1;
+                    int sortIdB = -1;
                     if (!string.IsNullOrEmpty(b.typeInfo.sId))
                     {
-                        int.TryParse(b.typeInfo.sId, out value);
+                        int.TryParse(b.typeInfo.sId, out sortIdB);
                     }
-                    if (value < 0)
+                    if (sortIdB < 0)
                     {
-                        value = int.MaxValue;
+                        sortIdB = int.MaxValue;
                     }
-                    if (num == value)
+                    if (sortIdA == sortIdB)
                     {
-                        int num2 = -1;
+                        int typeIdA = -1;
                         if (!string.IsNullOrEmpty(a.typeInfo.tId))
                         {
-                            int.TryParse(a.typeInfo.tId, out num2);
+                            int.TryParse(a.typeInfo.tId, out typeIdA);
                         }
-                        if (num2 < 0)
+                        if (typeIdA < 0)
                         {
-                            num2 = 2147483647;
+                            typeIdA = int.MaxValue;
                         }
-                        int num3 = -1;
+                        int typeIdB = -1;
                         if (!string.IsNullOrEmpty(b.typeInfo.tId))
                         {
-                            int.TryParse(b.typeInfo.tId, out num3);
+                            int.TryParse(b.typeInfo.tId, out typeIdB);
                         }
-                        if (num3 < 0)
+                        if (typeIdB < 0)
                         {
-                            num3 = 2147483647;
+                            typeIdB = int.MaxValue;
                         }
                         // Inside one category, items go by goodsSn and then goodsId, unless
                         // kitchen print-by-order is on, in which case equal categories compare as
                         // equal and the sort may reorder them.
-                        if (num2 == num3 && !kitChenPrintByOrder)
+                        if (typeIdA == typeIdB && !kitChenPrintByOrder)
                         {
-                            float num4 = 0.0f;
-                            float.TryParse((a.goodsSn ?? "0"), out num4);
-                            float num5 = 0.0f;
-                            float.TryParse((b.goodsSn ?? "0"), out num5);
-                            int result = num4.CompareTo(num5);
+                            float goodsSnA = 0.0f;
+                            float.TryParse((a.goodsSn ?? "0"), out goodsSnA);
+                            float goodsSnB = 0.0f;
+                            float.TryParse((b.goodsSn ?? "0"), out goodsSnB);
+                            int result = goodsSnA.CompareTo(goodsSnB);
                             if (result != 0)
                             {
                                 return result;
                             }
-                            int num6 = 0;
-                            int.TryParse((a.goodsId ?? "0"), out num6);
-                            int num7 = 0;
-                            int.TryParse((b.goodsId ?? "0"), out num7);
-                            return num6 - num7;
+                            int goodsIdA = 0;
+                            int.TryParse((a.goodsId ?? "0"), out goodsIdA);
+                            int goodsIdB = 0;
+                            int.TryParse((b.goodsId ?? "0"), out goodsIdB);
+                            return goodsIdA - goodsIdB;
                         }
-                        return num2 - num3;
+                        return typeIdA - typeIdB;
                     }
-                    return num - value;
+                    return sortIdA - sortIdB;
                 });
             }
             if (gifGoodsSort)
@@ -436,19 +436,19 @@ namespace CashRegisterApp.PrintModelService.Components
             }
             // details[0] is read here, so an empty list throws; the callers reach this only with
             // at least one item.
-            string text = (details[0].typeInfo == null) ? "" : details[0].typeInfo.mainTName;
+            string lastMainTypeName = (details[0].typeInfo == null) ? "" : details[0].typeInfo.mainTName;
             float nGoodMainTypeTotalPayAmt = 0;
             for (int i = 0; i < details.Count; i++)
             {
-                string text2 = "";
-                string text3 = "";
+                string headerType = "";
+                string headerSubType = "";
                 // The subtotal adds goodsPrice, not goodsPayAmt. An unparsable value is added as
                 // whatever GetFloat returns.
-                float @float = NumberConver.GetFloat(details[i].goodsPrice);
+                float price = NumberConver.GetFloat(details[i].goodsPrice);
                 // A new header starts when the main category name changes from the previous item.
                 // Items with no category info never start a header and are added to the running
                 // subtotal.
-                if (details[i].typeInfo != null && (i == 0 || details[i].typeInfo.mainTName != text))
+                if (details[i].typeInfo != null && (i == 0 || details[i].typeInfo.mainTName != lastMainTypeName))
                 {
                     if (i > 0 && i < details.Count)
                     {
@@ -456,43 +456,43 @@ namespace CashRegisterApp.PrintModelService.Components
                         // written onto the nearest header above it, searching back past set-meal
                         // and option rows. If the nearest header is a subcategory header, the
                         // amount goes there without the "小计:" label.
-                        for (int num8 = list.Count - 1; num8 > -1; num8--)
+                        for (int k = list.Count - 1; k > -1; k--)
                         {
-                            if (!string.IsNullOrEmpty(list[num8].goodsType))
+                            if (!string.IsNullOrEmpty(list[k].goodsType))
                             {
                                 if (!goodsTypePriceShow)
                                 {
                                     break;
                                 }
-                                list[num8].goodsType += (" 小计:" + NumberConver.GetFormatString(Math.Round(nGoodMainTypeTotalPayAmt, 2)));
+                                list[k].goodsType += (" 小计:" + NumberConver.GetFormatString(Math.Round(nGoodMainTypeTotalPayAmt, 2)));
                                 break;
                             }
-                            if (!string.IsNullOrEmpty(list[num8].goodsSubType))
+                            if (!string.IsNullOrEmpty(list[k].goodsSubType))
                             {
                                 if (!goodsTypePriceShow)
                                 {
                                     break;
                                 }
-                                list[num8].goodsSubType += ("  " + NumberConver.GetFormatString(Math.Round(nGoodMainTypeTotalPayAmt, 2)));
+                                list[k].goodsSubType += ("  " + NumberConver.GetFormatString(Math.Round(nGoodMainTypeTotalPayAmt, 2)));
                                 break;
                             }
                         }
                     }
-                    text2 = details[i].typeInfo.mainTName;
-                    text3 = details[i].typeInfo.subTName;
-                    text = details[i].typeInfo.mainTName;
+                    headerType = details[i].typeInfo.mainTName;
+                    headerSubType = details[i].typeInfo.subTName;
+                    lastMainTypeName = details[i].typeInfo.mainTName;
                     // The running total restarts at this item's price, e.g. prices 12.5 and 7.5
                     // under one category give a subtotal of 20.
-                    nGoodMainTypeTotalPayAmt = @float;
+                    nGoodMainTypeTotalPayAmt = price;
                 }
                 else
                 {
-                    nGoodMainTypeTotalPayAmt += @float;
+                    nGoodMainTypeTotalPayAmt += price;
                 }
                 list.AddRange(ReceiptGoodsDetailAddGoodsCheckSpecText(new GoodsDetail
                 {
-                    goodsType = text2,
-                    goodsSubType = text3,
+                    goodsType = headerType,
+                    goodsSubType = headerSubType,
                     mainGoodsName = details[i].mainGoodsName,
                     subGoodsName = details[i].subGoodsName,
                     cashierDisPrice = details[i].cashierDisPrice,
@@ -523,15 +523,15 @@ namespace CashRegisterApp.PrintModelService.Components
                 // main headers, so a trailing subcategory header is never given a subtotal.
                 if (i == details.Count - 1)
                 {
-                    for (int num9 = list.Count - 1; num9 > -1; num9--)
+                    for (int k = list.Count - 1; k > -1; k--)
                     {
-                        if (!string.IsNullOrEmpty(list[num9].goodsType))
+                        if (!string.IsNullOrEmpty(list[k].goodsType))
                         {
                             if (!goodsTypePriceShow)
                             {
                                 break;
                             }
-                            list[num9].goodsType += (" 小计:" + NumberConver.GetFormatString(Math.Round(nGoodMainTypeTotalPayAmt, 2)));
+                            list[k].goodsType += (" 小计:" + NumberConver.GetFormatString(Math.Round(nGoodMainTypeTotalPayAmt, 2)));
                             break;
                         }
                     }
@@ -562,7 +562,7 @@ namespace CashRegisterApp.PrintModelService.Components
                 }
                 // Names that start with a full-width space and "*" are indented sub-items, so
                 // their spec and remark lines get the same indent.
-                string text = mainGoodsName.StartsWith("　*") ? "　 -" : "-";
+                string linePrefix = mainGoodsName.StartsWith("　*") ? "　 -" : "-";
                 if (showGoodsRemark && !string.IsNullOrEmpty(detail.goodsRemark))
                 {
                     // The remark is added to the shared goodsSpecList object, which the new row
@@ -592,9 +592,9 @@ namespace CashRegisterApp.PrintModelService.Components
                     goodsExtraDescEx = detail.goodsExtraDescEx,
                     goodsExtraDisPrice = detail.goodsExtraDisPrice,
                     _goodsExtraDisPrice = detail._goodsExtraDisPrice,
-                    specText = ((!string.IsNullOrEmpty(detail.specText)) ? (text + detail.specText) : ""),
+                    specText = ((!string.IsNullOrEmpty(detail.specText)) ? (linePrefix + detail.specText) : ""),
                     goodsSpecList = detail.goodsSpecList,
-                    goodsRemark = ((!string.IsNullOrEmpty(detail.goodsRemark)) ? (text + "[备注：" + detail.goodsRemark + "]") : ""),
+                    goodsRemark = ((!string.IsNullOrEmpty(detail.goodsRemark)) ? (linePrefix + "[备注：" + detail.goodsRemark + "]") : ""),
                     idxFlag = detail.idxFlag,
                     goodsPracticeList = detail.goodsPracticeList,
                     priceAndCashierDis = detail.priceAndCashierDis,
@@ -709,12 +709,12 @@ namespace CashRegisterApp.PrintModelService.Components
             {
                 return price;
             }
-            decimal num = NumberConver.GetDecimal(price);
-            if (num == decimal.Zero && price.Trim().Trim('0', '.', ',', ' ') != "")
+            decimal amount = NumberConver.GetDecimal(price);
+            if (amount == decimal.Zero && price.Trim().Trim('0', '.', ',', ' ') != "")
             {
                 return price;
             }
-            return NumberConver.GetFormatString(num);
+            return NumberConver.GetFormatString(amount);
         }
 
         /// <summary>
@@ -740,15 +740,15 @@ namespace CashRegisterApp.PrintModelService.Components
             }
             string formatString = NumberConver.GetFormatString(Math.Round(value, 2, MidpointRounding.AwayFromZero));
             // These two styles use a comma as the decimal mark; the other styles use a dot.
-            string text = (thousandSepMode == "#.###,##" || thousandSepMode == "####,##") ? "," : ".";
-            int num = formatString.LastIndexOf(text);
-            if (num < 0)
+            string decimalMark = (thousandSepMode == "#.###,##" || thousandSepMode == "####,##") ? "," : ".";
+            int markIndex = formatString.LastIndexOf(decimalMark);
+            if (markIndex < 0)
             {
                 // Whole numbers get the mark plus two zeros, e.g. "12" becomes "12.00" or "12,00".
-                return formatString + text + "00";
+                return formatString + decimalMark + "00";
             }
             // Pads to two digits after the last decimal mark, e.g. "12.5" becomes "12.50".
-            return formatString.PadRight(num + 3, '0');
+            return formatString.PadRight(markIndex + 3, '0');
         }
     }
 }
