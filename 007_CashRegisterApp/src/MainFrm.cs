@@ -476,13 +476,13 @@ namespace CashRegisterApp
                     // currently 1.
                     if (value != null && Convert.ToInt32(value) == 1)
                     {
-                        key.SetValue("ShowIPTipTouchTarget", (object)0);
+                        key.SetValue("ShowIPTipTouchTarget", 0);
                     }
                     RegistryKey key2 = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\TabletTip\1.7", true);
                     object value2 = key2.GetValue("EnableEdgeTarget");
                     if (value2 != null && Convert.ToInt32(value2) == 1)
                     {
-                        key2.SetValue("EnableEdgeTarget", (object)0);
+                        key2.SetValue("EnableEdgeTarget", 0);
                     }
                 }
             }

@@ -470,9 +470,9 @@ namespace CashRegisterAppMealService
                     // rekeyed to the incoming detailNo. For example, a stored key "1024" meeting
                     // detailNo "A7" with shortNo 1024 becomes "A7" and keeps its place in the
                     // list.
-                    bool flag2 = data.KdsDetail2[j].detailNo == list[i].shortNo.ToString();
-                    if ((data.KdsDetail2[j].detailNo == list[i].detailNo) || flag2) {
-                        if (flag2) {
+                    bool keyedByShortNo = data.KdsDetail2[j].detailNo == list[i].shortNo.ToString();
+                    if ((data.KdsDetail2[j].detailNo == list[i].detailNo) || keyedByShortNo) {
+                        if (keyedByShortNo) {
                             data.KdsDetail2[j].detailNo = list[i].detailNo;
                         }
                         data.KdsDetail2[j].dishWaitMakeCount = list[i].dishWaitMakeCount;

@@ -163,20 +163,20 @@ namespace CashRegisterApp.PrintModelService.Components
         /// </summary>
         private String FomartBarCodeEAN_13(string orderNo)//补足12位条码
         {
-            string text1 = orderNo.PadRight(12, '0');
+            string paddedNo = orderNo.PadRight(12, '0');
             int oddSum = 0; //奇数之和
             int evenSum = 0;//偶数之和
-            for (int i = 0; i < text1.Length; i++)
+            for (int i = 0; i < paddedNo.Length; i++)
             {
                 // The index counts from 0, so "evenSum" collects the 1st, 3rd, 5th… digits (weight
                 // 1) and "oddSum" the 2nd, 4th, 6th… digits (weight 3).
                 if (i % 2 == 0)
                 {
-                    evenSum += Convert.ToInt32(text1[i].ToString());
+                    evenSum += Convert.ToInt32(paddedNo[i].ToString());
                 }
                 else
                 {
-                    oddSum += Convert.ToInt32(text1[i].ToString());
+                    oddSum += Convert.ToInt32(paddedNo[i].ToString());
                 }
             }
             int sum_last = 3 * oddSum + evenSum;
@@ -188,7 +188,7 @@ namespace CashRegisterApp.PrintModelService.Components
             {
                 sum_end = 0;
             }
-            return text1 + sum_end.ToString();
+            return paddedNo + sum_end.ToString();
         }
 
         /// <summary>

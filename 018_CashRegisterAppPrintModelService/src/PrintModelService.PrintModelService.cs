@@ -151,16 +151,16 @@ namespace CashRegisterApp.PrintModelService.Components
 
             // Config entries match on the exact label text, and the first match wins. Renaming any
             // label above therefore needs a matching config entry.
-            var item1 = JsonConvert.DeserializeObject<List<OrderSourceConfig>>(cfg).FirstOrDefault(x => x.title == orderSrc);
+            var sourceConfig = JsonConvert.DeserializeObject<List<OrderSourceConfig>>(cfg).FirstOrDefault(x => x.title == orderSrc);
 
-            if ((object)item1 == null)
+            if (sourceConfig == null)
 
             {
                 return orderSrc;
             }
 
             // The configured desc is returned as stored, even if it is empty.
-            return item1.desc;
+            return sourceConfig.desc;
         }
         
 

@@ -209,8 +209,8 @@ namespace CashRegisterApp.Common.Drivers
             {
                 // Each GB2312 byte minus 160 gives area and position; e.g. bytes 0xB0 0xA1 give
                 // 16*100 + 1 = 1601.
-                int num1 = (((((byte)(bytes[2 * i])) - 160) & 0xFF) * 100) + ((((byte)(bytes[(2 * i) + 1])) - 160) & 0xFF);
-                res += num1.ToString();
+                int areaPosition = (((bytes[2 * i] - 160) & 0xFF) * 100) + ((bytes[(2 * i) + 1] - 160) & 0xFF);
+                res += areaPosition.ToString();
             }
             return res;
         }
