@@ -87,8 +87,8 @@ namespace CashRegisterAppMealService
                                 // All size and reader quotas are raised to their maximum so large
                                 // order payloads from screens are not rejected.
                                 WebHttpBinding.MaxBufferSize = int.MaxValue;
-                                WebHttpBinding.MaxBufferPoolSize = 2147483647;
-                                WebHttpBinding.MaxReceivedMessageSize = 2147483647;
+                                WebHttpBinding.MaxBufferPoolSize = int.MaxValue;
+                                WebHttpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 WebHttpBinding.ReaderQuotas.MaxDepth = int.MaxValue;
                                 WebHttpBinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
                                 WebHttpBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;

@@ -52,8 +52,8 @@ namespace CashRegisterAppMealService
                     // All quotas are set to the maximum so large JSON requests from other
                     // terminals are not rejected.
                     WebHttpBinding.MaxBufferSize = int.MaxValue;
-                    WebHttpBinding.MaxBufferPoolSize = 2147483647;
-                    WebHttpBinding.MaxReceivedMessageSize = 2147483647;
+                    WebHttpBinding.MaxBufferPoolSize = int.MaxValue;
+                    WebHttpBinding.MaxReceivedMessageSize = int.MaxValue;
                     WebHttpBinding.ReaderQuotas.MaxDepth = int.MaxValue;
                     WebHttpBinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
                     WebHttpBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
