@@ -227,12 +227,12 @@ namespace CashRegisterApp.HtmlEventBound.Components
         /// </summary>
         public static void SaveMealData()
         {
-            // The flag is cleared after the write. A set that arrives during the write is still
-            // saved, because the following tick writes tableJsonData again.
+            // The flag is cleared before the write. A set that arrives during the write raises it
+            // again, so the following tick writes the newer tableJsonData.
             if (tableJsonSetting)
             {
-                SetItemCache("tableJsonData", tableJsonData);
                 tableJsonSetting = false;
+                SetItemCache("tableJsonData", tableJsonData);
             }
         }
 
