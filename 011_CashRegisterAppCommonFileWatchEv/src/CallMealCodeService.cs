@@ -214,9 +214,9 @@ namespace CashRegisterApp.Common.FileWatchEvent
                         }
                         Log.Write(LogType.INFO, "_CallMealMessage", message);
                         if (string.IsNullOrEmpty(message)) continue;
-                        // ASCII turns any non-ASCII text in titles or meal codes into '?'. Messages
+                        // UTF-8 keeps non-ASCII text in titles or meal codes. Messages
                         // have no delimiter, so screens must split the JSON stream themselves.
-                        byte[] data = Encoding.ASCII.GetBytes(message);
+                        byte[] data = Encoding.UTF8.GetBytes(message);
                         clientSocketList[i].Send(data, data.Length, SocketFlags.None);
                     }
                     catch (Exception ex)
@@ -387,7 +387,7 @@ namespace CashRegisterApp.Common.FileWatchEvent
                             continue;
                         }
                         if (string.IsNullOrEmpty(message2)) continue;
-                        byte[] data = Encoding.ASCII.GetBytes(message2);
+                        byte[] data = Encoding.UTF8.GetBytes(message2);
                         Log.Write(LogType.INFO, "呼叫取餐", "推送呼叫取餐：" + message2);
                         clientSocketList[i].Send(data, data.Length, SocketFlags.None);
                         Log.Write(LogType.INFO, "呼叫取餐", "已推送呼叫取餐：" + order.mealCode);

@@ -117,18 +117,18 @@ namespace Devices.Tests
             {
                 new NotifyOrderInfo { orderNo = "A1", mealCode = "101", status = "03", totalNumber = 3, updateTm = now },
                 new NotifyOrderInfo { orderNo = "A2", mealCode = "102", status = "03", totalNumber = 4, updateTm = now },
-                new NotifyOrderInfo { orderNo = "A3", mealCode = "103", status = "05", totalNumber = 1, updateTm = now },
+                new NotifyOrderInfo { orderNo = "A3", mealCode = "103号", status = "05", totalNumber = 1, updateTm = now },
                 new NotifyOrderInfo { orderNo = "A4", mealCode = "104", status = "05", totalNumber = 1, updateTm = DateTime.Now.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss") },
             }));
             using (var client = Connect(46969))
             {
                 client.ReceiveTimeout = 15000;
-                var reader = new JsonTextReader(new StreamReader(client.GetStream(), Encoding.ASCII)) { SupportMultipleContent = true };
+                var reader = new JsonTextReader(new StreamReader(client.GetStream(), Encoding.UTF8)) { SupportMultipleContent = true };
                 reader.Read();
                 var snap = JObject.Load(reader);
                 Assert.Equal(2, (int)snap["workOrderCount"]);
                 Assert.Equal(14.0, (double)snap["waitTime"]);
-                Assert.Equal(new[] { "103", "104" }, snap["getList"].Select(o => (string)o["mealCode"]));
+                Assert.Equal(new[] { "103号", "104" }, snap["getList"].Select(o => (string)o["mealCode"]));
 
                 // The kitchen finishing A1 drops its order number in the queue folder.
                 File.WriteAllText(Path.Combine(CallMealCodeService.KdsCompleteQueueDir, Guid.NewGuid() + ".dat"), "A1");
