@@ -252,7 +252,10 @@ namespace CashRegisterAppMealService
                 if (objRet.resultCode == "0000")
                 {
                     main_online = true;
-
+                    MealCacheData.TableJsonData = objRet.jsondata;
+                    MealCacheData.RefreshCacheData();
+                    objRet.logs?.ForEach(MealCacheData.AddLog);
+                    objRet.detailNos?.ForEach(MealCacheData.AddDetailNo);
                 }
                 else if (objRet.resultCode == "0001")
                 {

@@ -354,6 +354,10 @@ namespace CashRegisterAppMealService
                     if (rspdata.resultCode == "0000")
                     {
                         main_online = true;
+                        MealCacheData.TableJsonData = rspdata.jsondata;
+                        MealCacheData.RefreshCacheData();
+                        rspdata.logs?.ForEach(MealCacheData.AddLog);
+                        rspdata.detailNos?.ForEach(MealCacheData.AddDetailNo);
                     }
                     else if (rspdata.resultCode == "0001")
                     {
