@@ -693,13 +693,13 @@ namespace CashRegisterAppMealService
                     if (finishOrderKData.KdsDetail[j].detailNo == finishDetails[i].detailNo || finishOrderKData.KdsDetail[j].detailNo == finishDetails[i].shortNo.ToString())
                     {
                         finishOrderKData.KdsDetail[j].completeCount = finishDetails[i].completeCount;
-                        finishOrderKData.KdsDetail[j].dishHasFinish = finishDetails[i].dishHasFinish;
                         // An entry that was already finished keeps its first finish time. Entries
                         // that are not finished, or have no time yet, take the current time.
                         if (finishOrderKData.KdsDetail[j].dishHasFinish != "1" || string.IsNullOrEmpty(finishOrderKData.KdsDetail[j].dishFinishTm))
                         {
                             finishOrderKData.KdsDetail[j].dishFinishTm = finishDetails[i].dishFinishTm;
                         }
+                        finishOrderKData.KdsDetail[j].dishHasFinish = finishDetails[i].dishHasFinish;
                         has = true;
                         break;
                     }
