@@ -257,13 +257,13 @@ namespace CashRegisterAppMealService
                         || kdsData.KdsDetail[j].detailNo == kdsDetailList[i].shortNo.ToString())
                     {
                         kdsData.KdsDetail[j].completeCount = kdsDetailList[i].completeCount;
-                        kdsData.KdsDetail[j].dishHasFinish = kdsDetailList[i].dishHasFinish;
                         // Once a dish is saved as finished ("1") with a time, that first finish
                         // time is kept. Later updates do not move it.
                         if (kdsData.KdsDetail[j].dishHasFinish != "1" || string.IsNullOrEmpty(kdsData.KdsDetail[j].dishFinishTm))
                         {
                             kdsData.KdsDetail[j].dishFinishTm = kdsDetailList[i].dishFinishTm;
                         }
+                        kdsData.KdsDetail[j].dishHasFinish = kdsDetailList[i].dishHasFinish;
                         kdsData.KdsDetail[j].dishHurriedTm = kdsDetailList[i].dishHurriedTm;
                         kdsData.KdsDetail[j].dishServedTm = kdsDetailList[i].dishServedTm;
                         kdsData.KdsDetail[j].dishTransferTm = kdsDetailList[i].dishTransferTm;
