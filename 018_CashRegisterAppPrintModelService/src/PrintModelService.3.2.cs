@@ -458,9 +458,9 @@ namespace CashRegisterApp.PrintModelService.Components
                 mainGoodsName += item.specText;
             }
 
-            // Bracketed specs are added only when no separate spec row mode is active and the item
-            // has a goodsName. This happens in addition to the specText appended above.
-            if (!(specSmTypeALine || goodsSpecTypeALine || specTextShow) && !string.IsNullOrEmpty(item.goodsName))
+            // Bracketed specs are added only when no separate spec row mode is active, no specText
+            // was appended above and the item has a goodsName.
+            if (!(specSmTypeALine || goodsSpecTypeALine || specTextShow) && string.IsNullOrEmpty(item.specText) && !string.IsNullOrEmpty(item.goodsName))
             {
                 foreach (var goodsSpec in item.goodsSpecList)
                 {

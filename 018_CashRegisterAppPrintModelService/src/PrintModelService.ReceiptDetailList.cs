@@ -432,9 +432,9 @@ namespace CashRegisterApp.PrintModelService.Components
                 goodsName = goodsName + item.specText;
             }
 
-            // Each spec is also bracketed onto the name, for example "[大][辣]", but only when
-            // item.goodsName is non-empty.
-            if (!(specSmTypeALine | goodsSpecTypeALine | specTextShow) && !string.IsNullOrEmpty(item.goodsName))
+            // Without spec text, each spec is bracketed onto the name instead, for example
+            // "[大][辣]", but only when item.goodsName is non-empty.
+            if (!(specSmTypeALine | goodsSpecTypeALine | specTextShow) && string.IsNullOrEmpty(item.specText) && !string.IsNullOrEmpty(item.goodsName))
             {
                 foreach (var l in item.goodsSpecList)
                 {
