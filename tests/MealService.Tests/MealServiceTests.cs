@@ -210,6 +210,26 @@ namespace MealService.Tests
         }
 
         [Fact]
+        public void DishFinishedAfterAnEarlierUpdateGetsTheTimeItWasFinished()
+        {
+            string id = NewId(), no = "T" + NewId();
+            SetTable(id, "{\"tableId\":\"" + id + "\",\"thirdOrderNo\":\"" + no + "\",\"mealCode\":\"0000\",\"statusInfo\":{\"seatStatus\":\"03\"},\"orderlist\":["
+                + "{\"thirdDetailNo\":\"d" + no + "\",\"goodsId\":\"1\",\"goodsName\":\"面\",\"goodsPrice\":\"0\",\"goodsNumber\":\"2\"}]}");
+            Func<string, int, string> update = (finished, made) => "{\"appSn\":\"KDS04\",\"thirdOrderNo\":\"" + no + "\",\"tableEvmemexId\":\"" + id + "\"," + finished
+                + "\"dishOperateList\":[{\"thirdDetailNo\":\"d" + no + "\",\"dishCompleteCount\":" + made + "}]}";
+
+            // one of two made (saved unfinished), then, a second later, the dish is finished
+            Kds("updateKDSDishFinishState", update("", 1));
+            Thread.Sleep(1100);
+            string finishing = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            Kds("updateKDSDishFinishState", update("\"finishThirdDetailList\":[\"d" + no + "\"],", 2));
+
+            var dish = JObject.Parse(KdsCacheData.GetFinishOrderWithNoneOrderCxtByNo("", no).detailCxt)["KdsDetail"][0];
+            Assert.Equal("1", (string)dish["dishHasFinish"]);
+            Assert.True(string.CompareOrdinal((string)dish["dishFinishTm"], finishing) >= 0);
+        }
+
+        [Fact]
         public void TableSetOverHttpIsReturnedByDetailAndAllStatus()
         {
             string id = NewId();
@@ -322,6 +342,58 @@ namespace MealService.Tests
             SetTable(id, "{\"tableId\":\"" + id + "\",\"orderlist\":[{\"thirdDetailNo\":\"d1\"}]}");
             var rsp = JObject.Parse(Send("{\"action\":\"checkTableSync\",\"mainFlag\":true,\"data\":{\"tableId\":\"" + id + "\"}}"));
             Assert.Equal("9998", (string)rsp["resultCode"]);
+        }
+
+        /// <summary>
+        /// This register, as a secondary one, pulls from its main (a stand-in on another port) and
+        /// takes the main's tables, logs and detail numbers from the reply.
+        /// </summary>
+        [Fact]
+        public void SecondaryTakesTheTablesLogsAndDetailNumbersTheMainSends()
+        {
+            string id = NewId();
+            var tables = JObject.Parse(MealCacheData.TableJsonData ?? "{}");
+            tables[id] = new JObject { ["tableId"] = id, ["statusJson"] = "{\"seatStatus\":\"03\"}", ["detailJson"] = "{\"tableId\":\"" + id + "\"}" };
+            byte[] reply = Encoding.UTF8.GetBytes(new JObject
+            {
+                ["resultCode"] = "0000",
+                ["jsondata"] = tables.ToString(),
+                ["logs"] = new JArray(new JObject { ["tableId"] = id, ["title"] = "测试", ["cxt"] = "main " + id }),
+                ["detailNos"] = new JArray(new JObject { ["thirdNo"] = "N" + id, ["detailNo"] = "7", ["orderNo"] = "O" + id }),
+            }.ToString());
+            var main = new HttpListener();
+            main.Prefixes.Add("http://127.0.0.1:" + (MealServiceHost.HttpPort + 1) + "/Foundation/SendMessage/");
+            main.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var ctx = main.GetContext();
+                        ctx.Response.OutputStream.Write(reply, 0, reply.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (Exception) { } // the stand-in is stopped
+            }) { IsBackground = true }.Start();
+            var devices = DeviceMng.devices;
+            try
+            {
+                DeviceMng.http_port = MealServiceHost.HttpPort + 1;
+                DeviceMng.devices = new CashRegisterApp.Common.TransData.MealCluster.Models.DeviceStatus { mainip = "127.0.0.1" };
+                Assert.True(DeviceMng.SyncMainTableData());
+            }
+            finally
+            {
+                DeviceMng.devices = devices;
+                DeviceMng.http_port = MealServiceHost.HttpPort;
+                main.Stop();
+            }
+
+            Assert.Equal("{\"tableId\":\"" + id + "\"}", (string)GetTable(id)["data"]["detailJson"]);
+            Assert.Contains(MealCacheData.QueryLog(id, "2000-01-01", "2100-01-01"), l => l.EndsWith("main " + id));
+            Assert.Equal("7", MealCacheData.GetDetailNo("N" + id).detailNo);
         }
 
         [Fact]
