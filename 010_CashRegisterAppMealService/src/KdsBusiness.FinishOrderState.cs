@@ -331,16 +331,16 @@ namespace CashRegisterAppMealService
                         {
                             kdsData.KdsDetail[j].completeCount = lastFinishDetailList[i].completeCount;
                         }
-                        if (!string.IsNullOrEmpty(lastFinishDetailList[i].dishHasFinish))
-                        {
-                            kdsData.KdsDetail[j].dishHasFinish = lastFinishDetailList[i].dishHasFinish;
-                        }
                         // The finish time is overwritten only while the stored entry is unfinished
                         // or has no time yet. Once an entry is finished, its first finish time is
                         // kept even if it is marked again.
                         if (kdsData.KdsDetail[j].dishHasFinish != "1" || string.IsNullOrEmpty(kdsData.KdsDetail[j].dishFinishTm))
                         {
                             kdsData.KdsDetail[j].dishFinishTm = lastFinishDetailList[i].dishFinishTm;
+                        }
+                        if (!string.IsNullOrEmpty(lastFinishDetailList[i].dishHasFinish))
+                        {
+                            kdsData.KdsDetail[j].dishHasFinish = lastFinishDetailList[i].dishHasFinish;
                         }
                         isExists = true;
                         break;
@@ -457,11 +457,11 @@ namespace CashRegisterAppMealService
                     if (kdsData.KdsDetail[j].detailNo == lastFinishDetailList[i].detailNo)
                     {
                         kdsData.KdsDetail[j].completeCount = lastFinishDetailList[i].completeCount;
-                        kdsData.KdsDetail[j].dishHasFinish = lastFinishDetailList[i].dishHasFinish;
                         if (kdsData.KdsDetail[j].dishHasFinish != "1" || string.IsNullOrEmpty(kdsData.KdsDetail[j].dishFinishTm))
                         {
                             kdsData.KdsDetail[j].dishFinishTm = lastFinishDetailList[i].dishFinishTm;
                         }
+                        kdsData.KdsDetail[j].dishHasFinish = lastFinishDetailList[i].dishHasFinish;
                         isExists = true;
                         break;
                     }

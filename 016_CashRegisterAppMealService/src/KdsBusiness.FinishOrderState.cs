@@ -113,14 +113,14 @@ namespace CashRegisterAppMealService
                         if (!string.IsNullOrEmpty(list[i].completeCount)) {
                             data.KdsDetail[j].completeCount = list[i].completeCount;
                         }
-                        if (!string.IsNullOrEmpty(list[i].dishHasFinish)) {
-                            data.KdsDetail[j].dishHasFinish = list[i].dishHasFinish;
-                        }
-                        // Every incoming entry here is finished, so once dishHasFinish is set to
-                        // "1" this test passes only when no finish time is stored yet. Finishing a
-                        // dish again keeps its first finish time.
+                        // The test reads the stored state: an entry not yet finished, or with no
+                        // finish time, takes the new time. Finishing a dish again keeps its first
+                        // finish time.
                         if ((data.KdsDetail[j].dishHasFinish != "1") || string.IsNullOrEmpty(data.KdsDetail[j].dishFinishTm)) {
                             data.KdsDetail[j].dishFinishTm = list[i].dishFinishTm;
+                        }
+                        if (!string.IsNullOrEmpty(list[i].dishHasFinish)) {
+                            data.KdsDetail[j].dishHasFinish = list[i].dishHasFinish;
                         }
                         flag = true;
                         break;
@@ -212,12 +212,12 @@ namespace CashRegisterAppMealService
                 for (int j = 0; j < data.KdsDetail.Count; j++) {
                     if (data.KdsDetail[j].detailNo == list[i].detailNo) {
                         data.KdsDetail[j].completeCount = list[i].completeCount;
-                        data.KdsDetail[j].dishHasFinish = list[i].dishHasFinish;
-                        // The same rule applies here: dishHasFinish was just set to "1", so only a
-                        // missing finish time is filled in and an earlier one is kept.
+                        // The same rule applies here: an entry already finished keeps its first
+                        // finish time.
                         if ((data.KdsDetail[j].dishHasFinish != "1") || string.IsNullOrEmpty(data.KdsDetail[j].dishFinishTm)) {
                             data.KdsDetail[j].dishFinishTm = list[i].dishFinishTm;
                         }
+                        data.KdsDetail[j].dishHasFinish = list[i].dishHasFinish;
                         flag = true;
                         break;
                     }
