@@ -332,16 +332,17 @@ namespace CashRegisterApp.Common.Drivers
                     string[] resultData = new string[4];
                     byte[] userIdBool = new byte[10];
                     // Success payload: 10-byte user id, 4-byte amount, 4-byte order number, 7-byte
-                    // serial; it needs at least 33 bytes of frame.
+                    // serial; it needs at least 33 bytes of frame. Amount and order number are
+                    // big-endian, as the amount is sent, so they are reversed for BitConverter.
                     Array.ConstrainedCopy(data, 8, userIdBool, 0, 10);
                     resultData[0] = bytesToHexString(userIdBool,false);//用户ID
                     byte[] amt = new byte[4];
                     Array.ConstrainedCopy(data, 18, amt, 0, 4);
-                    // Read little-endian by BitConverter, the opposite of the big-endian amount
-                    // that was sent.
+                    Array.Reverse(amt);
                     resultData[1] = BitConverter.ToInt32(amt, 0).ToString();//订单金额
                     byte[] orderBool = new byte[4];
                     Array.ConstrainedCopy(data, 22, orderBool, 0, 4);
+                    Array.Reverse(orderBool);
                     resultData[2] = BitConverter.ToInt32(orderBool, 0).ToString();//订单号
                     byte[] codeByte = new byte[7];
                     Array.ConstrainedCopy(data, 26, codeByte, 0, 7);

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -196,6 +197,20 @@ namespace Drivers.Tests
         public void DahuaWeigherJoinsOnlyAdjacentReads()
         {
             Assert.Equal(new[] { -1, 1.0, 1.0 }, Weigh("DahuaWeigher", "\n\r 12", "\n\r 1000", "34"));
+        }
+
+        [Fact]
+        public void FacePayResultReadsAmountAndOrderNumberBigEndian()
+        {
+            var lsf910 = typeof(CasWeigher).Assembly.GetType("CashRegisterApp.Common.Drivers.LSF910");
+            lsf910.GetField("PayId").SetValue(null, 7);
+            // Payment result 0x52, success: user id, amount 100 fen, order number 12345, serial.
+            var frame = new byte[34];
+            new byte[] { 0x5A, 0, 7, 1, 0x52, 0, 26, 0 }.CopyTo(frame, 0);
+            new byte[] { 0, 0, 0, 100, 0, 0, 0x30, 0x39 }.CopyTo(frame, 18);
+            lsf910.GetMethod("AnalysisDataReceived", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { frame });
+            var result = ((string)lsf910.GetField("ResultMsg", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Split('|');
+            Assert.Equal(new[] { "100", "12345" }, result.Skip(1).Take(2));
         }
 
         [Fact]
