@@ -27,6 +27,10 @@ namespace CashRegisterApp.Common.Drivers
         /// </summary>
         private static object _locker = new object();
 
+        /// <summary>
+        /// Held while the port is set up, opened, written or closed, and around every use of
+        /// keyValues.
+        /// </summary>
         private static readonly object _portLocker = new object();
         /// <summary>
         /// 所选灯光（evmemex4g）与桌台灯配置，InitLamp设置
@@ -44,6 +48,7 @@ namespace CashRegisterApp.Common.Drivers
             ReadLampOpenedChannels();
             LampChannelDat.InitLampChannels();
             lock (_locker)
+            lock (_portLocker)
             {
                 _vendor = vendor;
                 switch (vendor)
@@ -736,6 +741,7 @@ namespace CashRegisterApp.Common.Drivers
             // step a no-op until InitLamp runs again. The delay thread keeps running and just
             // drops entries as they fall due.
             _vendor = string.Empty;
+            lock (_portLocker)
             try
             {
                 ClearLastState();
@@ -769,7 +775,8 @@ namespace CashRegisterApp.Common.Drivers
                 return;
             }
             // Runs on a pool thread so the caller does not wait through about 6 s of three off/on
-            // cycles of 1 s each. It always ends with the lamp on and recorded as 1.
+            // cycles of 1 s each. It ends with the lamp on and recorded as 1, unless the lamp is
+            // switched off meanwhile: then it stops without lighting it again.
             ThreadPool.QueueUserWorkItem(
                 new WaitCallback(obj =>
                 {
@@ -777,7 +784,14 @@ namespace CashRegisterApp.Common.Drivers
                     {
                         LampDelayCloseExec(Convert.ToInt32(obj));
                         Thread.Sleep(1000);
-                        LampExec(Convert.ToInt32(obj), 1, false, "");
+                        lock (_portLocker)
+                        {
+                            if (CheckLastState(Convert.ToInt32(obj), 0))
+                            {
+                                return;
+                            }
+                            LampExec(Convert.ToInt32(obj), 1, false, "");
+                        }
                         Thread.Sleep(1000);
                     }
                 }), channel);
@@ -1066,14 +1080,18 @@ namespace CashRegisterApp.Common.Drivers
         static Dictionary<int, int> keyValues = new Dictionary<int, int>();
         private static bool CheckLastState(int channel, int openState)
         {
-            if (!keyValues.ContainsKey(channel))
+            lock (_portLocker)
             {
-                return false;
+                if (!keyValues.ContainsKey(channel))
+                {
+                    return false;
+                }
+                return keyValues[channel] == openState;
             }
-            return keyValues[channel] == openState;
         }
         private static void SaveLastState(int channel, int openState)
         {
+            lock (_portLocker)
             if (!keyValues.ContainsKey(channel))
             {
                 keyValues.Add(channel, openState);
@@ -1085,6 +1103,7 @@ namespace CashRegisterApp.Common.Drivers
         }
         private static void ClearLastState()
         {
+            lock (_portLocker)
             keyValues.Clear();
         }
         private static void RemoveLampCloseDelayTm(int channel)

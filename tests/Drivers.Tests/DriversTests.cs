@@ -2,6 +2,7 @@ using CashRegisterApp.Common.AppConfig;
 using CashRegisterApp.Common.DataAccess;
 using CashRegisterApp.Common.Drivers;
 using CashRegisterApp.Common.Drivers.打印机;
+using CashRegisterApp.Common.Entity.Device;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -211,6 +212,20 @@ namespace Drivers.Tests
             lsf910.GetMethod("AnalysisDataReceived", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { frame });
             var result = ((string)lsf910.GetField("ResultMsg", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Split('|');
             Assert.Equal(new[] { "100", "12345" }, result.Skip(1).Take(2));
+        }
+
+        [Fact]
+        public void LampBlinkDoesNotRelightALampSwitchedOff()
+        {
+            // The 4G lamp needs no serial port; its cloud calls fail at once without a network.
+            Assert.True(Lamp.InitLamp("evmemex4g", "", "lamp", new List<TableLampInfo>()));
+            Lamp.LampBlink(5);
+            Lamp.LampChange(5, 0, false, "", "");
+            // Past the blink's first relight, which would record channel 5 as on again.
+            Thread.Sleep(3000);
+            int state = ((Dictionary<int, int>)typeof(Lamp).GetField("keyValues", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[5];
+            Lamp.LampClose();
+            Assert.Equal(0, state);
         }
 
         [Fact]
