@@ -77,12 +77,14 @@ namespace CashRegisterApp.HtmlEventBound.Components
         public static void clearItem()
         {
             SqliteAccess.ExecuteNonQuery("delete from t_saas_goods");
+            lock (cacheItemLocker) goodsIds.Clear();
             CommCacheData.setItem("lastLangUpdTimeStr", "");
         }
         public static void deleteItem(string key)
         {
             key = key == null ? null : key.Replace("'", "''");
             SqliteAccess.ExecuteNonQuery(string.Format("delete from t_saas_goods where k = '{0}'", key));
+            lock (cacheItemLocker) goodsIds.Remove(key);
             Log.Write(LogType.GoodsInfo, "商品删除", string.Format("delete from t_saas_goods where k = '{0}'", key));
         }
         /// <summary>
@@ -499,13 +501,12 @@ namespace CashRegisterApp.HtmlEventBound.Components
             }
         }
         /// <summary>
-        /// Removes the product from the collision list, then removes only the first match from the
-        /// main list and deletes its row. If the product is only in the collision list, no row is
-        /// deleted.
+        /// Removes the product from the collision list and deletes its row, then removes only the
+        /// first match from the main list and deletes its row.
         /// </summary>
         public static void RemoveById(long goodsId)
         {
-            GoodsLst_Collision.RemoveAll(e => e.goodsId == goodsId);
+            if (GoodsLst_Collision.RemoveAll(e => e.goodsId == goodsId) > 0) deleteItem(goodsId.ToString());
             for (int i = 0; i < GoodsLst.Count; i++)
             {
                 if (GoodsLst[i].goodsId == goodsId)

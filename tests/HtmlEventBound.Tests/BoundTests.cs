@@ -92,6 +92,30 @@ namespace HtmlEventBound.Tests
         }
 
         /// <summary>
+        /// A product removed, or cleared, and then set again is stored again; a removed collision
+        /// product's row goes.
+        /// </summary>
+        [Fact]
+        public void GoodsRemovedOrClearedAreStoredWhenSetAgain()
+        {
+            Action<long, string> set = (id, type) => bound.goodsDataCacheSet(id, 0, "T1", "", "", "", "", false, false, 0, "0",
+                "{\"goodsId\":" + id + ",\"goodsName\":\"g\",\"typeId\":\"T1\",\"specialGoodsType\":\"" + type + "\"}");
+            Func<long, long> rows = id => (long)SqliteAccess.ExecuteScalar("select count(*) from t_saas_goods where k = '" + id + "'");
+            GoodsDataCache.Add(false, "{\"goodsId\":1731,\"goodsName\":\"g\",\"typeId\":\"T1\"}");
+            GoodsDataCache.Add(false, "{\"goodsId\":1732,\"goodsName\":\"g\",\"typeId\":\"T1\"}");
+            GoodsDataCache.SaveToDB();
+            bound.goodsDataCache_RemoveById(1731);
+            set(1731, "");
+            set(1733, "08");
+            Assert.True(NetPrinter.Eventually(() => rows(1731) == 1 && rows(1733) == 1));
+            bound.goodsDataCache_RemoveById(1733);
+            Assert.Equal(0L, rows(1733));
+            bound.goodsDataCacheClear();
+            set(1732, "");
+            Assert.True(NetPrinter.Eventually(() => rows(1732) == 1));
+        }
+
+        /// <summary>
         /// The price tag last chosen (priceModelName) is the template row in use after the next
         /// start's template step.
         /// </summary>
