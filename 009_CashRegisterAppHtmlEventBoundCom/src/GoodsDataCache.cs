@@ -709,7 +709,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                         {
                             // Only warehouses already on the product are updated. Warehouses
                             // present only in the update are ignored. When the product has no
-                            // warehouse array, the update's array is taken as it is.
+                            // warehouse array, the update's array, if any, is taken as it is.
                             List<WarehpuseInfo> oldlist = obpn.ToObject<List<WarehpuseInfo>>();
 
                             if (up.warehouse != null)
@@ -725,7 +725,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                                 jojb["warehouse"] = JArray.FromObject(oldlist);
                             }
                         }
-                        else
+                        else if (up.warehouse != null)
                         {
                             jojb["warehouse"] = JArray.FromObject(up.warehouse);
                         }

@@ -116,6 +116,17 @@ namespace HtmlEventBound.Tests
         }
 
         /// <summary>
+        /// A stock push without a warehouse list for a product without warehouses still sets the count.
+        /// </summary>
+        [Fact]
+        public void SetGoodsCountWithoutWarehouses()
+        {
+            bound.goodsDataCacheSet(1711, 0, "T1", "", "", "", "", false, false, 0, "0", "{\"goodsId\":1711,\"typeId\":\"T1\",\"isMainSpecGoods\":\"0\",\"confSpecGoods\":\"0\",\"parentGoodsId\":0,\"hasSpecStockConvert\":0}");
+            Assert.Contains(bound.setGoodsCount(new List<GoodsCountItem> { new GoodsCountItem { goodsId = 1711, goodsCount = 3, warehouse = null } }), r => r.goodsId == 1711);
+            Assert.Equal(3, (double)JObject.Parse(bound.goodsDataCache_GetById(1711).Single())["goodsCount"]);
+        }
+
+        /// <summary>
         /// The price tag last chosen (priceModelName) is the template row in use after the next
         /// start's template step.
         /// </summary>
