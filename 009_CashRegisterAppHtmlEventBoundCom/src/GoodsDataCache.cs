@@ -1708,6 +1708,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                     if (resultGoods == null) break;
                 }
             }
+            if (goods.Exists(o => o.barCode == resultCode.ToString())) resultCode++;
             return resultCode.ToString();
         }
         public static string GetNotEmptyTypes(string filterIds)

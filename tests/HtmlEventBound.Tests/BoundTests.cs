@@ -127,6 +127,17 @@ namespace HtmlEventBound.Tests
         }
 
         /// <summary>
+        /// In-house barcodes 2200002 and 2200003 in use, with no gap: the new code is 2200004.
+        /// </summary>
+        [Fact]
+        public void NewBarCodeFollowsAnUnbrokenRun()
+        {
+            foreach (int i in new[] { 2, 3 })
+                bound.goodsDataCacheSet(1720 + i, 0, "T1", "", "", "", "", false, false, 0, "0", "{\"goodsId\":" + (1720 + i) + ",\"goodsName\":\"g\",\"typeId\":\"T1\",\"barCode\":\"220000" + i + "\"}");
+            Assert.Equal("2200004", bound.getNewBarCode());
+        }
+
+        /// <summary>
         /// The price tag last chosen (priceModelName) is the template row in use after the next
         /// start's template step.
         /// </summary>
