@@ -930,7 +930,6 @@ namespace CashRegisterApp.HtmlEventBound.Components
             // Loads the stored rows first, so that the rebuild includes them and does not keep
             // only this batch.
             InitGoodsLang();
-            if (datas.Count == 0) return;
             List<string> itemArrSql = new List<string>();
             var ids = datas.Select(e => e.id);
             lock (_lang_locker)
@@ -959,14 +958,15 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 GoodsLangKeyValues = langDic;
                 StockUnitLangKeyValues = stockUnitDic;
             }
+            if (datas.Count == 0) return;
             for (int i = 0; i < datas.Count; i++)
             {
                 itemArrSql.Add(string.Format("delete from t_saas_goods where id = {0}", datas[i].id));
-                // goodsName, specName, goodsDesc and stockUnit must not be null, because Replace
-                // is called on them. Only lang is null-checked.
+                // goodsName and goodsDesc must not be null, because Replace is called on them.
+                // lang, specName and stockUnit are null-checked.
                 itemArrSql.Add(string.Format("insert into t_saas_goods(id,goodsId,lang,goodsName,specName,goodsDesc,stockUnit) values({0},{1},'{2}','{3}','{4}','{5}','{6}')",
                     datas[i].id, datas[i].goodsId, (datas[i].lang ?? "").Replace("'", "''"), datas[i].goodsName.Replace("'", "''"),
-                    datas[i].specName.Replace("'", "''"), datas[i].goodsDesc.Replace("'", "''"), datas[i].stockUnit.Replace("'", "''")));
+                    (datas[i].specName ?? "").Replace("'", "''"), datas[i].goodsDesc.Replace("'", "''"), (datas[i].stockUnit ?? "").Replace("'", "''")));
             }
             SqliteAccessGoods.ExecuteNonQuery(itemArrSql);
         }
@@ -978,7 +978,6 @@ namespace CashRegisterApp.HtmlEventBound.Components
         public static void SaveGoodsLangSpecToCache(List<GoodsLangSpecInfo> datas)
         {
             InitGoodsLangSpec();
-            if (datas.Count == 0) return;
             List<string> itemArrSql = new List<string>();
             var ids = datas.Select(e => e.id);
             lock (_lang_spec_locker)
@@ -991,10 +990,9 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 {
                     if (GoodsLangSpecLst[i].detailTempId > 0)
                     {
-                        // Both the spec lookup and the detail lookup use the detail id as their
-                        // key. GetSpecLangName therefore matches only when it is passed a detail
-                        // id.
-                        string key = GoodsLangSpecLst[i].lang + "_" + GoodsLangSpecLst[i].detailTempId.ToString();
+                        // The spec lookup is keyed by the spec template id, the detail lookup by
+                        // the detail id.
+                        string key = GoodsLangSpecLst[i].lang + "_" + GoodsLangSpecLst[i].specTempId.ToString();
                         string val = GoodsLangSpecLst[i].specName;
                         if (!specDic.ContainsKey(key) && !string.IsNullOrEmpty(val))
                         {
@@ -1011,6 +1009,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 GoodsSpecLangKeyValues = specDic;
                 GoodsSpecDetailLangKeyValues = detailDic;
             }
+            if (datas.Count == 0) return;
             for (int i = 0; i < datas.Count; i++)
             {
                 itemArrSql.Add(string.Format("delete from t_saas_goods_spec where id = {0}", datas[i].id));
@@ -1023,8 +1022,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
         static bool _InitGoodsLangFlag = false;
         static bool _InitGoodsLangSpecFlag = false;
         /// <summary>
-        /// This only fills the list. The lookups stay empty until the first SaveGoodsLangToCache
-        /// call.
+        /// Fills the list from the stored rows, then builds the lookups from it.
         /// </summary>
         public static void InitGoodsLang()
         {
@@ -1051,6 +1049,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 });
             }
             Log.Write(LogType.GoodsInfo, "商品多语言", "商品加载完成，当前可用商品总数[" + dt.Rows.Count.ToString() + "]");
+            SaveGoodsLangToCache(new List<GoodsLangInfo>());
         }
         public static void InitGoodsLangSpec()
         {
@@ -1076,6 +1075,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 });
             }
             Log.Write(LogType.GoodsInfo, "商品多语言", "商品规格加载完成，当前可用商品规格总数[" + dt.Rows.Count.ToString() + "]");
+            SaveGoodsLangSpecToCache(new List<GoodsLangSpecInfo>());
         }
 
         /// <summary>

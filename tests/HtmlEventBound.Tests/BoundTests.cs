@@ -138,6 +138,26 @@ namespace HtmlEventBound.Tests
         }
 
         /// <summary>
+        /// After a restart, the stored translations answer before new language data arrives (here
+        /// when the kitchen display asks for them); spec names are looked up by template id; a new
+        /// record without spec name or stock unit is stored.
+        /// </summary>
+        [Fact]
+        public void TranslatedNamesFromStoredRowsAndNewData()
+        {
+            SqliteAccessGoods.ExecuteNonQuery(new List<string> {
+                "insert or replace into t_saas_goods(id,goodsId,lang,goodsName,specName,goodsDesc,stockUnit) values(9741,1741,'en','Milk tea','','','cup')",
+                "insert or replace into t_saas_goods_spec(id,specTempId,detailTempId,lang,specName,detailName) values(9742,51,52,'en','Size','Large')" });
+            GoodsDataManager.GetLanguageInfoForKds();
+            Assert.Equal("Milk tea", bound.getLangName("en", 1741));
+            Assert.Equal("cup", bound.getLangStockUnit("en", 1741));
+            Assert.Equal("Size", bound.getLangSpecName("en", 51));
+            Assert.Equal("Large", bound.getLangDetailName("en", 52));
+            GoodsDataCache.SaveGoodsLangToCache(new List<GoodsLangInfo> { new GoodsLangInfo { id = 9743, goodsId = 1743, lang = "en", goodsName = "Coffee", goodsDesc = "" } });
+            Assert.Equal("Coffee", SqliteAccessGoods.ExecuteScalar("select goodsName from t_saas_goods where id = 9743"));
+        }
+
+        /// <summary>
         /// The price tag last chosen (priceModelName) is the template row in use after the next
         /// start's template step.
         /// </summary>
