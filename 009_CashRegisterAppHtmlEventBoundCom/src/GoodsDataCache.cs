@@ -1015,7 +1015,7 @@ namespace CashRegisterApp.HtmlEventBound.Components
                 itemArrSql.Add(string.Format("delete from t_saas_goods_spec where id = {0}", datas[i].id));
                 itemArrSql.Add(string.Format("insert into t_saas_goods_spec(id,specTempId,detailTempId,lang,specName,detailName) values({0},{1},{2},'{3}','{4}','{5}')",
                   datas[i].id, datas[i].specTempId, datas[i].detailTempId,
-                  (datas[i].lang ?? "").Replace("'", "''"), datas[i].specName.Replace("'", "''"), datas[i].detailName.Replace("'", "''")));
+                  (datas[i].lang ?? "").Replace("'", "''"), (datas[i].specName ?? "").Replace("'", "''"), (datas[i].detailName ?? "").Replace("'", "''")));
             }
             SqliteAccessGoods.ExecuteNonQuery(itemArrSql);
         }
