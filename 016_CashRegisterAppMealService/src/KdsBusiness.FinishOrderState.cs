@@ -113,7 +113,7 @@ namespace CashRegisterAppMealService
                         if (!string.IsNullOrEmpty(list[i].completeCount)) {
                             data.KdsDetail[j].completeCount = list[i].completeCount;
                         }
-                        // The test reads the stored state: an entry not yet finished, or with no
+                        // The check reads the stored state: an entry not yet finished, or with no
                         // finish time, takes the new time. Finishing a dish again keeps its first
                         // finish time.
                         if ((data.KdsDetail[j].dishHasFinish != "1") || string.IsNullOrEmpty(data.KdsDetail[j].dishFinishTm)) {
